@@ -1,0 +1,10 @@
+using System;
+
+namespace Api
+{
+    public static class Dependency
+    {
+        public static bool IsOnline { get { return Xamarin.Essentials.Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet || !String.IsNullOrEmpty(ApiCustomEndpoint); } }
+        public static string ApiCustomEndpoint { get { return Titan.Storage.Settings.Instance.ApiEndPoint ?? string.Empty; } }
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Titan.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PageOrderListFilter : ContentPage
+    {
+        public PageOrderListFilter()
+        {
+            try
+            {
+                InitializeComponent();
+
+                DpFilterFrom.Date = PageOrderList.ActiveFilter.DateFrom;
+                DpFilterTo.Date = PageOrderList.ActiveFilter.DateTo;
+                PckType.SelectedIndex = PageOrderList.ActiveFilter.Type;
+                TxNumber.Text = PageOrderList.ActiveFilter.Number;
+                TxJobName.Text = PageOrderList.ActiveFilter.JobName;
+                TxCompanyName.Text = PageOrderList.ActiveFilter.CompanyName;
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteError(ex.ToString());
+            }
+        }
+
+        private void BtnReset_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                PageOrderList.ActiveFilter = new PageOrderList.Filter();
+
+                Navigation.PopModalAsync();
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteError(ex.ToString());
+            }
+        }
+
+        private void BtnCancel_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                Navigation.PopModalAsync();
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteError(ex.ToString());
+            }
+        }
+
+        private void BtnSave_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                PageOrderList.ActiveFilter.DateFrom = DpFilterFrom.Date;
+                PageOrderList.ActiveFilter.DateTo = DpFilterTo.Date;
+                PageOrderList.ActiveFilter.Type = PckType.SelectedIndex;
+                PageOrderList.ActiveFilter.Number = TxNumber.Text;
+
+                Navigation.PopModalAsync();
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteError(ex.ToString());
+            }
+        }
+
+        private void BtnCompanyFind_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                Navigation.PushModalAsync(new NavigationPage(new PageFinder(
+                    PageFinder.SourceType.Company,
+                    (PageFinder.Result result) =>
+                    {
+                        PageOrderList.ActiveFilter.JobId = 0;
+                        PageOrderList.ActiveFilter.JobName = string.Empty;
+                        TxJobName.Text = PageOrderList.ActiveFilter.JobName;
+
+                        PageOrderList.ActiveFilter.CompanyId = result.id;
+                        PageOrderList.ActiveFilter.CompanyName = result.name;
+                        TxCompanyName.Text = PageOrderList.ActiveFilter.CompanyName;
+                    }
+                )));
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteError(ex.ToString());
+            }
+        }
+
+        private void BtnJobFind_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                Navigation.PushModalAsync(new NavigationPage(new PageFinder(
+                    PageFinder.SourceType.Job,
+                    (PageFinder.Result result) =>
+                    {
+                        try
+                        {
+                            if (result.id > 0)
+                            {
+                                Api.Class.Job data_job = new Api.ServiceClient.Job().GetByID(result.id);
+                                if (data_job.id > 0)
+                                {
+                                    PageOrderList.ActiveFilter.JobId = data_job.id;
+                                    PageOrderList.ActiveFilter.JobName = (!string.IsNullOrEmpty(data_job.number_job) ? data_job.number_job : data_job.number_demand) + " - " + data_job.name;
+                                    TxJobName.Text = PageOrderList.ActiveFilter.JobName;
+
+                                    PageOrderList.ActiveFilter.CompanyId = data_job.partner.id;
+                                    PageOrderList.ActiveFilter.CompanyName = data_job.partner.company;
+                                    TxCompanyName.Text = PageOrderList.ActiveFilter.CompanyName;
+                                }
+                            }
+                        }
+                        catch { }
+                    }
+                )));
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteError(ex.ToString());
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Titan.Services
+{
+    public enum MessageSender
+    {
+        ZebraBarcode
+    }
+
+    public interface IMessageSender
+    {
+        void MessageSenderSubscribe();
+        void ZebraBarcode(string data, string type, string source);
+        void ZebraBarcodeCallBack(string arg);
+    }
+}

@@ -1,0 +1,290 @@
+using System;
+using System.Collections.Generic;
+using Xamarin.Forms;
+using System.IO;
+using Titan.Dependency;
+using Titan.Storage;
+using static Titan.Utility;
+
+namespace Titan
+{
+    public static class Offline
+    {
+        #region Variables
+
+        /// <summary>
+        /// Odosielanie uspesne alebo neuspesne
+        /// </summary>
+        public static bool SendFinish = true;
+
+        #endregion
+
+        #region Public
+
+        /// <summary>
+        /// Odosle data ktore su pripravene do databazy
+        /// </summary>
+        public static void SendChanges()
+        {
+            try
+            {
+                if (!App.Instance.IsOnline)
+                {
+                    return;
+                }
+                if (!Settings.Instance.GenerallyEnableOffline)
+                {
+                    return;
+                }
+                if (string.IsNullOrEmpty(App.Instance.Logged.auth_token))
+                {
+                    return;
+                }
+                #region Performance
+                WorkPerformance();
+                #endregion
+                #region Finish
+                SendFinish = true;
+                System.Threading.Tasks.Task.Factory.StartNew(() =>
+                {
+                    return Database.Synchronize.UpdateAll();
+                });
+                #endregion
+            }
+            catch (Exception error)
+            {
+                WriteError(error.ToString());
+            }
+        }
+
+        #endregion
+        #region Private
+        #region Workperformance
+        /// <summary>
+        /// Odosalnie zaznamu o vykone prace
+        /// </summary>
+        /// <returns></returns>
+        static bool WorkPerformance()
+        {
+            bool result = false;
+            void fnSaveAttachment(Database.Class.Attachment iAttachment, int iWorkPerformanceId)
+            {
+                try
+                {
+                    if (File.Exists(iAttachment.filename))
+                    {
+                        byte[] filebytes = null;
+                        try
+                        {
+                            filebytes = DependencyService.Get<IDependencyCrossPlatform>().ResizeImage(iAttachment.filename, Settings.Instance.GenerallyResizePhotoBeforeSendToSize);
+                        }
+                        catch (Exception error)
+                        {
+                            WriteError(error.ToString());
+                            filebytes = File.ReadAllBytes(iAttachment.filename);
+                        }
+                        if ((filebytes != null) && (filebytes.Length > 0))
+                        {
+                            Api.ServiceClient.Attachment service = new Api.ServiceClient.Attachment();
+                            service.Create(new Api.Class.Attachment()
+                            {
+                                id = 0,
+                                id_parent = iWorkPerformanceId,
+                                type_parent = (int)Api.Class.Attachment.TypeParent.WorkPerformance,
+                                type_attachment = (int)Api.Class.Attachment.TypeAttachment.None,
+                                name = iAttachment.name,
+                                desc = iAttachment.desc,
+                                order = 0,
+                                filename = string.Empty,
+                                filename_original = Path.GetFileName(iAttachment.filename),
+                                filebytes = filebytes
+                            });
+                        }
+                        Database.Attachment.Delete(iAttachment);
+                    }
+                }
+                catch (Exception error)
+                {
+                    WriteError(error.ToString());
+                }
+            }
+            try
+            {
+                List<Database.Class.WorkPerformance> iWorkPerformance = Database.WorkPerformance.GetList(App.Instance.Logged.user.id);
+                if ((iWorkPerformance != null) && (iWorkPerformance.Count > 0))
+                {
+                    List<Api.Class.WorkPerformance> iWorkPerformanceActiveList = new List<Api.Class.WorkPerformance>();
+                    try
+                    {
+                        Api.ServiceClient.WorkPerformance service = new Api.ServiceClient.WorkPerformance();
+                        iWorkPerformanceActiveList = service.GetActiveList(App.Instance.Logged.user.id);
+                    }
+                    catch (Api.Class.ServiceException error)
+                    {
+                        Utility.ApiExceptionAlert(error);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    #region Edit other
+                    //Úprava predtým nahratého záznamu aktuálny ukončený
+                    List<Database.Class.WorkPerformance> iWorkPerformanceEdit = iWorkPerformance.FindAll(item => item.id > 0);
+                    if ((iWorkPerformanceEdit != null) && (iWorkPerformanceEdit.Count > 0))
+                    {
+                        foreach (Database.Class.WorkPerformance iWorkPerformanceLocalEdited in iWorkPerformanceEdit)
+                        {
+                            try
+                            {
+                                List<Database.Class.Attachment> attachments = Database.Attachment.GetList(iWorkPerformanceLocalEdited.id, (int)Api.Class.Attachment.TypeParent.WorkPerformance);
+                                if ((iWorkPerformanceLocalEdited != null) && (attachments.Count > 0))
+                                {
+                                    foreach (Database.Class.Attachment attachment in attachments)
+                                    {
+                                        fnSaveAttachment(attachment, iWorkPerformanceLocalEdited.id);
+                                    }
+                                }
+                                Api.Class.WorkPerformance iWorkPerformanceServer = iWorkPerformanceActiveList.Find(item => item.id == iWorkPerformanceLocalEdited.id);
+                                if (iWorkPerformanceServer != null && iWorkPerformanceServer.id > 0)
+                                {
+                                    try
+                                    {
+                                        Api.ServiceClient.WorkPerformance service = new Api.ServiceClient.WorkPerformance();
+                                        iWorkPerformanceServer = service.Get(iWorkPerformanceServer.id);
+                                        if (iWorkPerformanceServer != null && iWorkPerformanceServer.id > 0)
+                                        {
+                                            bool iChanged = false;
+
+                                            if (iWorkPerformanceLocalEdited.stop > DateTime.MinValue)
+                                            {
+                                                iWorkPerformanceServer.stop = iWorkPerformanceLocalEdited.stop;
+                                                iChanged = true;
+                                            }
+                                            if (iWorkPerformanceLocalEdited.note != iWorkPerformanceServer.note)
+                                            {
+                                                iWorkPerformanceServer.note = iWorkPerformanceLocalEdited.note;
+                                                iChanged = true;
+                                            }
+
+                                            if (iWorkPerformanceLocalEdited.id_job != iWorkPerformanceServer.id_job && iWorkPerformanceLocalEdited.id_job > 0)
+                                            {
+                                                iWorkPerformanceServer.id_job = iWorkPerformanceLocalEdited.id_job;
+                                                iChanged = true;
+                                            }
+                                            if (iWorkPerformanceLocalEdited.id_device != iWorkPerformanceServer.id_device && iWorkPerformanceLocalEdited.id_device > 0)
+                                            {
+                                                iWorkPerformanceServer.id_device = iWorkPerformanceLocalEdited.id_device;
+                                                iChanged = true;
+                                            }
+                                            if (iWorkPerformanceLocalEdited.id_place_of_delivery != iWorkPerformanceServer.id_place_of_delivery && iWorkPerformanceLocalEdited.id_place_of_delivery > 0)
+                                            {
+                                                iWorkPerformanceServer.id_place_of_delivery = iWorkPerformanceLocalEdited.id_place_of_delivery;
+                                                iChanged = true;
+                                            }
+                                            if (iWorkPerformanceLocalEdited.id_operation != iWorkPerformanceServer.id_operation && iWorkPerformanceLocalEdited.id_operation > 0)
+                                            {
+                                                iWorkPerformanceServer.id_operation = iWorkPerformanceLocalEdited.id_operation;
+                                                iChanged = true;
+                                            }
+                                            if (iWorkPerformanceLocalEdited.id_task != iWorkPerformanceServer.id_task && iWorkPerformanceLocalEdited.id_task > 0)
+                                            {
+                                                iWorkPerformanceServer.id_task = iWorkPerformanceLocalEdited.id_task;
+                                                iChanged = true;
+                                            }
+
+                                            if (iChanged)
+                                            {
+                                                Api.Class.State iStateEdit = service.Create(iWorkPerformanceServer);
+                                                if (iStateEdit.success && (Extension.ToInt(iStateEdit.result) > 0) && (!string.IsNullOrEmpty(iWorkPerformanceLocalEdited.gps)))
+                                                {
+                                                    try
+                                                    {
+                                                        service.UpdateGps(Extension.ToInt(iStateEdit.result), iWorkPerformanceLocalEdited.gps);
+                                                    }
+                                                    catch (Api.Class.ServiceException error)
+                                                    {
+                                                        Utility.ApiExceptionAlert(error);
+                                                    }
+                                                    catch (Exception error)
+                                                    {
+                                                        WriteError(error.ToString());
+                                                    }
+                                                }
+                                            }
+                                        }
+                                    }
+                                    catch (Api.Class.ServiceException error)
+                                    {
+                                        Utility.ApiExceptionAlert(error);
+                                    }
+                                    catch (Exception error)
+                                    {
+                                        WriteError(error.ToString());
+                                    }
+                                }
+                                Database.WorkPerformance.Delete(iWorkPerformanceLocalEdited);
+                            }
+                            catch (Exception error)
+                            {
+                                WriteError(error.ToString());
+                            }
+                        }
+                    }
+                    #endregion
+                    #region New
+                    //vytvorenie najfissiho zaznamu
+                    foreach (Database.Class.WorkPerformance iWorkPerformanceLocal in iWorkPerformance)
+                    {
+                        try
+                        {
+                            if (iWorkPerformanceLocal.id < 0)
+                            {
+                                Api.ServiceClient.WorkPerformance service = new Api.ServiceClient.WorkPerformance();
+                                Api.Class.State iState = service.Create(iWorkPerformanceLocal.ConvertToApi(false));
+                                if (iState.success && (Extension.ToInt(iState.result) > 0))
+                                {
+                                    if (!string.IsNullOrEmpty(iWorkPerformanceLocal.gps))
+                                    {
+                                        try
+                                        {
+                                            service.UpdateGps(Extension.ToInt(iState.result), iWorkPerformanceLocal.gps);
+                                        }
+                                        catch (Api.Class.ServiceException error)
+                                        {
+                                            Utility.ApiExceptionAlert(error);
+                                        }
+                                        catch (Exception error)
+                                        {
+                                            WriteError(error.ToString());
+                                        }
+                                    }
+                                    List<Database.Class.Attachment> attachments = Database.Attachment.GetList(iWorkPerformanceLocal.id, (int)Api.Class.Attachment.TypeParent.WorkPerformance);
+                                    if ((iWorkPerformanceLocal != null) && (attachments.Count > 0))
+                                    {
+                                        foreach (Database.Class.Attachment attachment in attachments)
+                                        {
+                                            fnSaveAttachment(attachment, Extension.ToInt(iState.result));
+                                        }
+                                    }
+                                    Database.WorkPerformance.Delete(iWorkPerformanceLocal);
+                                }
+                            }
+                        }
+                        catch (Exception error)
+                        {
+                            WriteError(error.ToString());
+                        }
+                    }
+                    #endregion
+                }
+            }
+            catch (Exception error)
+            {
+                WriteError(error.ToString());
+            }
+            return result;
+        }
+
+        #endregion
+        #endregion
+    }
+}

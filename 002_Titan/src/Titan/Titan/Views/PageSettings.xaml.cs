@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Titan.Views
+{
+    public partial class PageSettings : ContentPage
+    {
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Titan.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PageWorkPerformanceListFilter : ContentPage
+    {
+        public PageWorkPerformanceListFilter()
+        {
+            try
+            {
+                InitializeComponent();
+                this.DpFilterFrom.Date = PageWorkPerformanceList.ActiveFilter.DateFrom;
+                this.DpFilterTo.Date = PageWorkPerformanceList.ActiveFilter.DateTo;
+                this.TxJobName.Text = PageWorkPerformanceList.ActiveFilter.JobName;
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteError(ex.ToString());
+            }
+        }
+        void BtnReset_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                PageWorkPerformanceList.ActiveFilter = new PageWorkPerformanceList.Filter();
+                Navigation.PopModalAsync();
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteError(ex.ToString());
+            }
+        }
+        void BtnCancel_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                Navigation.PopModalAsync();
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteError(ex.ToString());
+            }
+        }
+        void BtnSave_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                PageWorkPerformanceList.ActiveFilter.DateFrom = this.DpFilterFrom.Date;
+                PageWorkPerformanceList.ActiveFilter.DateTo = this.DpFilterTo.Date;
+                Navigation.PopModalAsync();
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteError(ex.ToString());
+            }
+        }
+        void BtnJobFind_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                Navigation.PushModalAsync(new NavigationPage(new PageFinder(PageFinder.SourceType.Job, (PageFinder.Result result) =>
+                {
+                    PageWorkPerformanceList.ActiveFilter.JobId = result.id;
+                    PageWorkPerformanceList.ActiveFilter.JobName = result.name;
+                    this.TxJobName.Text = PageWorkPerformanceList.ActiveFilter.JobName;
+                })));
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteError(ex.ToString());
+            }
+        }
+    }
+}
