@@ -9,15 +9,13 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 
 using Titan.Views;
-using Titan.Helper;
 using Titan.Dependency;
-using Titan.Storage.Tables;
 
 using Api.ServiceClient;
-using Api.Class;
-using Api.Collection;
-using Api.Const;
+using ServiceException = Api.Class.ServiceException;
+using Task = System.Threading.Tasks.Task;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Titan.KeyboardEvent))]
 namespace Titan
 {
     public class KeyboardEvent : KeyboardEvent.IKeyboardEventDependency
@@ -318,7 +316,7 @@ namespace Titan
             return CurrentPage;
         }
 
-        public static Object GetActiveModalPage()
+        public static Page GetActiveModalPage()
         {
             Page CurrentPage = Xamarin.Forms.Application.Current.MainPage;
             if (Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack.Count > 0)

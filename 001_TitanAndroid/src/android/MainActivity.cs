@@ -15,7 +15,7 @@ using Android.Runtime;
 using Android.Support.V4.Content;
 using Android.Support.V4.App;
 using Android.Views;
-using KeyboardEvent;
+using static Titan.KeyboardEvent;
 using Plugin.NFC;
 using Titan.Dependency;
 using Titan.Services;

@@ -27,6 +27,7 @@ namespace Zebra
             {
                 ZebraConfig.callback = callback;
                 ZebraConfig.activity = activity;                
+                ZebraConfig.activity_intent_filter_action = Titan.Storage.Settings.Instance.ZebraIntentAction;
                 ZebraConfig.activity.RegisterReceiver(this, new IntentFilter(ZebraConfig.activity_intent_filter_action));
             }
         }

@@ -239,6 +239,8 @@ namespace Titan
             }
             public class Income
             {
+                public enum IncomeType { Income = 0, IncomeNegative = 1, IncomeDelivery = 2 } // príjemka, výdajka, dodací list
+
                 public Database.Class.Income ConvertFromApi(Api.Class.Income iIncomeAPI)
                 {
                     try

@@ -1,10 +1,4 @@
 using System;
-using Titan.Interfaces.Integration;
-using Titan.Interfaces.Logistics;
-using Titan.Interfaces.Stock;
-using Titan.Logistic;
-using Titan.Requests;
-using Titan.Responses;
 using Titan.Storage;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,8 +1,4 @@
 using System;
-using Titan.Interfaces.Integration;
-using Titan.Interfaces.Stock;
-using Titan.Logistic;
-using Titan.Responses;
 using Titan.Storage;
 using Xamarin.Essentials;
 using Xamarin.Forms;

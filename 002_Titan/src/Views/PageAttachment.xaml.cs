@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Titan.Services;
-using Titan.Database.Class;
+using Attachment = Titan.Database.Class.Attachment;
 
 using Image = Xamarin.Forms.Image;
 

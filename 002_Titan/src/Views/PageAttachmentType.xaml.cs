@@ -34,38 +34,38 @@ namespace Titan.Views
         {
             try
             {
-                MediaPickFilesType fileTypeIncomed = MediaPickFilesType.image;
+                MediaPickFilesType fileTypeIncomed = MediaPickFilesType.Image;
                 if (sender == BtpTypeImage)
                 {
-                    fileTypeIncomed = MediaPickFilesType.image;
+                    fileTypeIncomed = MediaPickFilesType.Image;
                 }
                 if (sender == BtpTypeAudio)
                 {
-                    fileTypeIncomed = MediaPickFilesType.audio;
+                    fileTypeIncomed = MediaPickFilesType.Audio;
                 }
                 if (sender == BtpTypeVideo)
                 {
-                    fileTypeIncomed = MediaPickFilesType.video;
+                    fileTypeIncomed = MediaPickFilesType.Video;
                 }
                 if (sender == BtpTypePdf)
                 {
-                    fileTypeIncomed = MediaPickFilesType.pdf;
+                    fileTypeIncomed = MediaPickFilesType.PDF;
                 }
                 if (sender == BtpTypeDoc)
                 {
-                    fileTypeIncomed = MediaPickFilesType.doc;
+                    fileTypeIncomed = MediaPickFilesType.Word;
                 }
                 if (sender == BtpTypePpt)
                 {
-                    fileTypeIncomed = MediaPickFilesType.ppt;
+                    fileTypeIncomed = MediaPickFilesType.Point;
                 }
                 if (sender == BtpTypeXls)
                 {
-                    fileTypeIncomed = MediaPickFilesType.xls;
+                    fileTypeIncomed = MediaPickFilesType.Excel;
                 }
                 if (sender == BtpTypeZip)
                 {
-                    fileTypeIncomed = MediaPickFilesType.zip;
+                    fileTypeIncomed = MediaPickFilesType.Module;
                 }
 
                 callback(fileTypeIncomed);

@@ -10,8 +10,10 @@ using Titan.Models;
 using BarcodeZXing;
 using ZXing;
 using ZXing.Net.Mobile.Forms;
-using Api.Class;
-using Api.Class.WorkPerformance;
+using Partner = Api.Class.Partner;
+using ServiceException = Api.Class.ServiceException;
+using WorkPerformance = Api.Class.WorkPerformance;
+using static Api.Class.WorkPerformance;
 using System.Net;
 
 namespace Titan.Views
@@ -553,8 +555,8 @@ namespace Titan.Views
                     try
                     {
                         int iWorkPerformanceID = 0;
-                        List<Api.Class.WorkPerformance.WorkPerformance> lWP = new List<Api.Class.WorkPerformance.WorkPerformance>();
-                        List<Api.Class.WorkPerformance.WorkPerformance> lWPJob = new List<Api.Class.WorkPerformance.WorkPerformance>();
+                        List<Api.Class.WorkPerformance> lWP = new List<Api.Class.WorkPerformance>();
+                        List<Api.Class.WorkPerformance> lWPJob = new List<Api.Class.WorkPerformance>();
                         bool bClose = false;
                         try
                         {
@@ -616,6 +618,7 @@ namespace Titan.Views
                             new Api.ServiceClient.WorkPerformance().Create(oWP);
                             this.ShopPopupState(this.cGreen, iPartner.firstname + " " + iPartner.lastname, this.sSelectedKindName + " - ŠTART");
                         }
+                        LocalData.Changes.WorkPerformance = true;
 
                         this.iSelectedKindID = 0;
                         this.sSelectedKindName = string.Empty;

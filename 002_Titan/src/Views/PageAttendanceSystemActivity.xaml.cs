@@ -10,9 +10,8 @@ using ZXing.QrCode;
 
 
 using Titan.Storage;
-using Api.ServiceClient;
 using BarcodeZXing;
-using Api.Class;
+using ServiceException = Api.Class.ServiceException;
 
 namespace Titan.Views
 {

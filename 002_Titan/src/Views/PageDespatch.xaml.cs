@@ -4,9 +4,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Extension = Titan.Extension;
-using Api.Class;
-using Api.ServiceClient;
+using ServiceException = Api.Class.ServiceException;
 using BarcodeZXing;
 using System.Threading.Tasks;
 using System.Net;
@@ -305,7 +303,7 @@ namespace Titan.Views
                                 Database.Class.Income saveRecord = new Database.Class.Income()
                                 {
                                     id = -1,
-                                    type = (int)Database.Class.Income.IncomeType.DespatchIcome, // Výdajka
+                                    type = (int)Database.Class.Income.IncomeType.IncomeNegative, // Výdajka
                                     id_company = detailList[0].id_company,
                                     id_job = detailList[0].id_job,
                                     company = detailList[0].company,

@@ -1,11 +1,11 @@
-using Database.Class;
+using Income = Titan.Database.Class.Income;
+using IncomeItem = Titan.Database.Class.IncomeItem;
 using Plugin.NFC;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
-using Titan.Extensions;
 using Titan.Models;
 using Titan.Services;
 using Xamarin.Forms;

@@ -5,14 +5,10 @@ using System.Threading.Tasks;
 using ZXing.Net.Mobile.Forms;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Titan.Api.Class;
-using Titan.Database;
-using Titan.Database.Class;
 using Titan.Services;
 using Titan.Storage;
 using System.Linq;
 using System.Collections.Generic;
-using Titan.Api.ServiceClient;
 using Plugin.NFC;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -61,6 +57,7 @@ namespace Titan.Views
             try
             {
                 InitializeComponent();
+                InitializeLayout();
 
                 FillStockList();
 
@@ -83,7 +80,7 @@ namespace Titan.Views
                     LvItems.SelectedItem = null;
                     if (!FormIsEditable()) return;
 
-                    bool barcodeScanEnabled = GetKindID() == (int)Titan.Services.LocalData.IncomeKind.Product;
+                    bool barcodeScanEnabled = GetKindID() == (int)PageIncomeItem.KindType.Inventory;
                     Navigation.PushModalAsync(new NavigationPage(new PageIncomeItem(iItem, this, barcodeScanEnabled)));
                 };
                 LoadFromLocal();
@@ -126,7 +123,7 @@ namespace Titan.Views
 
                     Task.Factory.StartNew(() => {
                         try {
-                            var apiState = new Titan.Api.ServiceClient.Income().CreateHead(iIncome.ConvertToApi(false));
+                            var apiState = new Api.ServiceClient.Income().CreateHead(iIncome.ConvertToApi(false));
                             if (!apiState.success) throw new Exception();
 
                             if (Extension.ToInt(apiState.result) > 0)
@@ -143,11 +140,11 @@ namespace Titan.Views
                                             try {
                                                 iItem.id_income = iIncome.id;
 
-                                                var iIncomeBackup = (Titan.Api.Class.Income)iIncome.ConvertToApi(false);
-                                                iIncomeBackup.items = new List<Titan.Api.Class.Income.IncomeItem>();
+                                                var iIncomeBackup = (Api.Class.Income)iIncome.ConvertToApi(false);
+                                                iIncomeBackup.items = new List<Api.Class.Income.IncomeItem>();
                                                 iIncomeBackup.items.Add(iItem.ConvertToApi(iIncome.type));
 
-                                                apiState = new Titan.Api.ServiceClient.Income().CreateItem(iIncomeBackup);
+                                                apiState = new Api.ServiceClient.Income().CreateItem(iIncomeBackup);
                                                 if (!apiState.success) throw new Exception();
 
                                                 if (Extension.ToInt(apiState.result) > 0)
@@ -158,7 +155,7 @@ namespace Titan.Views
                                                 AddItemStockState(iItem);
                                                 Titan.Database.IncomeItem.Save(iItem);
                                             }
-                                            catch (Titan.Api.Class.ServiceException se)
+                                            catch (Api.Class.ServiceException se)
                                             {
                                                 Utility.ApiExceptionAlert(se);
                                             }
@@ -173,7 +170,7 @@ namespace Titan.Views
                             }
                             PopupStateHide();
                         }
-                        catch (Titan.Api.Class.ServiceException se)
+                        catch (Api.Class.ServiceException se)
                         {
                             Utility.ApiExceptionAlert(se);
                         }
@@ -281,7 +278,7 @@ namespace Titan.Views
 				if (id > 0 && id != iIncome.id)
 				{
                     try {
-                        var apiIncome = new Titan.Api.ServiceClient.Income().Get(id);
+                        var apiIncome = new Api.ServiceClient.Income().Get(id);
                         if (apiIncome != null && apiIncome.id > 0)
                         {
                             Edit(new Database.Class.Income().ConvertFromApi(apiIncome), createsign);
@@ -289,7 +286,7 @@ namespace Titan.Views
                         else {
                             ResetLocalAndFillForm();
                         }
-                    } catch (Titan.Api.Class.ServiceException se) {
+                    } catch (Api.Class.ServiceException se) {
                         Utility.ApiExceptionAlert(se);
                     }
                     catch (Exception e) {
@@ -476,13 +473,13 @@ namespace Titan.Views
                 FlFiles.IsVisible = false;
                 LblFiles.IsVisible = false;
 
-                var lstAttachments = new List<Titan.Api.Class.Attachment>();
+                var lstAttachments = new List<Api.Class.Attachment>();
                 try {
                     if (iIncome.id > 0) {
-                        lstAttachments = new Titan.Api.ServiceClient.Attachment().GetList(iIncome.id, (int)Titan.Services.LocalData.AttachmentModules.Income);
+                        lstAttachments = new Api.ServiceClient.Attachment().GetList(iIncome.id, (int)Api.Class.Attachment.TypeParent.Income);
                     }
                 }
-                catch (Titan.Api.Class.ServiceException se)
+                catch (Api.Class.ServiceException se)
                 {
                     Utility.ApiExceptionAlert(se);
                 }
@@ -587,7 +584,7 @@ namespace Titan.Views
             try {
                 TxCompanyName.IsEnabled = false;
 
-                if (this.bIsEditable && iIncome.type == (int)Titan.Services.LocalData.IncomeType.ProductOut && Settings.Instance.IncomeNegativeDefaultCompanyID > 0)
+                if (this.bIsEditable && iIncome.type == (int)Database.Class.Income.IncomeType.IncomeNegative && Settings.Instance.IncomeNegativeDefaultCompanyID > 0)
                 {
                     if (iIncome.id_company == 0)
                     {

@@ -3,18 +3,12 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using Titan.Storage;
 using Titan.Models;
-using Titan.LocalService.Sheet;
-using Titan.Api.Class;
-using Titan.Api.LocalClass;
-using Titan.Api.ServiceClient;
+using ServiceException = Api.Class.ServiceException;
 using Titan.Views;
-using Titan.Functions.DataStorage;
 using Titan.Services;
 
 using Xsr = Xamarin.Forms.Xaml;
-using Titan.LocalService;
 using Xamarin.Forms;
-using Titan.Storage.DataStorage;
 
 namespace Titan.Views
 {

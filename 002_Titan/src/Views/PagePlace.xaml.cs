@@ -6,10 +6,9 @@ using Xamarin.Forms.Xaml;
 
 using Titan.Models;
 
-using Api.Class;
-using Api.Class.Stock;
-using Api.ServiceClient;
-using Api.EntityManager;
+using ServiceException = Api.Class.ServiceException;
+using Division = Api.Class.Stock.Division;
+using Stock = Api.ServiceClient.Stock;
 
 namespace Titan.Views
 {

@@ -1,8 +1,8 @@
 namespace Titan.Views
 {
-	using Titan.Business;
-	using Titan.Dialog;
-	using Titan.Model;
+	using System;
+	using System.Collections.Generic;
+	using Titan.Models;
 
 	using Xamarin.Forms;
 	using Xamarin.Forms.Xaml;
@@ -10,9 +10,122 @@ namespace Titan.Views
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PageSettings : ContentPage
 	{
+		#region Controls
+		private Picker PckGenerallyHomePage;
+		private Picker PckGenerallySaveTakenPhotoToDevice;
+		private Picker PckGenerallyLogoutInactive;
+		private Picker PckPageHomeButton1;
+		private Picker PckPageHomeButton2;
+		private Picker PckPageHomeButton3;
+		private Picker PckPageHomeButton4;
+		private Picker PckPageHomeButton5;
+		private Picker PckPageHomeButton6;
+		private Picker PckPageHomeButton7;
+		private Picker PckPageHomeButton8;
+		private Picker PckIncomeNegativeItemSalePrice;
+		private Picker PckInputDeviceItemAction;
+		private Picker PckInputDeviceHomeAction;
+		private Picker PckWorkPerformanceMethodOfUse;
+		private Picker PckAttendanceSystemItemAction;
+		private Picker PckAttendanceSystemZoom;
+		private Label LblGenerallySaveTakenPhotoToDevice;
+		private Label LblGenerallyAllMediaWithMultiSelect;
+		private Label LblGenerallyLogoutAfterCreateIncome;
+		private Label LblGenerallyLogoutAfterCreateIncomeNegative;
+		private Label LblGenerallyLogoutAfterCreateIncomeDelivery;
+		private Label LblGenerallyLogoutAfterStartWorkPerformance;
+		private Label LblGenerallyLogoutAfterEndWorkPerformance;
+		private Label LblGenerallyLogoutAfterAttechments;
+		private Label LblGenerallySaveFilterValues;
+		private Label LblGenerallyEnableOffline;
+		private Label LblIncomeNegativeItemSaleIsWithVAT;
+		private Label LblIncomeNegativeItemsDisplayPriceWithVAT;
+		private Label LblInputDeviceUseFrontCameraIfAvailable;
+		private Label LblInputDeviceUseUsbDeviceAsBarcodeReader;
+		private Label LblWorkPerformanceGpsLocate;
+		private Label LblAttendanceSystemActive;
+		private Label LblAttendanceSystemHideButtonCamera;
+		private Label LblAttendanceSystemHideButtonEntryPIN;
+		private Label LblAttendanceSystemShowActivity;
+		private Label LblAttendanceSystemAutoUseDefault;
+		private Label LblZebra;
+		private Switch SwGenerallySaveTakenPhotoToDevice;
+		private Switch SwGenerallyAllMediaWithMultiSelect;
+		private Switch SwGenerallySaveFilterValues;
+		private Switch SwGenerallyEnableOffline;
+		private Switch SwIncomeNegativeItemSaleIsWithVAT;
+		private Switch SwIncomeNegativeItemsDisplayPriceWithVAT;
+		private Switch SwInputDeviceUseFrontCameraIfAvailable;
+		private Switch SwInputDeviceUseUsbDeviceAsBarcodeReader;
+		private Switch SwWorkPerformanceGpsLocate;
+		private Switch SwAttendanceSystemActive;
+		private Switch SwAttendanceSystemHideButtonCamera;
+		private Switch SwAttendanceSystemHideButtonEntryPIN;
+		private Switch SwAttendanceSystemShowActivity;
+		private Switch SwAttendanceSystemAutoUseDefault;
+		private Entry TxIncomeNegativeCompanyName;
+		private Button BtnIncomeNegativeCompanyFind;
+		private Button BtnIncomeNegativeCompanyCancel;
+		private Button BtnZebraGuide;
+		private Button BtnAppReloadLocalData;
+		private Button BtnAppReloadDatabase;
+		private Button BtnAppInformation;
+		private Frame FrmZebra;
+		#endregion
+
+		private bool bIsInited = false;
+		private List<MainPageMenuItem> lPageMainMenuItems = MainPageMenuItem.GenerateMainMenu();
+		private List<int> lGenerallySaveTakenPhotoToDeviceIndex = new List<int>() { 800, 1024, 1280, 1600, 1920, 2560 };
+		private List<int> lGeneryllyLogoutInactiveIndex = new List<int>() { 0, 60, 120, 300, 600, 1800 };
+		private string sDisabledText = "Vypnuté";
+		private bool BtnAppReloadLocalData_ClickedLock = false;
+		private bool BtnAppReloadDatabase_ClickedLock = false;
+
 		public PageSettings()
 		{
 			this.InitializeComponent();
+			try
+			{
+				BindingContext = Storage.Settings.Instance;
+
+				lPageMainMenuItems.ForEach(m => PckGenerallyHomePage.Items.Add(m.Title));
+				PckGenerallyHomePage.SelectedItem = lPageMainMenuItems.Find(m => m.Id == Storage.Settings.Instance.GenerallyHomePage)?.Title;
+
+				lGenerallySaveTakenPhotoToDeviceIndex.ForEach(i => PckGenerallySaveTakenPhotoToDevice.Items.Add(i + " px"));
+				PckGenerallySaveTakenPhotoToDevice.SelectedIndex = lGenerallySaveTakenPhotoToDeviceIndex.IndexOf(Storage.Settings.Instance.GenerallyResizePhotoBeforeSendToSize);
+				PckGenerallyLogoutInactive.SelectedIndex = lGeneryllyLogoutInactiveIndex.IndexOf(Storage.Settings.Instance.GenerallyLogoutInactive);
+
+				Picker[] lPckPageHomeButtons = { PckPageHomeButton1, PckPageHomeButton2, PckPageHomeButton3, PckPageHomeButton4, PckPageHomeButton5, PckPageHomeButton6, PckPageHomeButton7, PckPageHomeButton8 };
+				MainPageMenuItem.ItemType[] lPageHomeButtons = { Storage.Settings.Instance.PageHomeButton1, Storage.Settings.Instance.PageHomeButton2, Storage.Settings.Instance.PageHomeButton3, Storage.Settings.Instance.PageHomeButton4,
+					Storage.Settings.Instance.PageHomeButton5, Storage.Settings.Instance.PageHomeButton6, Storage.Settings.Instance.PageHomeButton7, Storage.Settings.Instance.PageHomeButton8 };
+				for (int i = 0; i < lPckPageHomeButtons.Length; i++)
+				{
+					lPckPageHomeButtons[i].Items.Add(sDisabledText);
+					lPageMainMenuItems.ForEach(m => lPckPageHomeButtons[i].Items.Add(m.Title));
+					lPckPageHomeButtons[i].SelectedItem = lPageMainMenuItems.Find(m => m.Id == lPageHomeButtons[i])?.Title ?? sDisabledText;
+				}
+
+				PckIncomeNegativeItemSalePrice.SelectedIndex = (int)Storage.Settings.Instance.IncomeNegativeItemSalePrice;
+				PckInputDeviceItemAction.SelectedIndex = (int)Storage.Settings.Instance.InputDeviceItemAction;
+				PckInputDeviceHomeAction.SelectedIndex = (int)Storage.Settings.Instance.InputDeviceHomeAction;
+				PckWorkPerformanceMethodOfUse.SelectedIndex = (int)Storage.Settings.Instance.WorkPerformanceMethodOfUse;
+				PckAttendanceSystemItemAction.SelectedIndex = (int)Storage.Settings.Instance.AttendanceSystemItemAction;
+
+				foreach (Switch swItem in new[] { SwGenerallySaveTakenPhotoToDevice, SwGenerallyAllMediaWithMultiSelect, SwGenerallySaveFilterValues, SwGenerallyEnableOffline, SwIncomeNegativeItemSaleIsWithVAT, SwIncomeNegativeItemsDisplayPriceWithVAT, SwInputDeviceUseFrontCameraIfAvailable,
+					SwInputDeviceUseUsbDeviceAsBarcodeReader, SwWorkPerformanceGpsLocate, SwAttendanceSystemActive, SwAttendanceSystemHideButtonCamera, SwAttendanceSystemHideButtonEntryPIN, SwAttendanceSystemShowActivity, SwAttendanceSystemAutoUseDefault })
+				{
+					swItem.Toggled += CheckboxLabelChange_Toggled;
+					CheckboxLabelChange_Toggled(swItem, null);
+				}
+
+				Storage.Settings.Instance.PropertyChanged += SettingsInstance_PropertyChanged;
+				SettingsInstance_PropertyChanged(null, null);
+				bIsInited = true;
+			}
+			catch (Exception e)
+			{
+				Utility.WriteError(e.ToString());
+			}
 		}
 
 		private void InitializeComponent()

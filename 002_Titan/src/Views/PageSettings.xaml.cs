@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Titan.Extensions;
 using Titan.Models;
 using Titan.Services;
 using Titan.Storage;
@@ -205,6 +204,7 @@ namespace Titan.Views
 		{
 			try
 			{
+				if (!bIsInited) return;
 				DisplayAlert("Dochádzkový systém", "Aby sa zmeny prejavili je potrebné aplikáciu reštartovať.", "Ok, rozumiem");
 			}
 			catch (Exception e1)

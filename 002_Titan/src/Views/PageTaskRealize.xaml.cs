@@ -9,8 +9,8 @@ using Titan.Services;
 using Titan.Dependency;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using AttachmentService = Titan.Api.ServiceClient.Attachment;
-using AttachmentDto = Titan.Api.Class.Attachment;
+using AttachmentService = Api.ServiceClient.Attachment;
+using AttachmentDto = Api.Class.Attachment;
 
 namespace Titan.Views
 {
@@ -263,6 +263,7 @@ namespace Titan.Views
 
                     if (realizeState.success && realizeState.result.ToInt() > 0)
                     {
+                        Services.LocalData.Changes.WorkPerformance = true;
                         int order = 0;
 
                         foreach (Database.Class.Attachment file in lFiles)

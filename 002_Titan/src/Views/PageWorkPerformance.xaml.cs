@@ -5,9 +5,8 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Api.ServiceClient;
-using Api.Class;
-using Database;
+using ServiceException = Api.Class.ServiceException;
+using Tlgp = Api.Class.Tlgp;
 using Plugin.Media;
 
 namespace Titan.Views
@@ -311,7 +310,7 @@ namespace Titan.Views
                 {
                     if (result == null || result.Type == PageAttachment.Result.ResultType.Cancel)
                         return;
-                    if (result.Type == PageAttachment.Result.ResultType.Ok)
+                    if (result.Type == PageAttachment.Result.ResultType.Save)
                     {
                         foreach (Database.Class.Attachment iAtt in lFiles)
                         {

@@ -6,10 +6,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BarcodeZXing;
-using Barcode;
-using Api.Class;
-using Api.ServiceClient;
-using Api.Data;
+using static Titan.Barcode;
+using ServiceException = Api.Class.ServiceException;
 
 namespace Titan.Views
 {	
@@ -25,7 +23,7 @@ namespace Titan.Views
             {
                 InitializeComponent();
 
-                Barcode.Barcode.Changed += Barcode_OnChanged;
+                Barcode.Changed += Barcode_OnChanged;
             }
             catch(Exception ex)
             {
@@ -80,7 +78,7 @@ namespace Titan.Views
         {
             try
             {
-                Navigation.PushModalAsync(new ZXingBarcodePage((result) => Barcode.Barcode.NewCode(result.Text, result.BarcodeFormat.ToString(), "camera", "ZXingBarcode")));
+                Navigation.PushModalAsync(new ZXingBarcodePage((result) => Barcode.NewCode(result.Text, result.BarcodeFormat.ToString(), "camera", "ZXingBarcode")));
             }
             catch (Exception ex)
             {
@@ -303,6 +301,7 @@ namespace Titan.Views
                     if (oState.success && oState.result.ToInt() > 0)
                     {
                         Utility.DisplayAlert("Pracovný výkon", "Pracovný výkon bol úspešne spustený!", "Ok");
+                        LocalData.Changes.WorkPerformance = true;
 
                         bClearForm = true;
                     }
@@ -398,6 +397,7 @@ namespace Titan.Views
                         try
                         {
                             new Api.ServiceClient.WorkPerformance().StopAll(lIDActived);
+                            LocalData.Changes.WorkPerformance = true;
 
                             if (e.result.code.StartsWith("666_"))
                             {

@@ -14,11 +14,10 @@ using SignaturePad.Forms;
 using Titan.Dependency;
 using Titan.Storage;
 using Titan.Services;
-using Database;
-using Database.Class;
+using Synchronize = Titan.Database.Synchronize;
+using SynchronizeType = Titan.Database.SynchronizeType;
 using Api;
-using Api.ServiceClient;
-using Api.Class;
+using ServiceException = Api.Class.ServiceException;
 
 namespace Titan.Views
 {

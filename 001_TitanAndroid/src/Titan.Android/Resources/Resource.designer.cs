@@ -6,6 +6,19 @@ namespace Titan.Droid {
         static Resource() {
             global::Android.Runtime.ResourceIdManager.UpdateIdValues();
         }
+
+        public partial class Layout {
+            public const int Tabbar = 2131427328;
+            public const int Toolbar = 2131427329;
+        }
+
+        public partial class Style {
+            static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            private Style() {
+            }
+        }
     }
 }
 #pragma warning restore 1591

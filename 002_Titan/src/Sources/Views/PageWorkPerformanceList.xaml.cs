@@ -4,9 +4,7 @@ using System.Threading.Tasks;
 using Titan.Models;
 using Titan.Storage;
 using Titan.Services;
-using Titan.Services.Azure;
-using static Titan.Views.PageCustomerDebitsList;
-using Api.Class;
+using ServiceException = Api.Class.ServiceException;
 
 namespace Titan.Views
 {

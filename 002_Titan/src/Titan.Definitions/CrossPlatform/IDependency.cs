@@ -18,5 +18,5 @@ namespace Titan.Dependency
         void RequestPermissionsCustom(string[] PermissionsList, Action fnCallback = null);
     }
 
-    public enum MediaPickFilesType { image, audio, video, pdf, doc, ppt, xls, zip }
+    public enum MediaPickFilesType { Image, Audio, Video, PDF, Word, Point, Excel, Module }
 }

@@ -2,7 +2,8 @@ namespace Titan.Services
 {
     public enum MessageSender
     {
-        ZebraBarcode
+        ZebraBarcode,
+        ZebraBarcodeCallBack
     }
 
     public interface IMessageSender

@@ -1,4 +1,3 @@
-using Api.Class;
 using System.Collections.Generic;
 using Titan.Views;
 using Xamarin.Forms;

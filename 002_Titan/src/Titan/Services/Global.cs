@@ -1,4 +1,5 @@
-using Api.Class;
+using Product = Api.Class.Product;
+using ServiceException = Api.Class.ServiceException;
 using System;
 using Titan.Views;
 using Xamarin.Forms;

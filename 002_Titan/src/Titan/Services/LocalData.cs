@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Api.Class;
+using Stock = Api.Class.Stock;
 
 namespace Titan.Services
 {
@@ -46,6 +46,7 @@ namespace Titan.Services
                     Changes.Task = true;
                     Changes.Job = true;
                     Changes.AttendanceSystem = true;
+                    Changes.Order = true;
                     Changes.WorkPerformance = true;
                 }
 

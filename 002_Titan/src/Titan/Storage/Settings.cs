@@ -121,10 +121,10 @@ namespace Titan.Storage
 			PageHomeButton1Field = (MainPageMenuItem.ItemType)Preferences.Get(nameof(PageHomeButton1), (int)MainPageMenuItem.ItemType.Income);
 			PageHomeButton2Field = (MainPageMenuItem.ItemType)Preferences.Get(nameof(PageHomeButton2), (int)MainPageMenuItem.ItemType.IncomeNegative);
 			PageHomeButton3Field = (MainPageMenuItem.ItemType)Preferences.Get(nameof(PageHomeButton3), (int)MainPageMenuItem.ItemType.IncomeDelivery);
-			PageHomeButton4Field = (MainPageMenuItem.ItemType)Preferences.Get(nameof(PageHomeButton4), (int)MainPageMenuItem.ItemType.InputDevice);
+			PageHomeButton4Field = (MainPageMenuItem.ItemType)Preferences.Get(nameof(PageHomeButton4), (int)MainPageMenuItem.ItemType.Empty);
 			PageHomeButton5Field = (MainPageMenuItem.ItemType)Preferences.Get(nameof(PageHomeButton5), (int)MainPageMenuItem.ItemType.WorkPerformance);
-			PageHomeButton6Field = (MainPageMenuItem.ItemType)Preferences.Get(nameof(PageHomeButton6), (int)MainPageMenuItem.ItemType.Jobs);
-			PageHomeButton7Field = (MainPageMenuItem.ItemType)Preferences.Get(nameof(PageHomeButton7), (int)MainPageMenuItem.ItemType.Orders);
+			PageHomeButton6Field = (MainPageMenuItem.ItemType)Preferences.Get(nameof(PageHomeButton6), (int)MainPageMenuItem.ItemType.JobList);
+			PageHomeButton7Field = (MainPageMenuItem.ItemType)Preferences.Get(nameof(PageHomeButton7), (int)MainPageMenuItem.ItemType.OrderList);
 			PageHomeButton8Field = (MainPageMenuItem.ItemType)Preferences.Get(nameof(PageHomeButton8), (int)MainPageMenuItem.ItemType.AttendanceSystem);
 		}
 

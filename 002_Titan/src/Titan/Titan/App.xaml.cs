@@ -5,8 +5,11 @@ using Xamarin.Forms.Xaml;
 using Titan.Services;
 using System.Threading;
 using Api;
-using Api.Class;
+using Login = Api.Class.Login;
+using ServiceException = Api.Class.ServiceException;
 using Api.ServiceClient;
+using Task = System.Threading.Tasks.Task;
+using Device = Xamarin.Forms.Device;
 using Titan.Models;
 using Titan.Dependency;
 using Titan.Storage;
@@ -114,7 +117,7 @@ namespace Titan
 
                 Device.StartTimer(TimeSpan.FromSeconds(120), () =>
                 {
-                    if (!Settings.Instance.GenerallyEnableOffline)
+                    if (Settings.Instance.GenerallyEnableOffline)
                     {
                         Task.Factory.StartNew(() => Database.Synchronize.UpdateAll());
                     }
@@ -300,7 +303,7 @@ namespace Titan
         {
             try
             {
-                MessagingCenter.Subscribe<IMessageSender, string>(this, MessageSender.ZebraBarcode.ToString(), (sender, arg) =>
+                MessagingCenter.Subscribe<IMessageSender, string>(this, MessageSender.ZebraBarcodeCallBack.ToString(), (sender, arg) =>
                 {
                     this.ZebraBarcodeCallBack(arg);
 

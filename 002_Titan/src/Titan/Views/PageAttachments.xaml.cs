@@ -18,8 +18,6 @@ using Titan.Services;
 using Titan.Dependency;
 using Titan.Storage;
 
-using Api.Class;
-using Api.ServiceClient;
 using System.Net;
 
 namespace Titan.Views
@@ -85,11 +83,11 @@ namespace Titan.Views
 
                 if (id > 0)
                 {
-                    if (type == (int)Config.ParrentType.Job)
+                    if (type == (int)Api.Class.Attachment.TypeParent.Job)
                     {
                         TxJobName.Text = name;
                     }
-                    else if (type == (int)Config.ParrentType.Device)
+                    else if (type == (int)Api.Class.Attachment.TypeParent.Device)
                     {
                         TxDeviceName.Text = name;
                     }
@@ -597,7 +595,7 @@ namespace Titan.Views
                             Api.Class.Job job = new Api.ServiceClient.Job().GetByID(result.id);
                             if (job.id > 0)
                             {
-                                FillParent(job.id, (int)Config.ParrentType.Job, (string.IsNullOrEmpty(job.number_job) ? job.number_demand : job.number_job) + " - " + job.name);
+                                FillParent(job.id, (int)Api.Class.Attachment.TypeParent.Job, (string.IsNullOrEmpty(job.number_job) ? job.number_demand : job.number_job) + " - " + job.name);
                             }
                         }
                     }
@@ -619,7 +617,7 @@ namespace Titan.Views
                     {
                         if (result.id > 0)
                         {
-                            FillParent(result.id, (int)Config.ParrentType.Device, result.name);
+                            FillParent(result.id, (int)Api.Class.Attachment.TypeParent.Device, result.name);
                         }
                     }
                     catch { }
@@ -704,7 +702,7 @@ namespace Titan.Views
                 {
                     if (job.id > 0)
                     {
-                        FillParent(job.id, (int)Config.ParrentType.Job, (string.IsNullOrEmpty(job.number_job) ? job.number_demand : job.number_job) + " - " + job.name);
+                        FillParent(job.id, (int)Api.Class.Attachment.TypeParent.Job, (string.IsNullOrEmpty(job.number_job) ? job.number_demand : job.number_job) + " - " + job.name);
                     }
                 }
                 catch (Exception ex)

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Api.Class;
-using Api.ServiceClient;
 
 namespace Titan.Views
 {

@@ -355,7 +355,7 @@ namespace Titan.Views
                     ThreadHelper.RunOnMainThread(async () =>
                     {
                         // Akcia po nasnímani čiarového kódu na úvode je vypnutá.
-                        if (Storage.Settings.Instance.InputDeviceHomeAction == InputDeviceHomeActionType.Disable)
+                        if (Storage.Settings.Instance.InputDeviceHomeAction == InputDeviceHomeActionType.Disabled)
                         {
                             await DisplayAlert("Nasnímaný čiarový kód", "Akcia po nasnímaní čiarového kódu na úvode je vypnutá.", "Ok");
                         }
@@ -369,7 +369,8 @@ namespace Titan.Views
                             }
 
                             if (Device.RuntimePlatform == Device.Android) { await Task.Delay(100); }
-                            ((PageWorkPerformance)MainPage.Instance.GetCurrentPage()).Barcode_OnChanged(sender, e);
+                            if (MainPage.Instance.GetCurrentPage() is PageWorkPerformanceDeliveryPlace iDeliveryPlace) iDeliveryPlace.Barcode_OnChanged(sender, e);
+                            else ((PageWorkPerformance)MainPage.Instance.GetCurrentPage()).Barcode_OnChanged(sender, e);
                         }
                         else if (Storage.Settings.Instance.InputDeviceHomeAction == InputDeviceHomeActionType.Income)
                         {

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using Api.Class;
+using Income = Api.Class.Income;
+using ServiceException = Api.Class.ServiceException;
+using State = Api.Class.State;
 using Titan.Models;
 using Titan.Services;
 using Titan.Storage;
@@ -236,7 +238,7 @@ namespace Titan.Views
                         if (navigationPage != null)
                         {
                             PageIncome pageIncome = (PageIncome)navigationPage.CurrentPage;
-                            pageIncome.Edit(id);
+                            pageIncome.Edit(id, false);
                         }
                     }
                     catch (Exception ex)

@@ -3,9 +3,8 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Barcode;
-using Api.Class;
-using Api.ServiceClient;
+using static Titan.Barcode;
+using ServiceException = Api.Class.ServiceException;
 using Titan.Storage;
 using Titan.Services;
 
@@ -28,7 +27,7 @@ namespace Titan.Views
                 this.bReadOnly = bReadOnly;
                 if (bReadOnly == true)
                 {
-                    Barcode.Barcode.Changed += Barcode_OnChanged;
+                    Barcode.Changed += Barcode_OnChanged;
                 }
             }
             catch (Exception ex)
@@ -336,7 +335,7 @@ namespace Titan.Views
             {
                 Navigation.PushModalAsync(new BarcodeZXing.ZXingBarcodePage(delegate (ZXing.Result result)
                 {
-                    Barcode.Barcode.NewCode(result.Text, result.BarcodeFormat.ToString(), "camera", "ZXingBarcode");
+                    Barcode.NewCode(result.Text, result.BarcodeFormat.ToString(), "camera", "ZXingBarcode");
                 }));
             }
             catch (Exception ex)

@@ -119,7 +119,7 @@ namespace Titan.Views
                                 filename = string.Empty,
                                 filename_original = filename,
                                 filebytes = bitmapData,
-                                type_attachment = Api.Class.Attachment.TypeAttachment.Other,
+                                type_attachment = (int)Api.Class.Attachment.TypeAttachment.Other,
                                 type_parent = iParentType,
                                 id_parent = iParentID,
                                 id = 0

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Titan.Models;
-using Titan.Services.LocalData;
+using static Titan.Services.LocalData;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -40,6 +40,7 @@ namespace Titan.Views
         public PageOrder()
         {
             InitializeComponent();
+            ContentPreloader.PreloaderInit(this);
 
             LvItems.ItemSelected += delegate { LvItems.SelectedItem = null; };
         }
@@ -274,7 +275,7 @@ namespace Titan.Views
                     {
                         try
                         {
-                            var iPage = MainPage.Instance.GetNavigationPage((iIncome.type == 0) ? MainPageMenuItem.ItemType.IncomeNegative : MainPageMenuItem.ItemType.Income);
+                            var iPage = MainPage.Instance.GetNavigationPage((iIncome.type == 1) ? MainPageMenuItem.ItemType.IncomeNegative : MainPageMenuItem.ItemType.Income);
 
                             if (iPage != null)
                             {
@@ -287,7 +288,7 @@ namespace Titan.Views
                             Utility.WriteError(ex.ToString());
                         }
 
-                        await MainPage.Instance.NavigateFromMenu((iIncome.type == 0) ? MainPageMenuItem.ItemType.IncomeNegative : MainPageMenuItem.ItemType.Income);
+                        await MainPage.Instance.NavigateFromMenu((iIncome.type == 1) ? MainPageMenuItem.ItemType.IncomeNegative : MainPageMenuItem.ItemType.Income);
                     });
                 }
             }

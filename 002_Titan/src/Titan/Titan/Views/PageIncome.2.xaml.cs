@@ -1,30 +1,15 @@
 namespace Titan.Views
 {
-    using Modules;
     using SignaturePad.Forms;
     using System;
-    using System.Diagnostics;
     using System.Linq;
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     using ZXing.Mobile;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageIncome : ContentPage
     {
-        #region VARS
-
-        private int Id_StockKind;
-        private int Id_Customer;
-        private int Id_CustomerExternalJob;
-        private int Id_PersonReception;
-        private string PersonReception;
-        private bool AutoAdd;
-        private bool IsSigned;
-        private Template Template;
-        #endregion VARS
-
         #region CONTROLS
 
         private ToolbarItem BtnCreateSign;
@@ -65,31 +50,15 @@ namespace Titan.Views
 
         #endregion CONTROLS
 
-        #region PAGE
-
-        /// <summary>
-        /// Page
-        /// /// </summary>
-        /// 
-        public PageIncome(int Id_Customer)
-        {
-            InitializeComponent();
-
-            this.Id_Customer = Id_Customer;
-
-            Components();
-        }
-
-        #endregion PAGE
-
         #region LAYOUT
 
         /// <summary>
         /// /// Page layout
         /// /// </summary>
-        private void InitializeComponent()
+        private void InitializeLayout()
         {
             this.Title = "Nová príjemka";
+            NavigationPage.SetHasNavigationBar(this, true);
 
             // TOOLBAR \\
             //
@@ -130,6 +99,7 @@ namespace Titan.Views
 
             LblStock = new Label { Text = "Sklad" };
             PckStock = new Picker { HorizontalOptions = LayoutOptions.FillAndExpand };
+            PckStock.Focused += PckStock_Focused;
 
             LblKind = new Label { Text = "Druh pohybu" };
             PckKind = new Picker { HorizontalOptions = LayoutOptions.FillAndExpand };
@@ -210,6 +180,7 @@ namespace Titan.Views
                 SeparatorVisibility = SeparatorVisibility.None,
                 Margin = new Thickness(0)
             };
+            LvItems.ItemTemplate = LvCashlog.ItemTemplate;
             //
             // ITEMS //
 
@@ -437,33 +408,6 @@ namespace Titan.Views
 
         #endregion LAYOUT
 
-        #region COMPONENTS
-
-        /// <summary>
-        /// /// Components
-        /// /// </summary>
-        public void Components()
-        {
-            if (this.Id_Customer > 0)
-                this.Customer_Fill(this.Id_Customer);
-
-            if (global::Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.Android)
-                BtnCreateSign.IconImageSource = "img_edit_white.png";
-            else
-            {
-                BtnCreateSign.Text = "";
-                BtnCreateSign.IconImageSource = "img_edit.png";
-            }
-
-            this.PckStock_Fill();
-            this.PckKind_Fill();
-
-            this.ToolbarItems.Clear();
-            this.ToolbarItems_Fill();
-        }
-
-        #endregion COMPONENTS
-
         #region HARDWARE EVENTS
 
         /// <summary>
@@ -477,454 +421,5 @@ namespace Titan.Views
         }
 
         #endregion HARDWARE EVENTS
-
-        #region POPULATE
-
-        /// <summary>
-        /// Populate / Fill
-        /// </summary>
-        /// 
-        void Customer_Fill(int? Id_Customer)
-        {
-            var model = CRUDModel.Find<Customer>((int)Id_Customer);
-
-            this.TxCompanyName.Text = model.CompanyName;
-
-            TxJobName.Text = null;
-            Id_CustomerExternalJob = 0;
-
-            SlJob.IsVisible = (model.Id > 0 ? true : false);
-
-            return;
-        }
-
-        private void CustomerExternalJob_Fill(int Id_CustomerExternalJob)
-        {
-            var model = CRUDModel.Find<CustomerExternalJob>((int)Id_CustomerExternalJob);
-
-            TxJobName.Text = model.Name;
-
-            return;
-        }
-
-        /// </summary>
-        /// Stock pickers filling
-        void PckStock_Fill()
-        {
-            if (!App.OptionItemScanningUseLastLoadedStock)
-                this.PckStock.ItemsSource = App.AppStocks;
-            else
-            {
-                if (App.PageStockList == null)
-                {
-                    MessageBox.Alert(global::Titan.Resources.Strings.Common.UnableToIdentifyDataSource);
-
-                    this.ChPageToBack();
-                    return;
-                }
-
-                this.PckStock.ItemsSource = App.PageStockList.AppStocksFilteredBySettings;
-            }
-
-            this.PckStock.SelectedIndex = App.DEFAULT_STOCK_STOCK - 1;
-
-            return;
-        }
-
-        /// </summary>
-        /// Nomenclature kind pickers filling
-        void PckKind_Fill()
-        {
-            if (!App.OptionItemScanningUseLastLoadedItem)
-                this.PckKind.ItemsSource = App.AppKinds;
-            else
-            {
-                if (App.PageStockList != null)
-                    this.PckKind.ItemsSource = App.PageStockList.AppKindsFilteredBySettings;
-
-                if (App.PageNomenclature != null)
-                    this.PckKind.ItemsSource = App.PageNomenclature.AppKindsFilteredBySettings;
-
-                if (App.PageNomenclature == null && App.PageStockList == null)
-                {
-                    MessageBox.Alert(global::Titan.Resources.Strings.Common.UnableToIdentifyDataSource);
-
-                    this.ChPageToBack();
-                    return;
-                }
-            }
-
-            this.PckKind.SelectedIndex = App.DEFAULT_STOCK_ITEM_KIND - 1;
-        }
-
-        #endregion POPULATE
-
-        #region BUTTON EVENTS
-
-        /// <summary>
-        /// /// Bind button event
-        /// /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        void BtnCreateSign_Clicked(object sender, EventArgs e)
-        {
-            this.AlState.IsVisible = true;
-
-            try
-            {
-                // CREATE SIGN DIALOG \\
-                //
-                var Dialog = new SignPage();
-
-                Dialog.Caption = "Podpíšte sa prosím do ohraničeného priestoru. Podpis je vyžadovaný.";
-                Dialog.CaptionTextColor = Color.Black;
-                Dialog.BackgroundColor = Color.White;
-                Dialog.SignatureLineColor = Color.Black;
-                Dialog.StrokeColor = Color.Black;
-                Dialog.StrokeWidth = 2;
-                //
-                // CREATE SIGN DIALOG //
-            }
-            catch (Exception ex)
-            {
-                Debug.Write(ex.Message);
-
-                this.ChPageToBack();
-            }
-            finally
-            {
-                this.AlState.IsVisible = false;
-            }
-
-            return;
-        }
-
-        /// Bind button event
-        /// /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        void BtnReadBarcode_Clicked(object sender, EventArgs e)
-        {
-            this.AlState.IsVisible = true;
-
-            try
-            {
-                var Barcode = App.ZXing.Scan();
-            }
-            catch (Exception ex)
-            {
-                Debug.Write(ex.Message);
-
-                this.ChPageToBack();
-            }
-            finally
-            {
-                this.AlState.IsVisible = false;
-            }
-
-            return;
-        }
-
-        /// <summary>
-        /// /// Find **Company** button event
-        /// /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        async void BtnCompanyFind_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                this.AlState.IsVisible = true;
-
-                var Page = new PageCustomerFind();
-
-                Page.Finded += (args, ev) =>
-                {
-                    if (ev.Id == 0)
-                        return;
-
-                    this.Id_Customer = ev.Id;
-
-                    this.Customer_Fill(this.Id_Customer);
-                };
-
-                await Application.Current.MainPage.Navigation.PushAsync(Page, true);
-            }
-            catch (Exception ex)
-            {
-                Debug.Write(ex.Message);
-
-                this.ChPageToBack();
-            }
-            finally
-            {
-                this.AlState.IsVisible = false;
-            }
-
-            return;
-        }
-
-        /// <summary>
-        /// /// Find **Job** button event
-        /// /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        async void BtnJobFind_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                this.AlState.IsVisible = true;
-
-                var Page = new PageCustomerExternalJobFind(this.Id_Customer ,this.TxJobName.Text);
-
-                Page.Finded += async (args, ev) =>
-                {
-                    if (ev.Id == 0)
-                        return;
-
-                    this.Id_CustomerExternalJob = ev.Id;
-
-                    this.AlState.IsVisible = true;
-
-                    this.CustomerExternalJob_Fill(ev.Id);
-
-                    this.AlState.IsVisible = false;
-                };
-
-                await Application.Current.MainPage.Navigation.PushAsync(Page, true);
-            }
-            catch (Exception ex)
-            {
-                Debug.Write(ex.Message);
-
-                this.ChPageToBack();
-            }
-            finally
-            {
-                this.AlState.IsVisible = false;
-            }
-
-            return;
-        }
-
-        /// <summary>
-        /// /// Refresh item nomenclatures button event
-        /// /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        void BtnItemRefresh_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                this.AlState.IsVisible = true;
-
-                if (!this.ItemGetValidated())
-                    return;
-            }
-            catch (Exception ex)
-            {
-                Debug.Write(ex.Message);
-
-                this.ChPageToBack();
-            }
-            finally
-            {
-                this.AlState.IsVisible = false;
-            }
-
-            return;
-        }
-
-        /// <summary>
-        /// /// Add item button event
-        /// /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        void BtnItemAdd_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                this.AlState.IsVisible = true;
-
-                if (!this.ItemGetValidated())
-                    return;
-
-                this.ItemAdd();
-            }
-            catch (Exception ex)
-            {
-                Debug.Write(ex.Message);
-
-                this.ChPageToBack();
-            }
-            finally
-            {
-                this.AlState.IsVisible = false;
-            }
-
-            return;
-        }
-
-        /// <summary>
-        /// /// Save button event
-        /// /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        async void BtnSave_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                this.AlState.IsVisible = true;
-
-                CRUDModel.SQLiteConnection = App.CRUDModel.DbConnection_Create();
-
-                var DuplicityTestModel = CRUDModel.Find<StockItemMove_Header>(x => x.ExternalDocumentNumber == this.TxNumber.Text);
-
-                foreach (Template Item in App.DownloadedDataSets)
-                    if (Item.Code == "SKLPRIJEMKA")
-                        this.Template = Item;
-
-                if (this.Template == null)
-                {
-                    MessageBox.Alert(String.Format(Resources.Strings.Common.TransferNotSupported, "SKLPRIJEMKA"));
-
-                    this.ChPageToBack();
-                    return;
-                }
-
-                if (string.IsNullOrEmpty(this.TxCompanyName.Text))
-                {
-                    Debug.Write("*** [ StockItemMove ]  Odberateľ nie je zadaný!");
-
-                    MessageBox.Alert(Resources.Strings.Section100.WarnCustomerNotFinded);
-
-                    return;
-                }
-
-                if (global::Services.StockItemMove.Exists<StockItemMove_Header>(this.TxNumber.Text))
-                {
-                    Debug.Write("DUPLICITA");
-                    return;
-                }
-
-                int ResultId = global::Services.StockItemMove.Save<StockItemMove_Header>(
-                    // ExternalDocumentNumber
-                    this.TxNumber.Text,
-
-                    // Header
-                    new StockItemMove_Header
-                    {
-                        DateMovement = this.DtDateCreatedForTest.Date,
-
-                        Id_Customer = this.Id_Customer,
-                        Id_CustomerExternalJob = (this.Id_CustomerExternalJob > 0 ? this.Id_CustomerExternalJob : (int?)null),
-                        Id_StockKind = GlobalModel.Id_StockKindIncome,
-                        Id_Stock = (int)(this.PckStock?.SelectedIndex + 1),
-                        Id_Template = this.Template.Id,
-                        Id_Kind = (int)(this.PckKind?.SelectedIndex + 1),
-
-                        ExternalDocumentNumber = this.TxNumber.Text,
-
-                        Note = ((this.TxNote.Text != "") ? this.TxNote.Text : ""),
-                        Note1 = ((this.TxNote1.Text != "") ? this.TxNote1.Text : ""),
-                        Note2 = ((this.TxNote2.Text != "") ? this.TxNote2.Text : ""),
-
-                        IsInterim = true,
-                        IsUploaded = false,
-                        IsHandMade = (App.TemplatesSection100PaperwUnlimited.Where(x => ((int)x.Id == Template.Id)).Count() > 0 ? false : true),
-                    }
-                );
-
-                // Status
-                //
-                var StatusActual = new PageStockLoadingStatus(ResultId);
-
-                StatusActual.Caption = "Nová prijemka";
-                StatusActual.CaptionImage = "img_add_motion.png";
-
-                await Application.Current.MainPage.Navigation.PushAsync(StatusActual, true); 
-                //
-                // Status
-            }
-            catch (Exception ex)
-            {
-                Debug.Write(ex.Message);
-
-                this.ChPageToBack();
-            }
-            finally
-            {
-                this.AlState.IsVisible = false;
-            }
-
-            return;
-        }
-
-        /// <summary>
-        /// /// Cancel button event
-        /// /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        async void BtnCancel_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                this.AlState.IsVisible = true;
-
-                await App.GetRangedBackNavigationStack();
-
-                await Application.Current.MainPage.Navigation.PopAsync(true);
-            }
-            catch (Exception ex)
-            {
-                Debug.Write(ex.Message);
-
-                this.ChPageToBack();
-            }
-            finally
-            {
-                this.AlState.IsVisible = false;
-            }
-
-            return;
-        }
-
-        #endregion BUTTON EVENTS
-
-        #region OPEN ITEM
-
-        /// <summary>
-        /// /// Item Kind (Parameter) entry focused handling
-        /// /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        void TxCompanyName_Focused(object sender, FocusEventArgs e)
-        {
-            if (e.IsFocused)
-                TxCompanyName.Text = "";
-
-            return;
-        }
-
-        /// <summary>
-        /// /// Item Kind (Parameter) entry unfocused handling
-        /// /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        void TxCompanyName_Unfocused(object sender, FocusEventArgs e)
-        {
-            if (Id_Customer > 0)
-            {
-                if (this.TxCompanyName.Text != "" && this.TxCompanyName.Text.Trim() != ((CRUDModel.Find<Customer>(Id_Customer)).CompanyName.Trim()))
-                    this.Id_Customer = 0;
-            }
-
-            if (e.IsFocused)
-                this.Customer_Fill(this.Id_Customer);
-
-            return;
-        }
-
-        #endregion OPEN ITEM
     }
 }

@@ -1,6 +1,5 @@
-using Api.Class;
+using Product = Api.Class.Product;
 using BarcodeZXing;
-using Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,9 +14,9 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing;
-using static Barcode;
+using static Titan.Barcode;
 using static Titan.Storage.Settings;
-using Class = Database.Class;
+using Class = Titan.Database.Class;
 
 namespace Titan.Views
 {
@@ -29,7 +28,7 @@ namespace Titan.Views
             {
                 if (iProduct.id > 0)
                 {
-                    if (Titan.Storage.Settings.Instance.InputDeviceItemAction == InputDeviceItemActionType.OpenInputFormForEveryScannedItem || SwOpenItem.IsToggled)
+                    if (Titan.Storage.Settings.Instance.InputDeviceItemAction == InputDeviceItemActionType.ItemForm || SwOpenItem.IsToggled)
                     {
                         bool bInventory = (GetKindID() == (int)PageIncomeItem.KindType.Inventory);
                         Navigation.PushModalAsync(new NavigationPage(new PageIncomeItem(new Class.IncomeItem()
@@ -123,7 +122,7 @@ namespace Titan.Views
         {
             try
             {
-                if (this.iIncome.type != (int)Titan.Views.PageIncome.IncomeType.IncomeNegative)
+                if (this.iIncome.type != (int)Class.Income.IncomeType.IncomeNegative)
                     return;
 
                 Task.Factory.StartNew(() =>
@@ -175,16 +174,16 @@ namespace Titan.Views
                 PckKindDataSource.Clear();
                 PckKind.Items.Clear();
 
-                if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.Income)
+                if (this.iIncome.type == (int)Class.Income.IncomeType.Income)
                 {
                     PckKindDataSource.Add((int)PageIncomeItem.KindType.Inland, "Tuzemsko");
                     PckKindDataSource.Add((int)PageIncomeItem.KindType.Inventory, "Inventúra");
                 }
-                if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.IncomeNegative)
+                if (this.iIncome.type == (int)Class.Income.IncomeType.IncomeNegative)
                 {
                     PckKindDataSource.Add((int)PageIncomeItem.KindType.ExpenseType, "Tuzemsko");
                 }
-                if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.IncomeDelivery)
+                if (this.iIncome.type == (int)Class.Income.IncomeType.IncomeDelivery)
                 {
                     PckKindDataSource.Add((int)PageIncomeItem.KindType.DeliveryType, "Dodací list");
                 }
@@ -220,11 +219,11 @@ namespace Titan.Views
 
                 if (iKindID == 0)
                 {
-                    if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.Income)
+                    if (this.iIncome.type == (int)Class.Income.IncomeType.Income)
                         iKindID = (int)PageIncomeItem.KindType.Inland;
-                    if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.IncomeNegative)
+                    if (this.iIncome.type == (int)Class.Income.IncomeType.IncomeNegative)
                         iKindID = (int)PageIncomeItem.KindType.ExpenseType;
-                    if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.IncomeDelivery)
+                    if (this.iIncome.type == (int)Class.Income.IncomeType.IncomeDelivery)
                         iKindID = (int)PageIncomeItem.KindType.DeliveryType;
                 }
 
@@ -305,7 +304,7 @@ namespace Titan.Views
 
                 if (this.iIncome.id_company == 0)
                 {
-                    DisplayAlert("Chyba", "Najskôr musíte vybrať " + ((iIncome.type == (int)Titan.Views.PageIncome.IncomeType.Income ? "dodávateľa" : "odberateľa")) + "!", "Ok");
+                    DisplayAlert("Chyba", "Najskôr musíte vybrať " + ((iIncome.type == (int)Class.Income.IncomeType.Income ? "dodávateľa" : "odberateľa")) + "!", "Ok");
                     BtnCompanyFind.Focus();
                     return;
                 }
@@ -326,21 +325,21 @@ namespace Titan.Views
                     if (iApiState.success == false)
                         throw new Exception();
 
-                    if (this.iIncomeType == (int)Titan.Views.PageIncome.IncomeType.Income)
+                    if (this.iIncomeType == (int)Class.Income.IncomeType.Income)
                         LocalData.Changes.Income = true;
-                    if (this.iIncomeType == (int)Titan.Views.PageIncome.IncomeType.IncomeNegative)
+                    if (this.iIncomeType == (int)Class.Income.IncomeType.IncomeNegative)
                         LocalData.Changes.IncomeNegative = true;
-                    if (this.iIncomeType == (int)Titan.Views.PageIncome.IncomeType.IncomeDelivery)
+                    if (this.iIncomeType == (int)Class.Income.IncomeType.IncomeDelivery)
                         LocalData.Changes.IncomeDelivery = true;
 
                     BtnCancel_Clicked(null, null);
                     MainPage.Instance.DisplayAlert("Hotovo", "Doklad bol úspešne uložený!", "Ok");
 
-                    if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.Income && Titan.Storage.Settings.Instance.GenerallyLogoutAfterCreateIncome == true)
+                    if (this.iIncome.type == (int)Class.Income.IncomeType.Income && Titan.Storage.Settings.Instance.GenerallyLogoutAfterCreateIncome == true)
                         MainPageLogin.Instance.Logout();
-                    if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.IncomeNegative && Titan.Storage.Settings.Instance.GenerallyLogoutAfterCreateIncomeNegative == true)
+                    if (this.iIncome.type == (int)Class.Income.IncomeType.IncomeNegative && Titan.Storage.Settings.Instance.GenerallyLogoutAfterCreateIncomeNegative == true)
                         MainPageLogin.Instance.Logout();
-                    if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.IncomeDelivery && Titan.Storage.Settings.Instance.GenerallyLogoutAfterCreateIncomeDelivery == true)
+                    if (this.iIncome.type == (int)Class.Income.IncomeType.IncomeDelivery && Titan.Storage.Settings.Instance.GenerallyLogoutAfterCreateIncomeDelivery == true)
                         MainPageLogin.Instance.Logout();
                 }
                 catch (Api.Class.ServiceException http)
@@ -421,11 +420,11 @@ namespace Titan.Views
 
                 ThreadHelper.RunOnMainThread(async () =>
                 {
-                    if (this.iIncomeType == (int)Titan.Views.PageIncome.IncomeType.Income)
+                    if (this.iIncomeType == (int)Class.Income.IncomeType.Income)
                         await MainPage.Instance.NavigateFromMenu(Titan.Models.MainPageMenuItem.ItemType.IncomeList);
-                    if (this.iIncomeType == (int)Titan.Views.PageIncome.IncomeType.IncomeNegative)
+                    if (this.iIncomeType == (int)Class.Income.IncomeType.IncomeNegative)
                         await MainPage.Instance.NavigateFromMenu(Titan.Models.MainPageMenuItem.ItemType.IncomeListNegative);
-                    if (this.iIncomeType == (int)Titan.Views.PageIncome.IncomeType.IncomeDelivery)
+                    if (this.iIncomeType == (int)Class.Income.IncomeType.IncomeDelivery)
                         await MainPage.Instance.NavigateFromMenu(Titan.Models.MainPageMenuItem.ItemType.IncomeListDelivery);
 
                     if (Device.RuntimePlatform == Device.Android)
@@ -557,7 +556,7 @@ namespace Titan.Views
                     Utility.WriteError(ex.ToString());
                 }
 
-                Navigation.PushModalAsync(new NavigationPage(new PageSign(this.iIncome.id, (int)IncomePDF.TemplateType.Income, sContactPersonName, new Action<PageSign.Result>
+                Navigation.PushModalAsync(new NavigationPage(new PageSign(this.iIncome.id, (int)Api.Class.Attachment.TypeParent.Income, sContactPersonName, new Action<PageSign.Result>
                 (result =>
                 {
                     if (result.image_url != null && string.IsNullOrEmpty(result.image_url) == false)
@@ -619,7 +618,7 @@ namespace Titan.Views
         {
             try
             {
-                if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.IncomeNegative
+                if (this.iIncome.type == (int)Class.Income.IncomeType.IncomeNegative
                     && Titan.Storage.Settings.Instance.IncomeNegativeDefaultCompanyID > 0 && TxCompanyName.Text == Titan.Storage.Settings.Instance.IncomeNegativeDefaultCompanyName)
                 {
                     TxCompanyName.Text = string.Empty;
@@ -635,7 +634,7 @@ namespace Titan.Views
         {
             try
             {
-                if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.IncomeNegative
+                if (this.iIncome.type == (int)Class.Income.IncomeType.IncomeNegative
                     && Titan.Storage.Settings.Instance.IncomeNegativeDefaultCompanyID > 0 && TxCompanyName.Text == string.Empty)
                 {
                     TxCompanyName.Text = Titan.Storage.Settings.Instance.IncomeNegativeDefaultCompanyName;
@@ -803,7 +802,7 @@ namespace Titan.Views
                                 {
                                     if (iNewProduct != null && iNewProduct.id > 0)
                                     {
-                                        if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.Income)
+                                        if (this.iIncome.type == (int)Class.Income.IncomeType.Income)
                                             iNewProduct.price_average = iNewProduct.price;
 
                                         AddItem(iNewProduct, dIncomeItemQuantity, bAddToNewItem);
@@ -851,7 +850,7 @@ namespace Titan.Views
                 {
                     if (iApiJob.id > 0)
                     {
-                        if (this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.IncomeNegative || this.iIncome.type == (int)Titan.Views.PageIncome.IncomeType.IncomeDelivery)
+                        if (this.iIncome.type == (int)Class.Income.IncomeType.IncomeNegative || this.iIncome.type == (int)Class.Income.IncomeType.IncomeDelivery)
                         {
                             this.iIncome.id_job = iApiJob.id;
                             this.iIncome.job = ((string.IsNullOrEmpty(iApiJob.number_job) == false) ? iApiJob.number_job : iApiJob.number_demand) + " - " + iApiJob.name;

@@ -3,21 +3,17 @@ using SignaturePad.Forms;
 using System.Threading.Tasks;
 using System.Net.Http;
 using System.Collections.Generic;
-using Database;
-using Database.Class;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Titan.Services;
 using Xamarin.Essentials;
-using Api.ServiceClient;
-using Api.Class;
-using Extension = Service.Extension;
 
 namespace Titan.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PageIncomeItem : ContentPage
 	{
+        public enum KindType { Inland = 1, Inventory = 2, ExpenseType = 3, DeliveryType = 4 } // Income.kind (0 = none)
         private PageIncome ParentPage { get; set; }
         private Database.Class.IncomeItem iItem = new Database.Class.IncomeItem();
         private bool bAllowEmptyQuantity = false;

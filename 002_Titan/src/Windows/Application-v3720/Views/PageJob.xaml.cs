@@ -413,7 +413,7 @@ namespace Titan.Views
                 {
                     if(iNewPartner != null && iNewPartner.id > 0)
                     {
-                        iJob.partner = new Api.Class.Partner() {id = iNewPartner.id, company = iNewPartner.type == Api.Class.Base.PartnerType.Company ? iNewPartner.company : iNewPartner.firstname + " " + iNewPartner.lastname};
+                        iJob.partner = new Api.Class.Partner() {id = iNewPartner.id, company = iNewPartner.type == Api.Class.Partner.PartnerType.Company ? iNewPartner.company : iNewPartner.firstname + " " + iNewPartner.lastname};
                         TxCompanyName.Text = iJob.partner.company;
                     }
                 }))));

@@ -44,6 +44,7 @@ namespace Titan.Views
             {
                 InstanceField = this;
                 InitializeComponent();
+                MenuPages.Add(MainPageMenuItem.ItemType.Home, (NavigationPage)Detail);
                 MasterBehavior = MasterBehavior.Popover;
                 MainPageMenuItem.ItemType StartupPage = HomePage;
                 if (Settings.Instance.GenerallyHomePage != MainPageMenuItem.ItemType.Home)

@@ -107,6 +107,9 @@ namespace Api
         [DataMember(Name = "filebytes")]
         public Byte[] filebytes { get; set; }
 
+        public enum TypeParent { Income = 1, Job = 2, Device = 3, WorkPerformance = 7 } // type_parent
+        public enum TypeAttachment { None = 0, Other = 1 } // type_attachment
+
         #region metody
         //server side
         public interface IAttachment : IService
