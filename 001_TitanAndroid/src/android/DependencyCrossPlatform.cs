@@ -59,7 +59,8 @@ namespace Titan.Droid
 
         public int DisplayDPI()
         {
-            throw new NotImplementedException("DisplayDPI has no caller; the stand-in phone has no display metrics");
+            // The stand-in phone's text screen has Android's baseline density (mdpi).
+            return 160;
         }
 
         public string AppVersion()
