@@ -149,7 +149,7 @@ namespace StandIn
             {
                 return string.Join(" | ", new[] { text.Text, text.Detail }.Where(s => !string.IsNullOrEmpty(s)));
             }
-            return string.Join(" | ", Walk(cell).OfType<Label>().Select(LabelText).Where(s => s != ""));
+            return string.Join(" | ", Walk(cell).Select(e => e is Label l ? LabelText(l) : e is Switch sw ? (sw.IsToggled ? "on" : "off") : "").Where(s => s != ""));
         }
 
         public string Print()
@@ -160,6 +160,10 @@ namespace StandIn
                 return "== (no page) ==\n" + Dialogs();
             }
             sb.Append("== " + (string.IsNullOrEmpty(Page.Title) ? "" : Page.Title + " ") + "(" + Page.GetType().Name + ") ==\n");
+            if (Page.Parent is NavigationPage navigation)
+            {
+                sb.Append("Bar: " + navigation.BarBackgroundColor + "\n");
+            }
             List<ToolbarItem> toolbar = Toolbar();
             if (toolbar.Count > 0)
             {
@@ -245,8 +249,11 @@ namespace StandIn
                 case TimePicker t:
                     line = "TimePicker" + n + " " + t.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture);
                     break;
+                case Frame f when name != null:
+                    line = "Frame" + n + " " + f.BackgroundColor;
+                    break;
                 case Image i:
-                    string file = (i.Source as FileImageSource)?.File;
+                    string file = i.Source is StreamImageSource ? "stream" : (i.Source as FileImageSource)?.File;
                     line = "Image" + n + (string.IsNullOrEmpty(file) ? "" : " (" + System.IO.Path.GetFileName(file) + ")");
                     break;
                 case ActivityIndicator a:
@@ -260,7 +267,7 @@ namespace StandIn
                     break;
                 case ListView list:
                     IReadOnlyList<Cell> cells = list.CreateRowCells();
-                    line = "ListView" + n + " " + cells.Count + " rows";
+                    line = "ListView" + n + " " + cells.Count + " rows" + (list.IsRefreshing ? " refreshing" : "");
                     for (int i = 0; i < cells.Count; i++)
                     {
                         rows += "  #" + i + " " + RowText(cells[i]) + "\n";

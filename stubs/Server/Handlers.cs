@@ -7,12 +7,34 @@ using Api;
 
 namespace Titan.Server
 {
-    public static class Handlers
+    public static partial class Handlers
     {
         // Classes callable without a login token (the rest answer 401 without one).
         public static readonly HashSet<string> Open = new HashSet<string> { "Login", "Public" };
 
-        public static readonly Dictionary<string, Func<Call, object>> All = new Dictionary<string, Func<Call, object>>
+        // Every endpoint: Core below, and each area's table (a static field "<Area>Endpoints" in Handlers.<Area>.cs).
+        static Dictionary<string, Func<Call, object>> all;
+        public static Dictionary<string, Func<Call, object>> All
+        {
+            get
+            {
+                if (all == null)
+                {
+                    Dictionary<string, Func<Call, object>> merged = new Dictionary<string, Func<Call, object>>(Core);
+                    foreach (System.Reflection.FieldInfo f in typeof(Handlers).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+                    {
+                        if (f.Name.EndsWith("Endpoints") && f.GetValue(null) is Dictionary<string, Func<Call, object>> area)
+                        {
+                            foreach (KeyValuePair<string, Func<Call, object>> e in area) merged[e.Key] = e.Value;
+                        }
+                    }
+                    all = merged;
+                }
+                return all;
+            }
+        }
+
+        static readonly Dictionary<string, Func<Call, object>> Core = new Dictionary<string, Func<Call, object>>
         {
             ["Login/Authorize"] = Authorize,
             ["Login/AuthorizeAuto"] = AuthorizeAuto,
@@ -22,6 +44,8 @@ namespace Titan.Server
             ["Generally/Feedback"] = Feedback,
             ["Stock/GetList"] = c => c.Store.Stocks,
             ["Partner/GetRFIDList"] = GetRFIDList,
+            ["WorkPerformance/GetActiveList"] = GetActiveList,
+            ["Finder/Company"] = FindCompany,
         };
 
         static Class.ServiceException Status(HttpStatusCode code)
@@ -105,6 +129,22 @@ namespace Titan.Server
         {
             bool employee = c.Enum<Class.Partner.FilterRFIDType>(0) == Class.Partner.FilterRFIDType.Employee;
             return c.Store.Persons.Where(p => p.Employee == employee && !String.IsNullOrEmpty(p.Partner.rfid)).Select(p => p.Partner.rfid).ToList();
+        }
+
+        // GetActiveList(id_user): the user's work performances still running (not stopped).
+        static object GetActiveList(Call c)
+        {
+            int user = c.Int(0);
+            return c.Store.WorkPerformances.Where(w => w.id_user == user && w.stop == DateTime.MinValue).ToList();
+        }
+
+        // Finder/Company(keyword): the partners (not employees) whose name, IČO or city contains the keyword.
+        static object FindCompany(Call c)
+        {
+            string keyword = c.Text(0) ?? string.Empty;
+            return c.Store.Persons.Where(p => !p.Employee).Select(p => p.Partner)
+                .Select(p => new Class.Finder { id = p.id, name = String.IsNullOrEmpty(p.company) ? (p.firstname + " " + p.lastname).Trim() : p.company, note = (p.regid + " " + p.city).Trim() })
+                .Where(f => (f.name + " " + f.note).IndexOf(keyword, StringComparison.CurrentCultureIgnoreCase) >= 0).ToList();
         }
     }
 }

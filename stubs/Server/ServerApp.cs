@@ -137,6 +137,12 @@ namespace Titan.Server
             return value;
         }
 
+        public int Int(int i)
+        {
+            if (!Int32.TryParse(Text(i), NumberStyles.Integer, CultureInfo.InvariantCulture, out int value)) throw new Class.ServiceException(HttpStatusCode.BadRequest);
+            return value;
+        }
+
         public T Enum<T>(int i) where T : struct
         {
             if (!System.Enum.TryParse(Text(i), out T value) || !System.Enum.IsDefined(typeof(T), value)) throw new Class.ServiceException(HttpStatusCode.BadRequest);

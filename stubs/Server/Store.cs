@@ -23,6 +23,7 @@ namespace Titan.Server
         public string Password { get; set; }
         public string Pin { get; set; }
         public bool Employee { get; set; }
+        public decimal Rabat { get; set; }
     }
 
     // Wrong logins in a row for one CID, and the end of its ban.
@@ -32,7 +33,7 @@ namespace Titan.Server
         public DateTime Until { get; set; }
     }
 
-    public class Store
+    public partial class Store
     {
         static readonly JsonSerializerOptions Options = new JsonSerializerOptions
         {
@@ -47,6 +48,7 @@ namespace Titan.Server
         public int BanSeconds { get; set; } = 60;
         public List<Person> Persons { get; set; } = new List<Person>();
         public List<Class.Stock> Stocks { get; set; } = new List<Class.Stock>();
+        public List<Class.WorkPerformance> WorkPerformances { get; set; } = new List<Class.WorkPerformance>();
 
         // Run-time state, not in data.json.
         public List<string> Feedback { get; } = new List<string>();

@@ -86,6 +86,7 @@ namespace Titan.Views
                 if (!IsPageAllowedByRole(Id))
                 {
                     Global.ShowRoleDisplayAlert(MainPageMenuItem.GenerateMainMenu().FindLast(m => m.Id == Id)?.Title ?? string.Empty);
+                    MainPageMenu.Instance.SelectMenuButton(this.MenuPagesActiveId);
                     return;
                 }
                 CreatePageInstance(Id);
