@@ -58,6 +58,8 @@ namespace StandIn
             }
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Home);
+            // TITAN_NETWORK=off: the phone starts with no connection (switched on later with "network on").
+            Connectivity.SetNetworkAccess(Environment.GetEnvironmentVariable("TITAN_NETWORK") == "off" ? NetworkAccess.None : NetworkAccess.Internet);
             MainLoop.Install();
             MainLoop.Reset();
             Android.App.Activity.Started.Clear();
@@ -79,8 +81,25 @@ namespace StandIn
         // Another app in front of Titan, waiting for the person: the camera or gallery (photo FILE), a file chooser (files FILE...).
         string Waiting()
         {
-            return mediaOpen ?? (Android.App.Activity.Started.Any(s => s.requestCode >= 0) ? "file chooser open" : null);
+            int chooser = Android.App.Activity.Started.FindLastIndex(s => s.requestCode >= 0);
+            return mediaOpen ?? (chooser >= 0 ? "file chooser open (" + string.Join(" ", Offers(Android.App.Activity.Started[chooser].intent)) + ")" : null);
         }
+
+        // The MIME types a chooser offers (GET_CONTENT's type, or its EXTRA_MIME_TYPES), and the type of a file by its extension.
+        static string[] Offers(Intent intent)
+        {
+            Intent target = intent.GetParcelableExtra(Intent.ExtraIntent) as Intent ?? intent;
+            return target.GetStringArrayExtra(Intent.ExtraMimeTypes) ?? new[] { target.Type ?? "*/*" };
+        }
+
+        static readonly Dictionary<string, string> MimeTypes = new Dictionary<string, string>
+        {
+            [".jpg"] = "image/jpeg", [".jpeg"] = "image/jpeg", [".png"] = "image/png", [".gif"] = "image/gif", [".mp3"] = "audio/mpeg",
+            [".wav"] = "audio/wav", [".mp4"] = "video/mp4", [".pdf"] = "application/pdf", [".doc"] = "application/msword",
+            [".docx"] = "application/vnd.openxmlformats-officedocument.wordprocessingml.document", [".ppt"] = "application/vnd.ms-powerpoint",
+            [".pptx"] = "application/vnd.openxmlformats-officedocument.presentationml.presentation", [".xls"] = "application/vnd.ms-excel",
+            [".xlsx"] = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", [".zip"] = "application/zip",
+        };
 
         public string Do(string commandLine)
         {
@@ -144,7 +163,7 @@ namespace StandIn
         }
 
         // Commands that touch the page (an open dialog covers it).
-        static readonly string[] Touches = { "tap", "type", "enter", "pick", "toggle", "date", "time", "row", "hold", "menu", "sign" };
+        static readonly string[] Touches = { "tap", "type", "enter", "pick", "toggle", "date", "time", "row", "pull", "hold", "menu", "sign" };
 
         void Run(string line, List<Xamarin.Forms.MenuItem> menuOpen)
         {
@@ -215,7 +234,12 @@ namespace StandIn
                     }
                 case "toggle":
                     {
-                        Switch sw = Find<Switch>(rest);
+                        // toggle NAME, or toggle LIST ROW: the switch in that list row
+                        string row = rest, name = First(ref row);
+                        ScreenPrinter screen = new ScreenPrinter();
+                        ListView list = row.Length == 0 ? null : screen.All().OfType<ListView>().FirstOrDefault(l => screen.NameOf(l) == name);
+                        Switch sw = list == null ? Find<Switch>(rest) : ScreenPrinter.Walk(list.CreateRowCells()[RowIndex(list, row)]).OfType<Switch>().FirstOrDefault()
+                            ?? throw new PhoneException("no switch in row " + row + " of " + name);
                         sw.IsToggled = !sw.IsToggled;
                         break;
                     }
@@ -241,6 +265,10 @@ namespace StandIn
                         list.NotifyRowTapped(RowIndex(list, rest));
                         break;
                     }
+                case "pull":
+                    // pull LIST: pull to refresh
+                    Find<ListView>(rest).BeginRefresh();
+                    break;
                 case "hold":
                     {
                         ListView list = Find<ListView>(First(ref rest));
@@ -404,6 +432,13 @@ namespace StandIn
             Element e = all.FirstOrDefault(x => screen.NameOf(x) == target)
                 ?? all.FirstOrDefault(x => ScreenPrinter.TextOf(x) == target)
                 ?? all.FirstOrDefault(x => Same(ScreenPrinter.TextOf(x), target));
+            // tap LIST ROW: the button (or view with a tap gesture) in that list row
+            string row = target, name = First(ref row);
+            ListView rows = e != null || row.Length == 0 ? null : all.OfType<ListView>().FirstOrDefault(l => screen.NameOf(l) == name);
+            if (rows != null)
+            {
+                e = ScreenPrinter.Walk(rows.CreateRowCells()[RowIndex(rows, row)]).FirstOrDefault(x => x is Button || x is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            }
             if (e == null)
             {
                 throw new PhoneException("nothing to tap: " + target);
@@ -538,6 +573,11 @@ namespace StandIn
                 if (!File.Exists(path))
                 {
                     throw new PhoneException("no file " + path);
+                }
+                string type = MimeTypes.TryGetValue(Path.GetExtension(path).ToLowerInvariant(), out string known) ? known : "application/octet-stream";
+                if (!Offers(Android.App.Activity.Started[started].intent).Any(o => o == "*/*" || o == type || (o.EndsWith("/*") && type.StartsWith(o.TrimEnd('*')))))
+                {
+                    throw new PhoneException("the chooser does not offer " + Path.GetFileName(path) + " (" + type + ")");
                 }
                 uris.Add(Android.Net.Uri.FromFile(new Java.IO.File(path)));
             }

@@ -263,7 +263,7 @@ namespace StandIn
                     line = "SignaturePad" + n + (pad.IsBlank ? " blank" : " signed");
                     break;
                 case ZXingScannerView scanner:
-                    line = "Scanner" + n + (scanner.IsAnalyzing ? " scanning" : "");
+                    line = "Scanner" + n + (scanner.IsAnalyzing ? " scanning" : "") + (scanner.Options?.UseFrontCameraIfAvailable == true ? " (front camera)" : "");
                     break;
                 case ListView list:
                     IReadOnlyList<Cell> cells = list.CreateRowCells();

@@ -39,6 +39,7 @@ namespace Titan.Server
             WebApplication app = builder.Build();
             Store store = app.Services.GetRequiredService<Store>();
             app.MapPost("/{**path}", context => Handle(context, store));
+            app.MapGet("/download/{**path}", context => Handlers.Download(context, store));
             return app;
         }
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -22,6 +23,12 @@ namespace Titan.Tests
 
         public static string[] Run(string home, params string[] commands)
         {
+            return Run(home, -1, null, commands);
+        }
+
+        // As Run, and action runs on the test's side once the first `after` commands have been done (no screen of its own).
+        public static string[] Run(string home, int after, Action action, params string[] commands)
+        {
             ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + typeof(StandIn.Phone).Assembly.Location + "\"")
             {
                 RedirectStandardInput = true,
@@ -31,24 +38,47 @@ namespace Titan.Tests
                 UseShellExecute = false,
             };
             info.Environment["TITAN_HOME"] = home;
+            StringBuilder output = new StringBuilder();
+            int echoes = 0;
             using (Process process = Process.Start(info))
             {
                 process.ErrorDataReceived += (s, e) => { };
+                process.OutputDataReceived += (s, e) =>
+                {
+                    lock (output)
+                    {
+                        if (e.Data == null) return;
+                        output.Append(e.Data).Append('\n');
+                        if (e.Data.StartsWith("> ")) echoes++;
+                        Monitor.PulseAll(output);
+                    }
+                };
                 process.BeginErrorReadLine();
-                System.Threading.Tasks.Task<string> output = process.StandardOutput.ReadToEndAsync();
+                process.BeginOutputReadLine();
                 using (StreamWriter input = new StreamWriter(process.StandardInput.BaseStream, new UTF8Encoding(false)))
                 {
-                    foreach (string command in commands)
+                    for (int i = 0; i <= commands.Length; i++)
                     {
-                        input.WriteLine(command);
+                        if (i == after)
+                        {
+                            input.WriteLine("wait 0");
+                            input.Flush();
+                            lock (output)
+                            {
+                                while (echoes <= i && !process.HasExited) Monitor.Wait(output, 1000);
+                            }
+                            action();
+                        }
+                        if (i < commands.Length) input.WriteLine(commands[i]);
                     }
                 }
                 if (!process.WaitForExit(120000))
                 {
                     process.Kill(true);
                 }
+                process.WaitForExit();
                 List<string> screens = new List<string> { "" };
-                foreach (string line in output.Result.Split('\n'))
+                foreach (string line in output.ToString().Split('\n'))
                 {
                     if (line.StartsWith("> "))
                     {
@@ -59,6 +89,7 @@ namespace Titan.Tests
                         screens[screens.Count - 1] += line + "\n";
                     }
                 }
+                if (after >= 0 && screens.Count > after + 1) screens.RemoveAt(after + 1);
                 return screens.ToArray();
             }
         }

@@ -503,8 +503,8 @@ namespace Titan
                         this.start = iWorkPerformanceAPI.start;
                         this.stop = iWorkPerformanceAPI.stop;
                         this.gps = iWorkPerformanceAPI.gps;
-                        this.value1 = iWorkPerformanceAPI.gps;
-                        this.value2 = iWorkPerformanceAPI.gps;
+                        this.value1 = iWorkPerformanceAPI.value1;
+                        this.value2 = iWorkPerformanceAPI.value2;
                         this.nobilling = iWorkPerformanceAPI.nobilling;
                         this.operationrealized = iWorkPerformanceAPI.operationrealized;
                         this.amountused = iWorkPerformanceAPI.amountused;
@@ -767,7 +767,7 @@ namespace Titan
                 {
                     if (iIncomeItem.id > 0)
                     {
-                        Database.Connection.UpdateAsync(iIncomeItem);
+                        Database.Connection.UpdateAsync(iIncomeItem).Wait();
                     }
                     else
                     {
@@ -1198,7 +1198,7 @@ namespace Titan
                             {
                                 foreach (Database.Class.WorkPerformance iWorkPerformance in list)
                                 {
-                                    if (iWorkPerformanceAPIList.Find((Api.Class.WorkPerformance item) => item.id == iWorkPerformance.id) == null)
+                                    if (iWorkPerformance.id > 0 && iWorkPerformanceAPIList.Find((Api.Class.WorkPerformance item) => item.id == iWorkPerformance.id) == null)
                                     {
                                         Database.WorkPerformance.Delete(iWorkPerformance);
                                     }

@@ -225,7 +225,7 @@ namespace Titan.Views
                 try
                 {
                     List<WorkPerformanceActivity> iActivityList = new Api.ServiceClient.WorkPerformance().GetActivityList(0, true);
-                    if (iActivityList != null && iActivityList.Count > 0)
+                    if (iActivityList != null)
                     {
                         ThreadHelper.RunOnMainThread(() =>
                         {
@@ -573,6 +573,7 @@ namespace Titan.Views
                         catch (Exception GetActiveListEx)
                         {
                             Utility.WriteError(GetActiveListEx.ToString());
+                            throw;
                         }
 
                         if (iWorkPerformanceID > 0) // has started main job
@@ -615,8 +616,10 @@ namespace Titan.Views
                                 id_kind = (byte)this.iSelectedKindID,
                                 id_user = iPartner.id
                             };
-                            new Api.ServiceClient.WorkPerformance().Create(oWP);
-                            this.ShopPopupState(this.cGreen, iPartner.firstname + " " + iPartner.lastname, this.sSelectedKindName + " - ŠTART");
+                            if (new Api.ServiceClient.WorkPerformance().Create(oWP).success)
+                            {
+                                this.ShopPopupState(this.cGreen, iPartner.firstname + " " + iPartner.lastname, this.sSelectedKindName + " - ŠTART");
+                            }
                         }
                         LocalData.Changes.WorkPerformance = true;
 

@@ -78,6 +78,7 @@ namespace Titan.Views
             {
                 LblListState.IsVisible = true;
                 LvActivity.ItemsSource = null;
+                LvActivity.EndRefresh();
 
                 if (Device.RuntimePlatform == Device.Android)
                 {

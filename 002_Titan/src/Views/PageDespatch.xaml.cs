@@ -371,7 +371,7 @@ namespace Titan.Views
                             }
                         }
 
-                        if (iSavedCount > 1)
+                        if (iSavedCount > 0)
                         {
                             ThreadHelper.RunOnMainThread(async () =>
                             {
@@ -397,7 +397,7 @@ namespace Titan.Views
             {
                 if (LvDespatch.ItemsSource != null && LvDespatch.ItemsSource is List<DespatchSource>)
                 {
-                    List<DespatchSource> list = (List<DespatchSource>)LvDespatch.ItemsSource;
+                    List<DespatchSource> list = this.LvDespatchDataSource;
                     List<DespatchSource> iSelectedList = list.FindAll(item => item.background == cListSelectedColor);
                     if (iSelectedList.Count == 0)
                     {

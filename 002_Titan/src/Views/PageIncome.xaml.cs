@@ -126,7 +126,7 @@ namespace Titan.Views
                             var apiState = new Api.ServiceClient.Income().CreateHead(iIncome.ConvertToApi(false));
                             if (!apiState.success) throw new Exception();
 
-                            if (Extension.ToInt(apiState.result) > 0)
+                            if (Extension.ToInt(apiState.result) > 0 && !iIncome.saved)
                             {
                                 iIncome.id = Extension.ToInt(apiState.result);
                                 Titan.Database.Income.Save(iIncome);
@@ -172,10 +172,12 @@ namespace Titan.Views
                         }
                         catch (Api.Class.ServiceException se)
                         {
+                            PopupStateHide();
                             Utility.ApiExceptionAlert(se);
                         }
                         catch (Exception e)
                         {
+                            PopupStateHide();
                         }
                     });
                 }
@@ -315,7 +317,7 @@ namespace Titan.Views
                 if (iIncome.saved && iIncome.id > 0)
                 {
                     var iIncomeBackup = new Database.Class.Income().ConvertFromApi(iIncome.ConvertToApi(false));
-                    iIncomeBackup.id = (iIncome.id * -1);
+                    iIncomeBackup.id = (iIncome.id * -1) - 2;
                     Titan.Database.Income.Save(iIncomeBackup);
 
                     Titan.Database.IncomeItem.DeleteByParent(iIncomeBackup.id);

@@ -70,6 +70,8 @@ namespace Titan.Views
             try
             {
                 PageJobList.ActiveFilter = new PageJobList.Filter();
+                PageJobList.ActiveFilter.DateFrom = new DateTime(DateTime.Now.Year, 1, 1);
+                PageJobList.ActiveFilter.DateTo = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1).AddDays(-1);
                 Navigation.PopModalAsync();
             }
             catch (Exception ex)

@@ -323,7 +323,7 @@ namespace Titan.Views
                             PageTaskList.Instance?.FillItems(true);
                         });
 
-                        await Navigation.PopModalAsync();
+                        ThreadHelper.RunOnMainThread(async () => await Navigation.PopModalAsync());
                         return;
                     }
 

@@ -396,7 +396,7 @@ namespace Titan.Views
 
                         try
                         {
-                            new Api.ServiceClient.WorkPerformance().StopAll(lIDActived);
+                            if (!new Api.ServiceClient.WorkPerformance().StopAll(lIDActived).success) throw new Exception();
                             LocalData.Changes.WorkPerformance = true;
 
                             if (e.result.code.StartsWith("666_"))
@@ -416,10 +416,12 @@ namespace Titan.Views
                             {
                                 Utility.ApiExceptionAlert(exx2);
                             }
+                            return;
                         }
                         catch (Exception)
                         {
                             Utility.DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
+                            return;
                         }
 
                         Utility.DisplayAlert("Pracovný výkon", "Pracovný výkon bol úspešne ukončený!", "Ok");

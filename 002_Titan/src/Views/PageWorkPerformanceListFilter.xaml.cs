@@ -25,7 +25,7 @@ namespace Titan.Views
         {
             try
             {
-                PageWorkPerformanceList.ActiveFilter = new PageWorkPerformanceList.Filter();
+                PageWorkPerformanceList.ActiveFilter = new PageWorkPerformanceList.Filter() { DateFrom = new DateTime(DateTime.Now.Year, 1, 1), DateTo = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1).AddDays(-1) };
                 Navigation.PopModalAsync();
             }
             catch (Exception ex)

@@ -444,7 +444,6 @@ namespace Titan.Views
 
 						if (iWorkPerformance.id == 0)
 						{
-							iWorkPerformance.start = DateTime.Now;
 							iWorkPerformance.id = Database.WorkPerformance.NewId(); bIsNew = true;
 						}
 
@@ -521,6 +520,7 @@ namespace Titan.Views
 							{
 								ProcessGpsLocation(serviceResult.result.ToInt());
 							}
+							iWorkPerformance.id = serviceResult.result.ToInt();
 
 							int iOrder = 0;
 

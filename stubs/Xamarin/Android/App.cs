@@ -47,8 +47,18 @@ namespace Android.App
 
         public bool IsFinishing { get; private set; }
 
-        // The text phone does not rotate; the request is kept.
-        public virtual ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
+        // The text phone does not rotate; the request is kept and shown.
+        ScreenOrientation requestedOrientation = ScreenOrientation.Unspecified;
+
+        public virtual ScreenOrientation RequestedOrientation
+        {
+            get => requestedOrientation;
+            set
+            {
+                requestedOrientation = value;
+                PhoneLog.Write("orientation " + value);
+            }
+        }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {

@@ -179,6 +179,16 @@ namespace Android.Content
             return extras.TryGetValue(name, out object value) ? value as string : null;
         }
 
+        public virtual string[] GetStringArrayExtra(string name)
+        {
+            return extras.TryGetValue(name, out object value) ? value as string[] : null;
+        }
+
+        public virtual object GetParcelableExtra(string name)
+        {
+            return extras.TryGetValue(name, out object value) ? value : null;
+        }
+
         public static Intent CreateChooser(Intent target, string title)
         {
             Intent chooser = new Intent(ActionChooser);

@@ -31,6 +31,8 @@ namespace Titan.Views
             try
             {
                 PageOrderList.ActiveFilter = new PageOrderList.Filter();
+                PageOrderList.ActiveFilter.DateFrom = new DateTime(DateTime.Now.Year, 1, 1);
+                PageOrderList.ActiveFilter.DateTo = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1).AddDays(-1);
 
                 Navigation.PopModalAsync();
             }

@@ -12,7 +12,7 @@ namespace Titan.Services
     {
         private static string sVerifyKey = "VERIFY_KEY_PLACEHOLDER";
 
-        private static string sEndPointURL = "https://files.vendor.example/";
+        private static string sEndPointURL => Storage.Settings.Instance.ApiEndPoint;
 
         public static string GetFileURL(string filename)
         {

@@ -117,7 +117,7 @@ namespace Titan
 
                 Device.StartTimer(TimeSpan.FromSeconds(120), () =>
                 {
-                    if (Settings.Instance.GenerallyEnableOffline)
+                    if (Logged.user.id > 0 && Settings.Instance.GenerallyEnableOffline)
                     {
                         Task.Factory.StartNew(() => Database.Synchronize.UpdateAll());
                     }

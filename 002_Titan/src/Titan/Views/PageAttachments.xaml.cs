@@ -373,7 +373,7 @@ namespace Titan.Views
 
                             if (bytes != null && bytes.Length > 0)
                             {
-                                new Api.ServiceClient.Attachment().Create(new Api.Class.Attachment()
+                                Api.Class.State state = new Api.ServiceClient.Attachment().Create(new Api.Class.Attachment()
                                 {
                                     id = 0,
                                     id_parent = iParentID,
@@ -386,6 +386,7 @@ namespace Titan.Views
                                     filename_original = Path.GetFileName(file.filesource),
                                     filebytes = bytes,
                                 });
+                                if (!state.success) throw new Exception(state.result);
                             }
                         }
 
@@ -394,9 +395,11 @@ namespace Titan.Views
                     catch (Exception ex)
                     {
                         Utility.WriteError(ex.ToString());
+                        lFiles.RemoveRange(0, iFileFileOrder);
 
                         ThreadHelper.RunOnMainThread(() => 
                         {
+                            FillFiles();
                             PopupStateHide();
                             DisplayAlert("Chyba", "Súbor: " + Path.GetFileName(file.filesource) + " nebolo možné odoslať!", "Ok");
                         });

@@ -28,6 +28,7 @@ namespace Titan.Views
                 this.name = item.name;
                 this.code = item.code;
                 this.quantity = item.quantity;
+                this.quantity_instock = item.quantity_instock;
                 this.price = item.price;
                 this.unit = item.unit;
                 this.vat = item.vat;

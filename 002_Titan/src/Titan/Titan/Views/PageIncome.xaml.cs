@@ -390,7 +390,7 @@ namespace Titan.Views
 
                     if (this.iIncome.saved == true && this.iIncome.id > 0)
                     {
-                        var iIncomeBackup = Database.Income.Get(this.iIncome.id * -1);
+                        var iIncomeBackup = Database.Income.Get(this.iIncome.id * -1 - 2);
                         if (iIncomeBackup != null)
                         {
                             iIncomeBackup.id = this.iIncome.id;
@@ -666,7 +666,7 @@ namespace Titan.Views
                 if (e.result.processed)
                     return;
 
-                if (this.FormIsEditable() == false)
+                if (MainPage.Instance.IsPageVisible(this) && this.FormIsEditable() == false)
                     return;
 
                 if (e.result.type == "RFID" || e.result.type == "NFC")

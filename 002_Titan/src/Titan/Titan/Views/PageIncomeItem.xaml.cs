@@ -158,6 +158,7 @@ namespace Titan.Views
                 iItem.code = TxCode.Text;
                 iItem.name = TxName.Text;
                 iItem.price = Extension.ToDecimal(TxPrice.Text);
+                iItem.vat = Extension.ToInt(TxPriceVAT.Text);
                 iItem.quantity = Extension.ToDecimal(TxQuantity.Text);
 
                 if (iItem.id_product == 0)
@@ -239,6 +240,8 @@ namespace Titan.Views
                 if (await DisplayAlert("Vymazať", "Naozaj chcete vymazať položku?", "Áno, vymazať", "Nie"))
                 {
                     Database.IncomeItem.Delete(iItem);
+                    ParentPage.iIncome.items.RemoveAll(i => i.id == iItem.id);
+                    if (ParentPage.iIncome.id > 0) new Api.ServiceClient.Income().Create(ParentPage.iIncome.ConvertToApi(false));
 
                     await Navigation.PopModalAsync();
                 }

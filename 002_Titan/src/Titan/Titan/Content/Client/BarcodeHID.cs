@@ -81,6 +81,7 @@ public class BarcodeHID
                 {
                     if (ChangedField != null)
                         ChangedField(sender, new BarcodeHIDArgs { Code = Values.buffer.ToUpper(), Processed = false });
+                    Values.buffer = string.Empty;
                 }
             }
 

@@ -1,0 +1,224 @@
+extern alias server;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using server::Titan.Server;
+using Xunit;
+using Wp = server::Api.Class.WorkPerformance;
+
+namespace Titan.Tests
+{
+    // Issue 9: work performance in the standard and delivery-place modes, the list, offline recording and sync.
+    public class WorkPerformanceTests
+    {
+        static string[] Login(TitanServer s, params string[] then)
+        {
+            List<string> steps = new List<string> { "tap BtnSettings", "type TxEndpoint " + s.BaseUrl, "tap BtnSave",
+                "tap BtnCIDAdd", "type TxName Firma", "type TxCID 12345678", "tap BtnSave",
+                "type TxUsername spravca", "type TxPassword Spravca123", "tap BtnLogin" };
+            steps.AddRange(then);
+            return steps.ToArray();
+        }
+
+        // The server with no work performance running (data.json has one running for spravca).
+        static TitanServer Idle()
+        {
+            TitanServer s = TitanServer.Start();
+            s.Store.WorkPerformances.Clear();
+            return s;
+        }
+
+        static string Picture()
+        {
+            string path = Path.Combine(PhoneRun.NewHome(), "foto.png");
+            File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+            return path;
+        }
+
+        // Points the app at this server (or at none) in its saved preferences, as the login page's settings would.
+        static void Endpoint(string home, string url)
+        {
+            string path = Path.Combine(home, "preferences.json");
+            File.WriteAllText(path, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(path), "\"ApiEndPoint\":\\s*\"[^\"]*\"", "\"ApiEndPoint\": \"" + url + "\""));
+        }
+
+        [Fact]
+        public void StartsByHandWithEveryField()
+        {
+            using (TitanServer s = Idle())
+            {
+                string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "menu", "row ListViewMenu Nastavenia", "toggle SwWorkPerformanceGpsLocate", "back",
+                    "tap Pracovný výkon", "tap BtnSave", "answer Ok", "scan 444_1", "tap BtnTaskFind", "type TxKeyword filtra", "enter TxKeyword", "row LvItems 0", "tap BtnDeviceFind", "type TxKeyword Lis", "enter TxKeyword", "row LvItems 0",
+                    "scan 777_5", "pick PckTlgp TP-001 - Servis stroja", "pick PckTlgpOperation 20 - Výmena ložísk", "pick PckTypeOfActivity Montáž",
+                    "type TxNote Výmena", "type TxValue1 12", "type TxValue2 Ložisko", "time TxTimeFrom 07:30", "gps 48.1 17.2", "tap BtnSave", "wait 1"));
+                Assert.Contains("Label[LblValue1] \"Počet km\"", r[15]);
+                Assert.Contains("Label[LblValue2] \"Materiál\"", r[15]);
+                Assert.Contains("!! Chyba: Najskôr musíte vybrať zákazku!", r[16]);
+                Assert.Contains("Entry[TxJobName] \"Servis\"", r[18]);
+                Assert.Contains("Entry[TxDeviceName] \"Lis hydraulický\"", r[26]);
+                Assert.Contains("Entry[TxTaskName] \"Výmena filtra\"", r[26]);
+                Assert.Contains("Entry[TxPlaceOfDelivery] \"5\"", r[27]);
+                Assert.Contains("!! Hotovo: Pracovný výkon bol uložený.", r[37]);
+                Wp wp = Assert.Single(s.Store.WorkPerformances);
+                Assert.Equal(new object[] { 1, 1, 1, 102, 5, 12, 1, "Výmena", "12", "Ložisko", DateTime.Today.AddHours(7.5), DateTime.MinValue, "48.1;17.2" },
+                    new object[] { wp.id_user, wp.id_job, wp.id_task, wp.id_device, wp.id_place_of_delivery, wp.id_operation, wp.id_kind2, wp.note, wp.value1, wp.value2, wp.start, wp.stop, wp.gps });
+            }
+        }
+
+        [Fact]
+        public void StartsAndStopsByScanningOperations()
+        {
+            using (TitanServer s = Idle())
+            {
+                string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "tap Pracovný výkon", "scan 222_11", "answer Ok", "scan 111_13", "answer Ok",
+                    "scan 111_11", "wait 1", "answer Ok", "tap Pracovný výkon", "scan 222_12", "answer Ok", "scan 666_11"));
+                Assert.Contains("!! Pracovný výkon: Nie je spustený žiadny pracovný výkon pre ukončenie!", r[12]);
+                Assert.Contains("!! Chyba: Vybraná operácia už bola vykonaná!", r[14]);
+                Assert.Contains("!! Hotovo: Pracovný výkon bol uložený.", r[17]);
+                Assert.Contains("Entry[TxJobName] \"Z-2026-001 - Servis\"", r[19]);
+                Assert.Contains("Entry[TxDeviceName] \"Vŕtačka Bosch\"", r[19]);
+                Assert.Contains("!! Chyba: K ukončeniu ste použili nesprávnu operáciu!", r[20]);
+                Assert.Contains("!! Pracovný výkon: Pracovný výkon bol ukončený!", r[22]);
+                Wp wp = Assert.Single(s.Store.WorkPerformances);
+                Assert.Equal(new object[] { 1, 11, 101 }, new object[] { wp.id_job, wp.id_operation, wp.id_device });
+                Assert.NotEqual(DateTime.MinValue, wp.stop);
+                Assert.True(s.Store.Tlgps[0].Tlgp.operations.Find(o => o.id == 11).realized);
+            }
+        }
+
+        [Fact]
+        public void EditsTheRunningOneWithAttachmentsThenStopsIt()
+        {
+            using (TitanServer s = TitanServer.Start())
+            {
+                string picture = Picture();
+                string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "tap Pracovný výkon", "photo " + picture, "tap BtnFileAddCamera", "type TxName Ložisko",
+                    "tap BtnSave", "tap BtnFileAdd", "photo " + Picture(), "tap BtnDelete", "answer Áno, vymazať", "type TxNote Vymenené", "tap BtnSave", "wait 1", "answer Ok",
+                    "tap Pracovný výkon", "tap BtnSaveAndStop", "wait 1"));
+                Assert.Contains("Button[BtnSaveAndStop] \"Uložiť a ukončiť\"", r[11]);
+                Assert.Contains("(PageAttachment)", r[13]);
+                Assert.Contains("(PageAttachment)", r[17]);
+                Assert.Contains("!! Hotovo: Pracovný výkon bol uložený.", r[22]);
+                Assert.Contains("Editor[TxNote] \"Vymenené\"", r[24]);
+                Assert.Contains("!! Hotovo: Pracovný výkon bol uložený a ukončený.", r[26]);
+                server::Api.Class.Attachment a = Assert.Single(s.Store.Attachments);
+                Assert.Equal(new object[] { 1, 7, "Ložisko" }, new object[] { a.id_parent, a.type_parent, a.name });
+                Wp wp = Assert.Single(s.Store.WorkPerformances);
+                Assert.Equal("Vymenené", wp.note);
+                Assert.NotEqual(DateTime.MinValue, wp.stop);
+            }
+        }
+
+        [Fact]
+        public void DeliveryPlaceModeStartsAndStopsAnEmployeesWork()
+        {
+            using (TitanServer s = Idle())
+            {
+                string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "menu", "row ListViewMenu Nastavenia", "pick PckWorkPerformanceMethodOfUse Produkty na operáciach",
+                    "back", "tap Pracovný výkon", "scan 111_11", "wait 1", "answer Ok", "scan B2C3D4E5", "scan 777_7", "scan 111_11", "wait 1", "answer Ok",
+                    "scan B2C3D4E5", "scan 777_7", "scan 666_11", "wait 1", "answer Ok", "scan B2C3D4E5", "scan 777_7", "scan 222_11", "wait 1"));
+                Assert.Contains("!! Chyba: Najskôr musíte zvoliť zamestnanca!", r[17]);
+                Assert.Contains("Entry[TxEmployee] \"Peter Skladník\"", r[19]);
+                Assert.Contains("Entry[TxOperation] \"Vŕtačka Bosch\"", r[22]);
+                Assert.Contains("!! Pracovný výkon: Pracovný výkon bol úspešne spustený!", r[22]);
+                Assert.Contains("!! Pracovný výkon: Pracovný výkon bol úspešne ukončený!", r[27]);
+                Assert.Contains("!! Pracovný výkon: Operácia je už zastavená", r[32]);
+                Wp wp = Assert.Single(s.Store.WorkPerformances);
+                Assert.Equal(new object[] { 2, 1, 11, 7, 101 }, new object[] { wp.id_user, wp.id_job, wp.id_operation, wp.id_place_of_delivery, wp.id_device });
+                Assert.NotEqual(DateTime.MinValue, wp.stop);
+                Assert.True(s.Store.Tlgps[0].Tlgp.operations.Find(o => o.id == 11).realized);
+            }
+        }
+
+        [Fact]
+        public void ListsOwnWorkByDatesAndJobWithTotalHours()
+        {
+            using (TitanServer s = Idle())
+            {
+                DateTime today = DateTime.Today;
+                s.Store.WorkPerformances.AddRange(new[] {
+                    new Wp { id = 1, id_user = 1, id_kind = 1, id_job = 1, job = "Z-2026-001 - Servis", note = "Demontáž", start = today.AddHours(8), stop = today.AddHours(10) },
+                    new Wp { id = 2, id_user = 1, id_kind = 1, id_job = 3, job = "Z-2026-003 - Montáž regálov", start = today.AddHours(10), stop = today.AddHours(11.5) },
+                    new Wp { id = 3, id_user = 1, id_kind = 1, id_job = 1, job = "Z-2026-001 - Servis", start = today.AddYears(-1), stop = today.AddYears(-1).AddHours(1) },
+                    new Wp { id = 4, id_user = 2, id_kind = 1, id_job = 1, job = "Z-2026-001 - Servis", start = today.AddHours(8), stop = today.AddHours(9) } });
+                string from = new DateTime(today.Year, 1, 1).ToString("dd.MM.yyyy");
+                string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "menu", "row ListViewMenu Pracovné výkony", "tap Filtrovať", "tap BtnJobFind",
+                    "type TxKeyword regálov", "enter TxKeyword", "row LvItems 0", "tap BtnSave", "tap Filtrovať", "tap BtnReset"));
+                Assert.Contains("DatePicker[TxFilterFrom] " + from, r[12]);
+                Assert.Contains("ListView[LvWorkPerformance] 2 rows", r[12]);
+                Assert.Contains("  #1 Z-2026-001 - Servis | Demontáž | " + today.ToString("dd.MM.yyyy") + " 08:00 | " + today.ToString("dd.MM.yyyy") + " 10:00", r[12]);
+                Assert.Contains("celkový čas: 3.50 hodín", r[12]);
+                Assert.Contains("ListView[LvWorkPerformance] 1 rows", r[18]);
+                Assert.Contains("celkový čas: 1.50 hodín", r[18]);
+                Assert.Contains("DatePicker[TxFilterFrom] " + from, r[20]);
+                Assert.Contains("ListView[LvWorkPerformance] 2 rows", r[20]);
+
+                r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "tap Pracovný výkon", "scan 444_1"));
+                Assert.Contains("  #0 " + today.ToString("dd.MM.yyyy") + " 08:00 | Demontáž | Z-2026-001 - Servis |  /  |  /  | 2.00 h", r[12]);
+            }
+        }
+
+        [Fact]
+        public void OfflineWorkIsKeptAndSentWhenTheConnectionReturns()
+        {
+            using (TitanServer s = Idle())
+            {
+                string home = PhoneRun.NewHome();
+                string[] r = PhoneRun.Run(home, Login(s, "menu", "row ListViewMenu Nastavenia", "toggle SwGenerallyEnableOffline", "toggle SwWorkPerformanceGpsLocate",
+                    "tap Resetovať offline databázu", "wait 1"));
+                Assert.Contains("!! Lokálná databáza: Aktualizácia lokálnej databázy prebehla úspešne!", r[16]);
+
+                Endpoint(home, "");
+                Environment.SetEnvironmentVariable("TITAN_NETWORK", "off");
+                try
+                {
+                    r = PhoneRun.Run(home, "answer Áno", "tap Pracovný výkon", "answer Ok", "answer Ok", "scan 444_1", "answer Ok", "answer Ok", "scan 999_101",
+                        "photo " + Picture(), "tap BtnFileAddCamera", "type TxName Stroj", "tap BtnSave", "type TxNote Offline", "type TxValue1 7",
+                        "time TxTimeFrom 06:15", "gps 48.5 17.5", "tap BtnSave", "wait 1");
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("TITAN_NETWORK", null);
+                }
+                Assert.Contains("Chcete pokračovať v režime offline?", r[0]);
+                Assert.Contains("== Ján Správca - OFFLINE (PageHome) ==", r[1]);
+                Assert.Contains("Entry[TxJobName] \"Servis\"", r[5]);
+                Assert.Contains("Entry[TxDeviceName] \"Vŕtačka Bosch\"", r[8]);
+                Assert.Contains("!! Hotovo: Pracovný výkon bol uložený.", r[18]);
+                Assert.Empty(s.Store.WorkPerformances);
+
+                Endpoint(home, s.BaseUrl);
+                r = PhoneRun.Run(home, "wait 1", "network off", "network on", "wait 1");
+                Assert.Contains("== Ján Správca (PageHome) ==", r[4]);
+                Wp wp = Assert.Single(s.Store.WorkPerformances);
+                Assert.Equal(new object[] { 1, 1, 101, "Offline", "7", DateTime.Today.AddHours(6.25), "48.5;17.5" },
+                    new object[] { wp.id_user, wp.id_job, wp.id_device, wp.note, wp.value1, wp.start, wp.gps });
+                server::Api.Class.Attachment a = Assert.Single(s.Store.Attachments);
+                Assert.Equal(new object[] { wp.id, 7, "Stroj" }, new object[] { a.id_parent, a.type_parent, a.name });
+            }
+        }
+
+        [Fact]
+        public void FailedUploadOrStopIsNotTakenForSuccess()
+        {
+            using (TitanServer s = Idle())
+            {
+                s.Store.Fail["Attachment/Create"] = 500;
+                s.Store.Fail["WorkPerformance/StopAll"] = 500;
+                string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "tap Pracovný výkon", "scan 444_1", "photo " + Picture(), "tap BtnFileAddCamera",
+                    "tap BtnSave", "tap BtnSave", "wait 1", "answer Ok", "tap BtnSave", "wait 1"));
+                Assert.Contains("nebolo možné odoslať! Pracovný výkon bol spustený.", r[17]);
+                Assert.Contains("nebolo možné odoslať! Pracovný výkon bol spustený.", r[20]);
+                Assert.Single(s.Store.WorkPerformances); // the second Uložiť saved the same one again
+
+                r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "menu", "row ListViewMenu Nastavenia", "pick PckWorkPerformanceMethodOfUse Produkty na operáciach",
+                    "back", "tap Pracovný výkon", "scan B2C3D4E5", "scan 777_7", "scan 111_11", "wait 1", "answer Ok", "scan B2C3D4E5", "scan 777_7", "scan 222_11", "wait 1"));
+                Assert.Contains("úspešne spustený!", r[19]);
+                Assert.Contains("!! ", r[24]);
+                Assert.DoesNotContain("úspešne ukončený", r[24]);
+                Assert.Equal(DateTime.MinValue, s.Store.WorkPerformances.Single(w => w.id_user == 2).stop);
+            }
+        }
+    }
+}
