@@ -24,6 +24,14 @@ namespace Titan.Tests
             return PhoneRun.Run(home, all.ToArray()).Skip(11).ToArray();
         }
 
+        // The server with its documents dated today, so that they are in the lists' default range.
+        static TitanServer Start()
+        {
+            TitanServer s = TitanServer.Start();
+            s.Store.Incomes.ForEach(i => i.date = DateTime.Today);
+            return s;
+        }
+
         static string[] Find(string button, string keyword)
         {
             return new[] { "tap " + button, "type TxKeyword " + keyword, "enter TxKeyword", "row LvItems 0" };
@@ -42,9 +50,8 @@ namespace Titan.Tests
         [Fact]
         public void ListsDocumentsOfEachTypeInTheDateRange()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
-                s.Store.Incomes.ForEach(i => i.date = DateTime.Today);
                 string today = DateTime.Today.ToString("dd.MM.yyyy"), tomorrow = DateTime.Today.AddDays(1).ToString("dd.MM.yyyy");
                 string home = PhoneRun.NewHome();
                 string[] r = Phone(s, home, "menu", "row ListViewMenu Príjemky", "menu", "row ListViewMenu Výdajky", "menu", "row ListViewMenu Dodacie listy",
@@ -61,11 +68,11 @@ namespace Titan.Tests
                 }
                 home = PhoneRun.NewHome();
                 r = Phone(s, home, "menu", "row ListViewMenu Nastavenia", "toggle SwGenerallySaveFilterValues", "menu", "row ListViewMenu Príjemky",
-                    "date TxFilterFrom " + today, "pull LvIncome");
-                Assert.Contains("ListView[LvIncome] 50 rows", r[4]);
-                Assert.Contains("Label[LblListMaxCount] \"zoznam prvých 50 záznamov\"", r[4]);
-                Assert.Contains("ListView[LvIncome] 1 rows", r[6]);
-                Assert.DoesNotContain("LblListMaxCount", r[6]);
+                    "date TxFilterFrom " + DateTime.Today.AddDays(-1).ToString("dd.MM.yyyy"), "date TxFilterFrom " + today, "pull LvIncome");
+                Assert.Contains("ListView[LvIncome] 50 rows", r[5]);
+                Assert.Contains("Label[LblListMaxCount] \"zoznam prvých 50 záznamov\"", r[5]);
+                Assert.Contains("ListView[LvIncome] 1 rows", r[7]);
+                Assert.DoesNotContain("LblListMaxCount", r[7]);
                 r = PhoneRun.Run(home, "menu", "row ListViewMenu Príjemky"); // saved dates after a restart (autologin)
                 Assert.Contains("DatePicker[TxFilterFrom] " + today, r[2]);
                 Assert.Contains("ListView[LvIncome] 1 rows", r[2]);
@@ -75,7 +82,7 @@ namespace Titan.Tests
         [Fact]
         public void NewReceiptIsSavedOnTheServer()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), Steps("menu", "row ListViewMenu Príjemky", "tap Pridať", "tap BtnSave", "answer Ok",
                     Find("BtnCompanyFind", "dodávateľ"), "scan SKR-M8", "scan 8588000000025", "scan 999_1",
@@ -100,7 +107,7 @@ namespace Titan.Tests
         [Fact]
         public void InventoryReceiptAllowsAZeroQuantity()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), Steps("menu", "row ListViewMenu Príjemky", "tap Pridať", "scan 333_12",
                     "tap BtnItemAdd", Find("BtnEanFind", "matica"), "type TxQuantity 0", "tap BtnSave", "answer Ok", "tap BtnCancel",
@@ -116,7 +123,7 @@ namespace Titan.Tests
         [Fact]
         public void NewIssueSlipPricesItemsAndWarnsOfNegativeStock()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), Steps("menu", "row ListViewMenu Výdajky", "tap Pridať", "scan SKR-M8", "answer Ok", "scan 444_1",
                     "tap BtnItemAdd", Find("BtnEanFind", "matica"), "type TxQuantity 15", "tap BtnSave", "answer Ok", "tap BtnSave", "answer Ok"));
@@ -146,7 +153,7 @@ namespace Titan.Tests
         [Fact]
         public void NewDeliveryNoteFollowsThePriceRuleSetting()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), Steps("menu", "row ListViewMenu Nastavenia", "pick PckIncomeNegativeItemSalePrice 2",
                     "menu", "row ListViewMenu Dodacie listy", "tap Pridať", "scan C3D4E5F6", "scan 444_99", "answer Ok", Find("BtnJobFind", "servis"),
@@ -166,7 +173,7 @@ namespace Titan.Tests
         [Fact]
         public void EditedDocumentIsSavedOrRolledBackAndDraftsAreKept()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), "menu", "row ListViewMenu Príjemky", "row LvIncome PR-2026-001", "scan SKR-M8", "tap BtnCancel", "answer Áno, zrušiť",
                     "row LvIncome PR-2026-001", "scan 8588000000025", "tap BtnSave", "answer Ok", "tap Pridať", "tap BtnCancel", "answer Áno, zrušiť");
@@ -187,7 +194,7 @@ namespace Titan.Tests
                 Assert.DoesNotContain("Čakajte prosím", r[3]);
                 Assert.Contains("#0 Skrutka M8 | SKR-M8 | 1 | ks", r[5]);
                 s.Store.Fail.Clear();
-                r = PhoneRun.Run(home, "menu", "row ListViewMenu Príjemky", "tap Pridať");
+                r = PhoneRun.Run(home, "menu", "row ListViewMenu Príjemky", "tap Pridať", "wait 1");
                 Assert.Contains("Entry[TxCompanyName] \"Dodávateľ a.s.\"", r[3]);
                 Assert.Contains("#0 Skrutka M8 | SKR-M8 | 1 | ks", r[3]);
                 Assert.Equal("12 - SKR-M8 1", Last(s).id_company + " " + Last(s).number + " " + String.Join(", ", Last(s).items.Select(i => i.code + " " + i.quantity)));
@@ -197,7 +204,7 @@ namespace Titan.Tests
         [Fact]
         public void LineIsAddedEditedAndDeletedByHand()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), Steps("menu", "row ListViewMenu Výdajky", "row LvIncome VY-2026-001", "tap BtnItemAdd", "tap BtnSave", "answer Ok",
                     Find("BtnEanFind", "skrutka"), "type TxQuantity 3", "type TxPriceWithVAT 0.6", "type TxPriceVAT 10", "tap BtnSave",
@@ -217,7 +224,7 @@ namespace Titan.Tests
         [Fact]
         public void WeightBarcodesBookTheConsumedQuantity()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), "menu", "row ListViewMenu Príjemky", "tap Pridať", "scan 7712345012500", "scan 7799999004000", "answer Ok",
                     "scan 7712345004000", "scan 7712345010000", "tap Nulový zostatok");
@@ -234,7 +241,7 @@ namespace Titan.Tests
         [Fact]
         public void UnknownBarcodeCreatesTheProductAndAddsIt()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), "menu", "row ListViewMenu Príjemky", "tap Pridať", "scan 999_77", "answer Ok", "scan 8580000999999",
                     "answer Áno, vytvoriť nový", "type TxName Podložka M8", "type TxPrice 0.05", "tap BtnSave");
@@ -250,7 +257,7 @@ namespace Titan.Tests
         [Fact]
         public void SignatureIsSentAndLocksTheDocument()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), "menu", "row ListViewMenu Príjemky", "hold LvIncome PR-2026-001", "tap Podpísať", "tap BtnAccept", "answer Ok",
                     "sign", "tap BtnAccept", "scan SKR-M8", "answer Ok", "menu", "row ListViewMenu Výdajky", "tap Pridať", "scan 333_10", "scan SKR-M8");
@@ -273,7 +280,7 @@ namespace Titan.Tests
         [Fact]
         public void EmailIsSentToThePartnerAndLogoutFollowsSaving()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), "menu", "row ListViewMenu Nastavenia", "toggle Po uložení výdajky", "menu", "row ListViewMenu Dodacie listy",
                     "hold LvIncome DL-2026-001", "tap Odoslať emailom", "answer Ok", "menu", "row ListViewMenu Výdajky", "hold LvIncome VY-2026-001", "tap Odoslať emailom", "answer Ok",
@@ -307,7 +314,7 @@ namespace Titan.Tests
         [Fact]
         public void IncomeItemPriceFollowsTheChosenRule()
         {
-            using (TitanServer s = TitanServer.Start())
+            using (TitanServer s = Start())
             {
                 Environment.SetEnvironmentVariable("TITAN_HOME", PhoneRun.NewHome());
                 s.Store.Sessions[""] = new ServerClass.ServiceHeader { id_user = 1, id_company = 1, connection = "12345678" }; // the calls carry no token here

@@ -49,8 +49,8 @@ namespace Titan.Tests
             using (TitanServer s = Idle())
             {
                 string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "menu", "row ListViewMenu Nastavenia", "toggle SwWorkPerformanceGpsLocate", "back",
-                    "tap Pracovný výkon", "tap BtnSave", "answer Ok", "scan 444_1", "tap BtnTaskFind", "type TxKeyword filtra", "enter TxKeyword", "row LvItems 0", "tap BtnDeviceFind", "type TxKeyword Lis", "enter TxKeyword", "row LvItems 0",
-                    "scan 777_5", "pick PckTlgp TP-001 - Servis stroja", "pick PckTlgpOperation 20 - Výmena ložísk", "pick PckTypeOfActivity Montáž",
+                    "tap Pracovný výkon", "tap BtnSave", "answer Ok", "scan 444_1", "tap BtnTaskFind", "type TxKeyword filtra", "enter TxKeyword", "row LvItems 0",
+                    "tap BtnDeviceFind", "type TxKeyword Lis", "enter TxKeyword", "row LvItems 0", "scan 777_5", "pick PckTlgp TP-001 - Servis stroja", "pick PckTlgpOperation 20 - Výmena ložísk", "pick PckTypeOfActivity Montáž",
                     "type TxNote Výmena", "type TxValue1 12", "type TxValue2 Ložisko", "time TxTimeFrom 07:30", "gps 48.1 17.2", "tap BtnSave", "wait 1"));
                 Assert.Contains("Label[LblValue1] \"Počet km\"", r[15]);
                 Assert.Contains("Label[LblValue2] \"Materiál\"", r[15]);
