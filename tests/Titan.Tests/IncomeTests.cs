@@ -176,7 +176,7 @@ namespace Titan.Tests
             using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), "menu", "row ListViewMenu Príjemky", "row LvIncome PR-2026-001", "scan SKR-M8", "tap BtnCancel", "answer Áno, zrušiť",
-                    "row LvIncome PR-2026-001", "scan 8588000000025", "tap BtnSave", "answer Ok", "tap Pridať", "tap BtnCancel", "answer Áno, zrušiť");
+                    "row LvIncome PR-2026-001", "scan 8588000000025", "tap BtnSave", "answer Ok", "tap Pridať", "tap BtnCancel", "answer Áno, zrušiť", "wait 1");
                 Assert.Contains("== Príjemka (PR-2026-001) (PageIncome) ==", r[2]);
                 Assert.Contains("Picker[PckKind] \"Tuzemsko\" (disabled)", r[2]);
                 Assert.Contains("#0 Skrutka M8 | SKR-M8 | 101 | ks", r[3]);
