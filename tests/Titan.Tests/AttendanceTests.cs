@@ -16,9 +16,7 @@ namespace Titan.Tests
         static string Kiosk(TitanServer s, params string[] settings)
         {
             string home = PhoneRun.NewHome();
-            PhoneRun.Run(home, Steps("tap BtnSettings", "type TxEndpoint " + s.BaseUrl, "tap BtnSave", "tap BtnCIDAdd", "type TxName Firma",
-                "type TxCID 12345678", "tap BtnSave", "type TxUsername spravca", "type TxPassword Spravca123", "tap BtnLogin",
-                "menu", "row ListViewMenu Nastavenia", "toggle SwAttendanceSystemActive", "answer Ok, rozumiem", settings));
+            PhoneRun.Run(home, PhoneRun.Login(s.BaseUrl, Steps("menu", "row ListViewMenu Nastavenia", "toggle SwAttendanceSystemActive", "answer Ok, rozumiem", settings)));
             return home;
         }
 

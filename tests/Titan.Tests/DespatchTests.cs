@@ -13,11 +13,7 @@ namespace Titan.Tests
         // Logged in as the administrator with a menu section open (its screen is the 13th, r[12]).
         static string[] Open(TitanServer s, string section, params string[] then)
         {
-            List<string> steps = new List<string> { "tap BtnSettings", "type TxEndpoint " + s.BaseUrl, "tap BtnSave",
-                "tap BtnCIDAdd", "type TxName Firma", "type TxCID 12345678", "tap BtnSave",
-                "type TxUsername spravca", "type TxPassword Spravca123", "tap BtnLogin", "menu", "row ListViewMenu " + section };
-            steps.AddRange(then);
-            return steps.ToArray();
+            return PhoneRun.Login(s.BaseUrl, new[] { "menu", "row ListViewMenu " + section }.Concat(then).ToArray());
         }
 
         static List<int> Places(Income income)

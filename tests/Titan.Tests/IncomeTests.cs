@@ -17,11 +17,7 @@ namespace Titan.Tests
         // The phone's screens after logging in as the administrator: [0] is the screen after the first of the steps.
         static string[] Phone(TitanServer s, string home, params string[] steps)
         {
-            List<string> all = new List<string> { "tap BtnSettings", "type TxEndpoint " + s.BaseUrl, "tap BtnSave",
-                "tap BtnCIDAdd", "type TxName Firma", "type TxCID 12345678", "tap BtnSave",
-                "type TxUsername spravca", "type TxPassword Spravca123", "tap BtnLogin" };
-            all.AddRange(steps);
-            return PhoneRun.Run(home, all.ToArray()).Skip(11).ToArray();
+            return PhoneRun.Run(home, PhoneRun.Login(s.BaseUrl, steps)).Skip(11).ToArray();
         }
 
         // The server with its documents dated today, so that they are in the lists' default range.

@@ -11,10 +11,7 @@ namespace Titan.Tests
     {
         static string[] Account(TitanServer s, params string[] then)
         {
-            List<string> steps = new List<string> { "tap BtnSettings", "type TxEndpoint " + s.BaseUrl, "tap BtnSave",
-                "tap BtnCIDAdd", "type TxName Firma", "type TxCID 12345678", "tap BtnSave" };
-            steps.AddRange(then);
-            return steps.ToArray();
+            return PhoneRun.Account(s.BaseUrl, then);
         }
 
         static readonly string[] Admin = { "type TxUsername spravca", "type TxPassword Spravca123", "tap BtnLogin" };

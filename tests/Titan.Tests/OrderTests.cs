@@ -14,11 +14,7 @@ namespace Titan.Tests
         // Logs in as the administrator, then takes the steps; r[i] is the screen after step i.
         static string[] Run(TitanServer s, params string[] then)
         {
-            List<string> steps = new List<string> { "tap BtnSettings", "type TxEndpoint " + s.BaseUrl, "tap BtnSave",
-                "tap BtnCIDAdd", "type TxName Firma", "type TxCID 12345678", "tap BtnSave",
-                "type TxUsername spravca", "type TxPassword Spravca123", "tap BtnLogin" };
-            steps.AddRange(then);
-            return PhoneRun.Run(PhoneRun.NewHome(), steps.ToArray()).Skip(11).ToArray();
+            return PhoneRun.Run(PhoneRun.NewHome(), PhoneRun.Login(s.BaseUrl, then)).Skip(11).ToArray();
         }
 
         static string NewFile(string name, string text)

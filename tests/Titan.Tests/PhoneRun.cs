@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -19,6 +20,24 @@ namespace Titan.Tests
             string home = Path.Combine(Path.GetTempPath(), "titan-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             return home;
+        }
+
+        // Points the app at the server (login page, Nastavenia) and adds the account "Firma" (CID 12345678); then `then`.
+        public static string[] Account(string url, params string[] then)
+        {
+            return new[] { "tap BtnSettings", "type TxEndpoint " + url, "tap BtnSave", "tap BtnCIDAdd", "type TxName Firma", "type TxCID 12345678", "tap BtnSave" }
+                .Concat(then).ToArray();
+        }
+
+        // As Account, then logs in (the administrator unless another user is named); the screens of `then` start at index 11.
+        public static string[] Login(string url, params string[] then)
+        {
+            return LoginAs(url, "spravca", "Spravca123", then);
+        }
+
+        public static string[] LoginAs(string url, string user, string password, params string[] then)
+        {
+            return Account(url, new[] { "type TxUsername " + user, "type TxPassword " + password, "tap BtnLogin" }.Concat(then).ToArray());
         }
 
         public static string[] Run(string home, params string[] commands)

@@ -13,11 +13,7 @@ namespace Titan.Tests
         // The administrator's login (screens 1-10), then these steps (screen 11 on).
         static string[] Login(TitanServer s, params string[] then)
         {
-            List<string> steps = new List<string> { "tap BtnSettings", "type TxEndpoint " + s.BaseUrl, "tap BtnSave",
-                "tap BtnCIDAdd", "type TxName Firma", "type TxCID 12345678", "tap BtnSave",
-                "type TxUsername spravca", "type TxPassword Spravca123", "tap BtnLogin" };
-            steps.AddRange(then);
-            return steps.ToArray();
+            return PhoneRun.Login(s.BaseUrl, then);
         }
 
         [Fact]

@@ -12,10 +12,7 @@ namespace Titan.Tests
     {
         static string[] Account(TitanServer s, params string[] then)
         {
-            List<string> steps = new List<string> { "tap BtnSettings", "type TxEndpoint " + s.BaseUrl, "tap BtnSave",
-                "tap BtnCIDAdd", "type TxName Firma", "type TxCID 12345678", "tap BtnSave" };
-            steps.AddRange(then);
-            return steps.ToArray();
+            return PhoneRun.Account(s.BaseUrl, then);
         }
 
         // Logged in as Ján Správca (card A1B2C3D4): the screens of `then` start at index 11.

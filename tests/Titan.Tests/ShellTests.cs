@@ -10,11 +10,7 @@ namespace Titan.Tests
     {
         static string[] Login(TitanServer s, string user, string password, params string[] then)
         {
-            List<string> steps = new List<string> { "tap BtnSettings", "type TxEndpoint " + s.BaseUrl, "tap BtnSave",
-                "tap BtnCIDAdd", "type TxName Firma", "type TxCID 12345678", "tap BtnSave",
-                "type TxUsername " + user, "type TxPassword " + password, "tap BtnLogin" };
-            steps.AddRange(then);
-            return steps.ToArray();
+            return PhoneRun.LoginAs(s.BaseUrl, user, password, then);
         }
 
         const string Refused = "Nemáte dostatočné práva na prístup do vybranej sekcie.";

@@ -13,11 +13,7 @@ namespace Titan.Tests
         // Logged in as the administrator with the task list open (its screen is the 13th, r[12]).
         static string[] Tasks(TitanServer s, params string[] then)
         {
-            List<string> steps = new List<string> { "tap BtnSettings", "type TxEndpoint " + s.BaseUrl, "tap BtnSave",
-                "tap BtnCIDAdd", "type TxName Firma", "type TxCID 12345678", "tap BtnSave",
-                "type TxUsername spravca", "type TxPassword Spravca123", "tap BtnLogin", "menu", "row ListViewMenu Úlohy" };
-            steps.AddRange(then);
-            return steps.ToArray();
+            return PhoneRun.Login(s.BaseUrl, new[] { "menu", "row ListViewMenu Úlohy" }.Concat(then).ToArray());
         }
 
         [Fact]
