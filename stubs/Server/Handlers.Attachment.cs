@@ -38,7 +38,7 @@ namespace Titan.Server
             byte[] bytes = null;
             lock (store)
             {
-                string name = path.Length == 3 && path[1] == store.Company.Id.ToString() ? FileName(WebUtility.UrlDecode(path[2])) : null;
+                string name = path.Length == 3 && path[1] == store.Company.Id.ToString() ? FileName(path[2]) : null;
                 bytes = name == null ? null : store.Attachments.Find(a => a.filename == name)?.filebytes;
             }
             context.Response.StatusCode = bytes == null ? 404 : 200;

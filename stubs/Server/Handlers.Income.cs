@@ -14,14 +14,14 @@ namespace Titan.Server
         {
             ["Income/Get"] = c => FindIncome(c, c.Int(0)),
             ["Income/GetList"] = GetIncomeList,
-            ["Income/CreateHead"] = c => IncomeDone(SaveHead(c, BodyOf<Class.Income>(c)).id),
+            ["Income/CreateHead"] = c => BodyOf<Class.Income>(c) is Class.Income sent && sent.id == 0 && sent.number == IncomeDraft ? IncomeDone(SaveHead(c, sent).id) : ReplaceIncome(c), // a new draft: its lines follow by CreateItem
             ["Income/CreateItem"] = CreateIncomeItem,
             ["Income/Create"] = ReplaceIncome,
             ["Income/Rollback"] = ReplaceIncome,
             ["Income/Delete"] = c => IncomeDone(c.Store.Incomes.Remove(FindIncome(c, c.Int(0))) ? c.Int(0) : 0),
             ["Income/GetContactPersons"] = GetIncomeContactPersons,
             ["Income/SendViaEmail"] = SendIncomeViaEmail,
-            ["Product/GetByID"] = c => IncomeProduct(c, p => p.id == c.Int(0)),
+            ["Product/GetByID"] = c => c.Store.Products.Find(p => p.id == c.Int(0)) ?? DeviceProduct(c, c.Int(0)),
             ["Product/GetByCode"] = c => IncomeProduct(c, p => p.code == c.Text(0)),
             ["Product/GetByEan"] = c => IncomeProduct(c, p => !String.IsNullOrEmpty(p.ean) && p.ean == c.Text(0)),
             ["Product/Create"] = CreateIncomeProduct,
@@ -135,7 +135,7 @@ namespace Titan.Server
             return IncomeDone(SaveItem(c, FindIncome(c, sent.id), sent.items[0]).id);
         }
 
-        // Create / Rollback(document): head and lines as sent (lines not sent are removed).
+        // CreateHead (but of a new draft) / Create / Rollback(document): head and lines as sent (lines not sent are removed).
         static object ReplaceIncome(Call c)
         {
             Class.Income sent = BodyOf<Class.Income>(c);

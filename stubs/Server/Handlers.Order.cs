@@ -18,7 +18,7 @@ namespace Titan.Server
             ["Job/GetList"] = GetJobList,
             ["Job/Create"] = CreateJob,
             ["Finder/Job"] = FindJob,
-            ["Partner/GetByID"] = c => c.Store.FindPerson(c.Int(0))?.Partner ?? throw Status(HttpStatusCode.NotFound),
+            ["Partner/GetByID"] = c => IncomeCustomer(c, c.Int(0)).Partner,
             ["Partner/Create"] = CreatePartner,
             ["Attachment/Create"] = CreateAttachment,
             ["Attachment/GetList"] = GetAttachmentList,

@@ -119,7 +119,12 @@ namespace Titan.Server
         // Product/GetByTlgpOperation(id): the device the operation works on, as a product.
         static object GetProductByTlgpOperation(Call c)
         {
-            int device = OperationOf(c.Store, c.Int(0), 0).Item2.IdDevice;
+            return DeviceProduct(c, OperationOf(c.Store, c.Int(0), 0).Item2.IdDevice);
+        }
+
+        // A device as the product it is (also Product/GetByID of a device's id).
+        static Class.Product DeviceProduct(Call c, int device)
+        {
             Class.Device d = c.Store.Devices.Find(r => r.Device.id == device)?.Device ?? throw Status(HttpStatusCode.NotFound);
             return new Class.Product { id = d.id, name = d.name, code = d.code, ean = d.ean };
         }

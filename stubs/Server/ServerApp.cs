@@ -32,7 +32,7 @@ namespace Titan.Server
         {
             WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            builder.WebHost.ConfigureKestrel(o => { o.Limits.MaxRequestLineSize = 1 << 19; o.Limits.MaxRequestHeadersTotalSize = 1 << 19; });
+            builder.WebHost.ConfigureKestrel(o => { o.Limits.MaxRequestLineSize = 1 << 19; o.Limits.MaxRequestHeadersTotalSize = 1 << 19; o.Limits.MaxRequestBodySize = null; });
             if (String.IsNullOrEmpty(builder.Configuration["urls"])) builder.WebHost.UseUrls("http://127.0.0.1:5080");
             builder.Services.AddSingleton(Store.Load(dataPath ?? builder.Configuration["data"]));
 
@@ -68,7 +68,7 @@ namespace Titan.Server
         static async Task Handle(HttpContext context, Store store)
         {
             string raw = context.Features.Get<IHttpRequestFeature>().RawTarget.Split('?')[0];
-            string[] path = raw.TrimStart('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
+            string[] path = raw.TrimStart('/').Split('/');
             string body = await new StreamReader(context.Request.Body).ReadToEndAsync();
             string reply = null;
             int status = 200;
@@ -129,7 +129,7 @@ namespace Titan.Server
         public string Text(int i)
         {
             if (i >= Args.Length) throw new Class.ServiceException(HttpStatusCode.BadRequest);
-            return Args[i] == TitanServer.NullMarker ? null : Args[i];
+            return Args[i] == TitanServer.NullMarker ? null : Uri.UnescapeDataString(Args[i]); // the marker is tested before unescaping
         }
 
         public bool Bool(int i)

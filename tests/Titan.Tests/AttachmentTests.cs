@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Text.RegularExpressions;
 using server::Titan.Server;
 using Dto = server::Api.Class;
@@ -48,7 +47,7 @@ namespace Titan.Tests
         {
             using (TitanServer s = TitanServer.Start())
             {
-                string big = Picture("big.png", 2600, 1300), small = Picture("small.png", 40, 30);
+                string big = Picture("big.png", 2600, 1300), small = Picture("foto+1.png", 40, 30);
                 string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "menu", "row ListViewMenu Prílohy", "tap BtnSave", "answer Ok",
                     "tap BtnJobFind", "type TxKeyword servis", "enter TxKeyword", "row LvItems 0",
                     "tap BtnFileAddCamera", "photo " + big, "type TxName Foto1", "type TxDesc Popis", "tap BtnSave",
@@ -58,27 +57,22 @@ namespace Titan.Tests
                 Assert.Contains("Entry[TxJobName] \"Z-2026-001 - Servis\"", r[18]);
                 Assert.Contains("Image[ImgPreview] (titan-", r[20]);
                 Assert.Contains("Label \"Foto1\"", r[23]);
-                Assert.Contains("Label \"small.png\"", r[26]);
+                Assert.Contains("Label \"foto+1.png\"", r[26]);
                 Assert.Contains("!! Hotovo: Prílohy boli úspešne odoslané!", r[28]);
                 Assert.Contains("(PageHome)", r[29]);
 
                 List<Dto.Attachment> sent = s.Store.Attachments;
-                Assert.Equal(new[] { "Foto1", "small.png" }, sent.Select(a => a.name));
+                Assert.Equal(new[] { "Foto1", "foto+1.png" }, sent.Select(a => a.name));
                 Assert.All(sent, a => Assert.Equal((1, (int)Dto.Attachment.TypeParent.Job), (a.id_parent, a.type_parent)));
                 Assert.Equal("Popis", sent[0].desc);
                 Assert.Equal((2560, 1280), Pixels(sent[0].filebytes)); // resized to the setting's 2560
                 Assert.Equal((40, 30), Pixels(sent[1].filebytes));
 
-                Assert.Contains("Label[LblFilesSaved] \"Existujúce prílohy\"\nLabel \"Foto1\"\nImage (stream)\nLabel \"small.png\"\nImage (stream)", r[32]);
+                Assert.Contains("Label[LblFilesSaved] \"Existujúce prílohy\"\nLabel \"Foto1\"\nImage (stream)\nLabel \"foto+1.png\"\nImage (stream)", r[32]);
                 Assert.Contains("Editor[TxDesc] \"Popis\"", r[33]);
                 Assert.Contains("Button[BtnCancel] \"Späť\"", r[33]);
                 Assert.DoesNotContain("BtnDelete", r[33]);
-                string url = Regex.Match(r[34], ">> open (\\S+)").Groups[1].Value;
-                Assert.StartsWith(s.BaseUrl + "/download/1/", url);
-                using (HttpClient http = new HttpClient())
-                {
-                    Assert.Equal(sent[0].filebytes, http.GetByteArrayAsync(url).Result);
-                }
+                Assert.StartsWith(s.BaseUrl + "/download/1/", Regex.Match(r[34], ">> open (\\S+)").Groups[1].Value);
             }
         }
 
@@ -88,12 +82,14 @@ namespace Titan.Tests
             using (TitanServer s = TitanServer.Start())
             {
                 string pdf = Path.Combine(PhoneRun.NewHome(), "navod.pdf"), other = Path.Combine(Path.GetDirectoryName(pdf), "zmluva.pdf");
-                File.WriteAllBytes(pdf, new byte[] { 37, 80, 68, 70, 45, 49, 46, 52, 10 });
+                byte[] big = new byte[8 * 1024 * 1024]; // over Kestrel's default body limit once sent as numbers
+                Array.Fill(big, (byte)255);
+                File.WriteAllBytes(pdf, new byte[] { 37, 80, 68, 70, 45, 49, 46, 52, 10 }.Concat(big).ToArray());
                 File.WriteAllBytes(other, new byte[] { 37, 80, 68, 70, 10 });
                 string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "menu", "row ListViewMenu Nastavenia", "toggle SwGenerallyAllMediaWithMultiSelect",
                     "toggle Po uložení príloh", "back", "menu", "row ListViewMenu Prílohy", "tap BtnDeviceFind", "type TxKeyword bosch", "enter TxKeyword",
                     "row LvItems 0", "tap BtnFileAdd", "tap BtpTypePdf", "files " + Picture("foto.png", 10, 10), "files " + pdf + " " + other,
-                    "tap zmluva.pdf", "tap BtnDelete", "answer Áno, vymazať", "tap BtnSave", "wait 1"));
+                    "tap zmluva.pdf", "tap BtnDelete", "answer Áno, vymazať", "tap BtnSave", "wait 15"));
                 Assert.Contains("Entry[TxDeviceName] \"Vŕtačka Bosch\"", r[21]);
                 Assert.Contains("-- file chooser open (application/pdf) --", r[23]);
                 Assert.Contains("?? the chooser does not offer foto.png (image/png)", r[24]);

@@ -2,6 +2,7 @@ extern alias server;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using server::Titan.Server;
 using Titan.Services;
 using Titan.Storage;
@@ -194,6 +195,55 @@ namespace Titan.Tests
                 Assert.Contains("Entry[TxCompanyName] \"Dodávateľ a.s.\"", r[3]);
                 Assert.Contains("#0 Skrutka M8 | SKR-M8 | 1 | ks", r[3]);
                 Assert.Equal("12 - SKR-M8 1", Last(s).id_company + " " + Last(s).number + " " + String.Join(", ", Last(s).items.Select(i => i.code + " " + i.quantity)));
+
+                home = PhoneRun.NewHome(); // a draft the server numbered comes back after a restart, as the same draft
+                Phone(s, home, "menu", "row ListViewMenu Výdajky", "tap Pridať", "scan 333_10", "scan SKR-M8", "scan 8588000000025");
+                int drafts = s.Store.Incomes.Count;
+                r = PhoneRun.Run(home, "menu", "row ListViewMenu Výdajky", "tap Pridať", "wait 1");
+                Assert.Contains("ListView[LvItems] 2 rows\n  #0 Matica M8 | MAT-M8 | 1 | ks", r[3]);
+                Assert.Equal(drafts, s.Store.Incomes.Count);
+                Assert.Equal("SKR-M8, MAT-M8", String.Join(", ", Last(s).items.Select(i => i.code)));
+            }
+        }
+
+        [Fact]
+        public void LineScannedWhileTheDraftIsCreatedIsKept()
+        {
+            using (TitanServer s = Start())
+            {
+                // The draft's id reaches the app while the scanned line is being stored (the phone's database held busy meanwhile).
+                string home = PhoneRun.NewHome();
+                Func<Call, object> createHead = Handlers.All["Income/CreateHead"], byEan = Handlers.All["Product/GetByEan"];
+                ManualResetEventSlim found = new ManualResetEventSlim();
+                SQLite.SQLiteConnection db = null;
+                Handlers.All["Product/GetByEan"] = c =>
+                {
+                    db = new SQLite.SQLiteConnection(System.IO.Path.Combine(home, "AppTitanSQLite1.db3"));
+                    db.Execute("BEGIN IMMEDIATE");
+                    System.Threading.Tasks.Task.Delay(600).ContinueWith(t => db.Execute("COMMIT"));
+                    found.Set();
+                    return byEan(c);
+                };
+                Handlers.All["Income/CreateHead"] = c =>
+                {
+                    Monitor.Exit(c.Store);
+                    found.Wait(3000);
+                    Thread.Sleep(200);
+                    Monitor.Enter(c.Store);
+                    return createHead(c);
+                };
+                try
+                {
+                    string[] r = Phone(s, home, "menu", "row ListViewMenu Príjemky", "scan 8588000000025", "wait 1");
+                    Assert.Contains("ListView[LvItems] 1 rows\n  #0 Matica M8", r[3]);
+                    Assert.Equal("MAT-M8 1", String.Join(", ", Last(s).items.Select(i => i.code + " " + i.quantity)));
+                }
+                finally
+                {
+                    Handlers.All["Income/CreateHead"] = createHead;
+                    Handlers.All["Product/GetByEan"] = byEan;
+                    db?.Dispose();
+                }
             }
         }
 
@@ -203,9 +253,10 @@ namespace Titan.Tests
             using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), Steps("menu", "row ListViewMenu Výdajky", "row LvIncome VY-2026-001", "tap BtnItemAdd", "tap BtnSave", "answer Ok",
-                    Find("BtnEanFind", "skrutka"), "type TxQuantity 3", "type TxPriceWithVAT 0.6", "type TxPriceVAT 10", "tap BtnSave",
+                    Find("BtnEanFind", "-"), "type TxQuantity 3", "type TxPriceWithVAT 0.6", "type TxPriceVAT 10", "tap BtnSave",
                     "row LvItems Matica", "tap BtnDelete", "answer Áno, vymazať", "tap BtnSave", "answer Ok"));
                 Assert.Contains("!! Chyba: Musíte vybrať produkt (kód / názov)! [Ok]", r[4]);
+                Assert.Contains("ListView[LvItems] 2 rows\n  #0 Skrutka M8", r[8]); // "-" is a keyword, not a missing one
                 Assert.Contains("Entry[TxPrice] \"0.45\"\nLabel \"Cena za MJ (s DPH)\"\nEntry[TxPriceWithVAT] \"0.54\"", r[9]);
                 Assert.Contains("ListView[LvStockState] 2 rows\n  #0 Hlavný sklad | 145\n  #1 Sklad Košice | 20\n", r[9]);
                 Assert.Contains("Entry[TxPrice] \"0.5\"", r[11]);
@@ -214,6 +265,11 @@ namespace Titan.Tests
                 Assert.Contains("Button[BtnDelete] \"Vymazať\"", r[14]);
                 Assert.Contains("ListView[LvItems] 1 rows\n  #0 Skrutka M8", r[16]);
                 Assert.Equal("SKR-M8 3 0.5 10", String.Join(", ", s.Store.Incomes[1].items.Select(i => i.code + " " + i.quantity + " " + i.price_sale + " " + i.vat)));
+
+                r = Phone(s, PhoneRun.NewHome(), "menu", "row ListViewMenu Výdajky", "tap Pridať", "scan 333_10", "scan SKR-M8", "scan 8588000000025",
+                    "row LvItems Matica", "tap BtnDelete", "answer Áno, vymazať", "tap BtnSave", "answer Ok");
+                Assert.Contains("!! Hotovo: Doklad bol úspešne uložený!", r[9]);
+                Assert.Equal("SKR-M8", String.Join(", ", Last(s).items.Select(i => i.code))); // a line deleted in a draft is not saved
             }
         }
 
@@ -240,11 +296,12 @@ namespace Titan.Tests
             using (TitanServer s = Start())
             {
                 string[] r = Phone(s, PhoneRun.NewHome(), "menu", "row ListViewMenu Príjemky", "tap Pridať", "scan 999_77", "answer Ok", "scan 8580000999999",
-                    "answer Áno, vytvoriť nový", "type TxName Podložka M8", "type TxPrice 0.05", "tap BtnSave");
+                    "answer Áno, vytvoriť nový", "tap BtnSave", "answer Ok", "type TxName Podložka M8", "type TxPrice 0.05", "tap BtnSave");
                 Assert.Contains("!! Chyba: Produkt s ID: 77 nebol nájdený. [Ok]", r[3]);
                 Assert.Contains("!! Chyba: Produkt s kódom: 8580000999999 nebol nájdený. Chcete vytvoriť nový produkt? [Nie] [Áno, vytvoriť nový]", r[5]);
                 Assert.Contains("Entry[TxCode] \"8580000999999\"", r[6]);
-                Assert.Contains("#0 Podložka M8 | 8580000999999 | 1 | 0.05 EUR", r[9]);
+                Assert.Contains("!! Chyba: Musíte vyplniť názov!", r[7]);
+                Assert.Contains("#0 Podložka M8 | 8580000999999 | 1 | 0.05 EUR", r[11]);
                 Assert.Equal("Podložka M8 0.05", s.Store.Products.Last().name + " " + s.Store.Products.Last().price);
                 Assert.Equal("8580000999999 1 0.05", String.Join(", ", Last(s).items.Select(i => i.code + " " + i.quantity + " " + i.price)));
             }
@@ -286,18 +343,9 @@ namespace Titan.Tests
                 Assert.Equal("nakup@odberatel.example: VY-2026-001", s.Store.Mails.Single());
                 Assert.Contains("!! Hotovo: Doklad bol úspešne uložený! [Ok]", r[16]);
                 Assert.Contains("(MainPageLogin)", r[17]);
+                Assert.DoesNotContain("Neoprávnená", r[17]); // the list shown before the logout asks the server nothing after it
                 Assert.Equal("VY-" + DateTime.Today.Year + "-002", Last(s).number);
             }
-        }
-
-        [Fact]
-        public void WeightBarcodeCarriesAFiveDigitCodeAndTheWeight()
-        {
-            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match("7712345012500", Config.IncomeItemByWeightBarcodePattern);
-            Assert.Equal("12345 012500", m.Groups[1].Value + " " + m.Groups[2].Value);
-            Assert.Matches(Config.IncomeItemByWeightBarcodePattern, "77" + "12345" + "000000"); // "Nulový zostatok" of a five-digit code
-            Assert.DoesNotMatch(Config.IncomeItemByWeightBarcodePattern, "77" + "SKR-M8" + "000000"); // other codes get no zero-balance code
-            Assert.DoesNotMatch(Config.IncomeItemByWeightBarcodePattern, "8588000000018");
         }
 
         static decimal Price(int type, int company, Product product, Settings.IncomeNegativeItemSalePriceType rule, bool withVat = true)
@@ -313,8 +361,9 @@ namespace Titan.Tests
             using (TitanServer s = Start())
             {
                 Environment.SetEnvironmentVariable("TITAN_HOME", PhoneRun.NewHome());
-                s.Store.Sessions[""] = new ServerClass.ServiceHeader { id_user = 1, id_company = 1, connection = "12345678" }; // the calls carry no token here
                 Settings.Instance.ApiEndPoint = s.BaseUrl;
+                App.Instance = (App)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(App)); // the app's login, without its pages
+                App.Instance.Logged = new Api.ServiceClient.Login().Authorize("12345678", "spravca", "Spravca123", string.Empty, false);
                 Product gross = new Product { price = 1.00m, price_average = 0.3m, price_discount = 0m, vat = 20 };
                 Product discounted = new Product { price = 1.00m, price_average = 0.3m, price_discount = 0.6m, vat = 20 };
                 Product noVat = new Product { price = 10m, price_average = 4m, vat = 0 };

@@ -102,7 +102,7 @@ namespace Titan.Tests
             {
                 string photo = NewFile("foto.jpg", "jpeg"), doc = NewFile("ponuka.pdf", "pdf");
                 string[] r = Run(s, "menu", "row ListViewMenu Nastavenia", "toggle SwGenerallyAllMediaWithMultiSelect", "menu", "row ListViewMenu Požiadavky",
-                    "tap Pridať", "tap Uložiť", "answer Ok", "tap BtnParentJobFind", "type TxKeyword Servis", "enter TxKeyword", "row LvItems 0", "scan 333_12",
+                    "tap Pridať", "tap Uložiť", "answer Ok", "tap BtnParentJobFind", "type TxKeyword Servis", "enter TxKeyword", "row LvItems 0", "scan 333_1", "answer Ok", "scan 333_12",
                     "date TxDateProduction 15.01.2027", "type TxName Oprava brány", "type TxDescription Vymeniť motor",
                     "tap BtnFileAddCamera", "photo " + photo, "type TxName Brána", "tap Potvrdiť",
                     "tap BtnFileAdd", "tap .Pdf (Dokumenty)", "files " + doc, "tap Potvrdiť", "tap Uložiť");
@@ -111,11 +111,12 @@ namespace Titan.Tests
                 Assert.Contains("ListView[LvItems] 1 rows\n  #0 Z-2026-001 - Servis | Odberateľ s.r.o.", r[10]);
                 Assert.Contains("Entry[TxParentJobName] \"Z-2026-001 - Servis\"", r[11]);
                 Assert.Contains("Entry[TxCompanyName] \"Odberateľ s.r.o.\"", r[11]); // the parent's customer
-                Assert.Contains("Entry[TxCompanyName] \"Dodávateľ a.s.\"", r[12]);
-                Assert.Contains("Label \"Brána\"", r[19]);
-                Assert.Matches("Label \"Brána\"\nImage \\(titan-[-0-9]+\\.jpg\\)\nLabel \"ponuka.pdf\"\nImage \\(img_download.png\\)", r[23]);
-                Assert.Contains("!! Hotovo: Doklad bol úspešne uložený!", r[24]);
-                Assert.Contains("(PageJobList)", r[24]);
+                Assert.Contains("!! Chyba: Partner s kódom: 333_1 nebol nájdený.", r[12]); // an employee is no customer
+                Assert.Contains("Entry[TxCompanyName] \"Dodávateľ a.s.\"", r[14]);
+                Assert.Contains("Label \"Brána\"", r[21]);
+                Assert.Matches("Label \"Brána\"\nImage \\(titan-[-0-9]+\\.jpg\\)\nLabel \"ponuka.pdf\"\nImage \\(img_download.png\\)", r[25]);
+                Assert.Contains("!! Hotovo: Doklad bol úspešne uložený!", r[26]);
+                Assert.Contains("(PageJobList)", r[26]);
 
                 JobRow job = s.Store.Jobs.Last();
                 Assert.Equal(new object[] { 0, 1, 12, "Dodávateľ a.s.", "Oprava brány", "Vymeniť motor", new DateTime(2027, 1, 15) },

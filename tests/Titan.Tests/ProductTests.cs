@@ -52,25 +52,6 @@ namespace Titan.Tests
         }
 
         [Fact]
-        public void CreatesAProductFromAnUnknownCodeForTheReceipt()
-        {
-            using (TitanServer s = TitanServer.Start())
-            {
-                string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "tap Nová príjemka", "scan NOVY-01", "answer Áno, vytvoriť nový", "tap Uložiť", "answer Ok",
-                    "type TxName Podložka M8", "type TxPrice 0,15", "tap Uložiť"));
-                Assert.Contains("!! Chyba: Produkt s kódom: NOVY-01 nebol nájdený. Chcete vytvoriť nový produkt?", r[12]);
-                Assert.Contains("== Produkt (PageProduct) ==", r[13]);
-                Assert.Contains("Entry[TxCode] \"NOVY-01\"\n", r[13]);
-                Assert.Contains("Button[BtnSave] \"Uložiť\"\nButton[BtnCancel] \"Zrušiť\"", r[13]);
-                Assert.Contains("!! Chyba: Musíte vyplniť názov!", r[14]);
-                Assert.Contains("(PageIncome)", r[18]);
-                Assert.Contains("#0 Podložka M8 | NOVY-01 | 1 | 0.15 EUR", r[18]);
-                server::Api.Class.Product created = s.Store.Products.Single(p => p.code == "NOVY-01");
-                Assert.Equal(("Podložka M8", 0.15m), (created.name, created.price));
-            }
-        }
-
-        [Fact]
         public void LooksUpAPlaceFromTheProductPage()
         {
             using (TitanServer s = TitanServer.Start())

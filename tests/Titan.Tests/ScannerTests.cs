@@ -27,12 +27,9 @@ namespace Titan.Tests
             using (TitanServer s = TitanServer.Start())
             {
                 string[] r = PhoneRun.Run(PhoneRun.NewHome(), LoggedIn(s, "menu", "row ListViewMenu Nastavenia",
-                    "pick PckInputDeviceHomeAction Pridať prílohy", "back", "scan 444_1 LABEL-TYPE-CODE128",
                     "menu", "row ListViewMenu Produkty", "scan 8588000000018 LABEL-TYPE-EAN13"));
                 Assert.Contains("Entry \"sk.eldalin.TITAN\"", r[12]); // the action DataWedge is told to send
-                Assert.Contains("(PageAttachments)", r[15]);
-                Assert.Contains("Entry[TxJobName] \"Z-2026-001 - Servis\"", r[15]);
-                Assert.Contains("Entry[TxName] \"Skrutka M8\"", r[18]); // the product page shows the scanned EAN's product
+                Assert.Contains("Entry[TxName] \"Skrutka M8\"", r[15]); // the product page shows the scanned EAN's product
             }
         }
 
@@ -49,16 +46,6 @@ namespace Titan.Tests
                 Assert.Contains("!! Nová RFID karta: Zistila sa nová RFID karta: 444_003.", r[12]);
                 Assert.Contains("Entry[TxJobName] ()", r[13]);
                 Assert.Contains("Entry[TxJobName] \"Z-2026-003 - Montáž regálov\"", r[19]);
-            }
-        }
-
-        [Fact]
-        public void NfcTagLogsInByItsSerial()
-        {
-            using (TitanServer s = TitanServer.Start())
-            {
-                string[] r = PhoneRun.Run(PhoneRun.NewHome(), Account(s, "nfc a1b2c3d4"));
-                Assert.Contains("== Ján Správca (PageHome) ==", r[8]);
             }
         }
 

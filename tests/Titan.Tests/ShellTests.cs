@@ -21,13 +21,15 @@ namespace Titan.Tests
             using (TitanServer s = TitanServer.Start())
             {
                 string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "skladnik", "Sklad456", "menu", "row ListViewMenu Prílohy", "answer Ok",
-                    "row ListViewMenu Prílohy", "answer Ok", "menu", "tap Pracovný výkon"));
+                    "row ListViewMenu Prílohy", "answer Ok", "menu", "tap Pracovný výkon", "answer Ok", "scan 111_000"));
                 Assert.Contains("Frame[FrBtn5] White", r[10]); // no running work performance
                 Assert.DoesNotContain("FrBtn4", r[10]);
                 Assert.Contains("#11 Prílohy", r[11]);
                 Assert.Contains("!! Prílohy: " + Refused, r[12]);
                 Assert.Contains("!! Prílohy: " + Refused, r[14]);
                 Assert.Contains("!! Pracovný výkon: " + Refused, r[17]);
+                Assert.Contains("!! Pracovný výkon: " + Refused, r[19]); // a work-performance code scanned at home
+                Assert.DoesNotContain("unhandled exception", r[19]);
 
                 r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "spravca", "Spravca123", "menu", "row ListViewMenu Nastavenia",
                     "pick PckPageHomeButton8 Odhlásiť", "back", "tap Odhlásiť", "answer Áno, odhlásiť"));

@@ -32,13 +32,6 @@ namespace Titan.Tests
             return path;
         }
 
-        // Points the app at this server (or at none) in its saved preferences, as the login page's settings would.
-        static void Endpoint(string home, string url)
-        {
-            string path = Path.Combine(home, "preferences.json");
-            File.WriteAllText(path, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(path), "\"ApiEndPoint\":\\s*\"[^\"]*\"", "\"ApiEndPoint\": \"" + url + "\""));
-        }
-
         [Fact]
         public void StartsByHandWithEveryField()
         {
@@ -68,15 +61,19 @@ namespace Titan.Tests
             using (TitanServer s = Idle())
             {
                 string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "tap Pracovný výkon", "scan 222_11", "answer Ok", "scan 111_13", "answer Ok",
-                    "scan 111_11", "wait 1", "answer Ok", "tap Pracovný výkon", "scan 222_12", "answer Ok", "scan 666_11"));
+                    "scan 111_11", "wait 1", "answer Ok", "tap Pracovný výkon", "scan 222_12", "answer Ok",
+                    "menu", "row ListViewMenu Domov", "scan 666_11", "wait 1", "answer Ok", "scan 111_12", "wait 1"));
                 Assert.Contains("!! Pracovný výkon: Nie je spustený žiadny pracovný výkon pre ukončenie!", r[12]);
                 Assert.Contains("!! Chyba: Vybraná operácia už bola vykonaná!", r[14]);
                 Assert.Contains("!! Hotovo: Pracovný výkon bol uložený.", r[17]);
                 Assert.Contains("Entry[TxJobName] \"Z-2026-001 - Servis\"", r[19]);
                 Assert.Contains("Entry[TxDeviceName] \"Vŕtačka Bosch\"", r[19]);
                 Assert.Contains("!! Chyba: K ukončeniu ste použili nesprávnu operáciu!", r[20]);
-                Assert.Contains("!! Pracovný výkon: Pracovný výkon bol ukončený!", r[22]);
-                Wp wp = Assert.Single(s.Store.WorkPerformances);
+                Assert.Contains("!! Pracovný výkon: Pracovný výkon bol ukončený!", r[24]); // stopped, then the next started, by scans on the home page
+                Assert.Contains("!! Hotovo: Pracovný výkon bol uložený.", r[27]);
+                Assert.DoesNotContain("unhandled exception", String.Join("", r.Skip(24)));
+                Assert.Equal(DateTime.MinValue, s.Store.WorkPerformances.Single(w => w.id_operation == 12).stop);
+                Wp wp = s.Store.WorkPerformances.Single(w => w.id_operation == 11);
                 Assert.Equal(new object[] { 1, 11, 101 }, new object[] { wp.id_job, wp.id_operation, wp.id_device });
                 Assert.NotEqual(DateTime.MinValue, wp.stop);
                 Assert.True(s.Store.Tlgps[0].Tlgp.operations.Find(o => o.id == 11).realized);
@@ -151,7 +148,7 @@ namespace Titan.Tests
                 Assert.Contains("ListView[LvWorkPerformance] 2 rows", r[20]);
 
                 r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "tap Pracovný výkon", "scan 444_1"));
-                Assert.Contains("  #0 " + today.ToString("dd.MM.yyyy") + " 08:00 | Demontáž | Z-2026-001 - Servis |  /  |  /  | 2.00 h", r[12]);
+                Assert.Contains("  #0 " + today.ToString("dd.MM.yyyy") + " 08:00 | Z-2026-001 - Servis |  /  |  / \n", r[12]); // no note nor hours there
             }
         }
 
@@ -160,36 +157,19 @@ namespace Titan.Tests
         {
             using (TitanServer s = Idle())
             {
-                string home = PhoneRun.NewHome();
-                string[] r = PhoneRun.Run(home, Login(s, "menu", "row ListViewMenu Nastavenia", "toggle SwGenerallyEnableOffline", "toggle SwWorkPerformanceGpsLocate",
-                    "tap Resetovať offline databázu", "wait 1"));
-                Assert.Contains("!! Lokálná databáza: Aktualizácia lokálnej databázy prebehla úspešne!", r[16]);
-
-                Endpoint(home, "");
-                Environment.SetEnvironmentVariable("TITAN_NETWORK", "off");
-                try
-                {
-                    r = PhoneRun.Run(home, "answer Áno", "tap Pracovný výkon", "answer Ok", "answer Ok", "scan 444_1", "answer Ok", "answer Ok", "scan 999_101",
-                        "photo " + Picture(), "tap BtnFileAddCamera", "type TxName Stroj", "tap BtnSave", "type TxNote Offline", "type TxValue1 7",
-                        "time TxTimeFrom 06:15", "gps 48.5 17.5", "tap BtnSave", "wait 1");
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("TITAN_NETWORK", null);
-                }
-                Assert.Contains("Chcete pokračovať v režime offline?", r[0]);
-                Assert.Contains("== Ján Správca - OFFLINE (PageHome) ==", r[1]);
-                Assert.Contains("Entry[TxJobName] \"Servis\"", r[5]);
-                Assert.Contains("Entry[TxDeviceName] \"Vŕtačka Bosch\"", r[8]);
-                Assert.Contains("!! Hotovo: Pracovný výkon bol uložený.", r[18]);
-                Assert.Empty(s.Store.WorkPerformances);
-
-                Endpoint(home, s.BaseUrl);
-                r = PhoneRun.Run(home, "wait 1", "network off", "network on", "wait 1");
-                Assert.Contains("== Ján Správca (PageHome) ==", r[4]);
+                // Nothing reaches the server while the phone has no connection, though its address is set.
+                string[] r = PhoneRun.Run(PhoneRun.NewHome(), 35, () => Assert.Empty(s.Store.WorkPerformances), Login(s, "menu", "row ListViewMenu Nastavenia", "toggle SwGenerallyEnableOffline", "toggle SwWorkPerformanceGpsLocate",
+                    "tap Resetovať offline databázu", "wait 1", "answer Ok", "back", "network off", "tap Pracovný výkon", "scan 444_1", "scan 999_101",
+                    "photo " + Picture(), "tap BtnFileAddCamera", "type TxName Stroj", "tap BtnSave", "type TxNote Offline", "type TxValue1 7",
+                    "time TxTimeFrom 06:15", "gps 48.5 17.5", "tap BtnSave", "answer Ok", "tap Pracovný výkon", "tap BtnSaveAndStop", "wait 1", "network on", "wait 1"));
+                Assert.Contains("== Ján Správca - OFFLINE (PageHome) ==", r[19]);
+                Assert.Contains("!! Hotovo: Pracovný výkon bol uložený.", r[31]);
+                Assert.Contains("!! Hotovo: Pracovný výkon bol uložený a ukončený.", r[35]);
+                Assert.Contains("== Ján Správca (PageHome) ==", r[36]);
                 Wp wp = Assert.Single(s.Store.WorkPerformances);
                 Assert.Equal(new object[] { 1, 1, 101, "Offline", "7", DateTime.Today.AddHours(6.25), "48.5;17.5" },
                     new object[] { wp.id_user, wp.id_job, wp.id_device, wp.note, wp.value1, wp.start, wp.gps });
+                Assert.NotEqual(DateTime.MinValue, wp.stop);
                 server::Api.Class.Attachment a = Assert.Single(s.Store.Attachments);
                 Assert.Equal(new object[] { wp.id, 7, "Stroj" }, new object[] { a.id_parent, a.type_parent, a.name });
             }
@@ -202,11 +182,12 @@ namespace Titan.Tests
             {
                 s.Store.Fail["Attachment/Create"] = 500;
                 s.Store.Fail["WorkPerformance/StopAll"] = 500;
-                string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "tap Pracovný výkon", "scan 444_1", "photo " + Picture(), "tap BtnFileAddCamera",
+                string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "tap Pracovný výkon", "scan 444_1", "scan 999_101", "photo " + Picture(), "tap BtnFileAddCamera",
                     "tap BtnSave", "tap BtnSave", "wait 1", "answer Ok", "tap BtnSave", "wait 1"));
-                Assert.Contains("nebolo možné odoslať! Pracovný výkon bol spustený.", r[17]);
-                Assert.Contains("nebolo možné odoslať! Pracovný výkon bol spustený.", r[20]);
-                Assert.Single(s.Store.WorkPerformances); // the second Uložiť saved the same one again
+                Assert.Contains("Entry[TxDeviceName] \"Vŕtačka Bosch\"", r[13]);
+                Assert.Contains("nebolo možné odoslať! Pracovný výkon bol spustený.", r[18]);
+                Assert.Contains("nebolo možné odoslať! Pracovný výkon bol spustený.", r[21]);
+                Assert.Equal(101, Assert.Single(s.Store.WorkPerformances).id_device); // the second Uložiť saved the same one again
 
                 r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "menu", "row ListViewMenu Nastavenia", "pick PckWorkPerformanceMethodOfUse Produkty na operáciach",
                     "back", "tap Pracovný výkon", "scan B2C3D4E5", "scan 777_7", "scan 111_11", "wait 1", "answer Ok", "scan B2C3D4E5", "scan 777_7", "scan 222_11", "wait 1"));

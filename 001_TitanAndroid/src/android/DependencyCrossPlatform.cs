@@ -1,25 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Xml.Linq;
 using Android.Content;
 using Android.Content.PM;
-using SixLabors.ImageSharp;
-using SixLabors.ImageSharp.Processing;
+using Android.Graphics;
 using Titan.Dependency;
 
 [assembly: Xamarin.Forms.Dependency(typeof(Titan.Droid.DependencyCrossPlatform))]
-[assembly: Xamarin.Forms.Dependency(typeof(Titan.KeyboardEvent))]
 
 namespace Titan.Droid
 {
     /// <summary>
-    /// Android side of IDependencyCrossPlatform: forwards to MainActivity, reads the app's manifest.
+    /// Android side of IDependencyCrossPlatform: forwards to MainActivity and the application context.
     /// </summary>
     public class DependencyCrossPlatform : IDependencyCrossPlatform
     {
-        private static readonly XNamespace AndroidNamespace = "http://schemas.android.com/apk/res/android";
-
         public void MediaPickFiles(MediaPickFilesType type, Action<List<string>> callback)
         {
             MainActivity.Instance.MediaPickFiles(type, callback);
@@ -37,40 +32,53 @@ namespace Titan.Droid
 
         public byte[] ResizeImage(string sFileName, int iMaxSize)
         {
-            return ResizeImage(File.ReadAllBytes(sFileName), iMaxSize);
+            return ResizeImage(BitmapFactory.DecodeFile(sFileName), iMaxSize);
+        }
+
+        public byte[] ResizeImage(byte[] bFileBytes, int iMaxSize)
+        {
+            return ResizeImage(BitmapFactory.DecodeByteArray(bFileBytes, 0, bFileBytes.Length), iMaxSize);
         }
 
         /// <summary>
         /// Scales the longer side down to iMaxSize, keeping the aspect ratio, and compresses as JPEG.
+        /// A file that is not a picture decodes to null and throws here: the callers then send it as it is.
         /// </summary>
-        public byte[] ResizeImage(byte[] bFileBytes, int iMaxSize)
+        private static byte[] ResizeImage(Bitmap bitmap, int iMaxSize)
         {
-            using (Image image = Image.Load(bFileBytes))
+            int iWidth = bitmap.Width;
+            int iHeight = bitmap.Height;
+            int iLonger = Math.Max(iWidth, iHeight);
+            if (iLonger > iMaxSize)
+            {
+                iWidth = Math.Max(1, iWidth * iMaxSize / iLonger);
+                iHeight = Math.Max(1, iHeight * iMaxSize / iLonger);
+            }
+
+            using (bitmap)
+            using (Bitmap scaled = Bitmap.CreateScaledBitmap(bitmap, iWidth, iHeight, true))
             using (MemoryStream ms = new MemoryStream())
             {
-                if (image.Width > iMaxSize || image.Height > iMaxSize)
-                {
-                    image.Mutate(x => x.Resize(new ResizeOptions { Mode = ResizeMode.Max, Size = new Size(iMaxSize, iMaxSize) }));
-                }
-                image.SaveAsJpeg(ms);
+                scaled.Compress(Bitmap.CompressFormat.Jpeg, 90, ms);
                 return ms.ToArray();
             }
         }
 
         public int DisplayDPI()
         {
-            // The stand-in phone's text screen has Android's baseline density (mdpi).
-            return 160;
+            return (int)Android.App.Application.Context.Resources.DisplayMetrics.DensityDpi;
         }
 
         public string AppVersion()
         {
-            return ManifestValue(AndroidNamespace + "versionName");
+            Context context = Android.App.Application.Context;
+            return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
         }
 
         public int AppVersionBuild()
         {
-            return int.Parse(ManifestValue(AndroidNamespace + "versionCode"));
+            Context context = Android.App.Application.Context;
+            return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionCode;
         }
 
         public void LockScreenOrientation()
@@ -86,16 +94,8 @@ namespace Titan.Droid
         public void OpenMarket()
         {
             Intent intent = new Intent(Intent.ActionView);
-            intent.SetData(Android.Net.Uri.Parse("market://details?id=" + ManifestValue("package")));
+            intent.SetData(Android.Net.Uri.Parse("market://details?id=" + MainActivity.Instance.PackageName));
             MainActivity.Instance.StartActivity(intent);
-        }
-
-        private static string ManifestValue(XName name)
-        {
-            using (Stream stream = typeof(DependencyCrossPlatform).Assembly.GetManifestResourceStream("AndroidManifest.xml"))
-            {
-                return XDocument.Load(stream).Root.Attribute(name).Value;
-            }
         }
     }
 }

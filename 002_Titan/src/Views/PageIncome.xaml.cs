@@ -126,6 +126,7 @@ namespace Titan.Views
                             var apiState = new Api.ServiceClient.Income().CreateHead(iIncome.ConvertToApi(false));
                             if (!apiState.success) throw new Exception();
 
+                            ThreadHelper.RunOnMainThread(() => {
                             if (Extension.ToInt(apiState.result) > 0 && !iIncome.saved)
                             {
                                 iIncome.id = Extension.ToInt(apiState.result);
@@ -168,6 +169,7 @@ namespace Titan.Views
                                     }
                                 }
                             }
+                            });
                             PopupStateHide();
                         }
                         catch (Api.Class.ServiceException se)

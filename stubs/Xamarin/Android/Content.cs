@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Android: Android.Content (Context, intents, broadcast receivers, a content resolver over local files).
+// Stand-in for Xamarin.Android: Android.Content (Context with the app's package and resources, intents, broadcast receivers, a content resolver over local files).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +12,12 @@ namespace Android.Content
     {
         public abstract ContentResolver ContentResolver { get; }
 
+        public abstract Android.Content.PM.PackageManager PackageManager { get; }
+
+        public abstract string PackageName { get; }
+
+        public abstract Android.Content.Res.Resources Resources { get; }
+
         public abstract Java.IO.File GetExternalFilesDir(string type);
 
         public abstract Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter);
@@ -23,8 +29,16 @@ namespace Android.Content
     {
         static readonly List<(ContextWrapper context, BroadcastReceiver receiver, IntentFilter filter)> receivers = new List<(ContextWrapper, BroadcastReceiver, IntentFilter)>();
         static readonly ContentResolver resolver = new ContentResolver();
+        static readonly Android.Content.PM.PackageManager packageManager = new Android.Content.PM.PackageManager();
+        static readonly Android.Content.Res.Resources resources = new Android.Content.Res.Resources();
 
         public override ContentResolver ContentResolver => resolver;
+
+        public override Android.Content.PM.PackageManager PackageManager => packageManager;
+
+        public override string PackageName => Android.Content.PM.AppManifest.Package;
+
+        public override Android.Content.Res.Resources Resources => resources;
 
         public override Java.IO.File GetExternalFilesDir(string type)
         {

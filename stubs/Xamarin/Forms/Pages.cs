@@ -422,8 +422,9 @@ namespace Xamarin.Forms
             oldPage?.SendDisappearing();
             Release(oldPage);
             Adopt(newPage);
+            // As Android's renderer: the new detail appears once it is laid out, if this page is still on screen then.
             if (IsShown)
-                newPage?.SendAppearing();
+                MainLoop.Post(() => { if (IsShown && ReferenceEquals(Detail, newPage)) newPage?.SendAppearing(); });
         }
 
         void OnIsPresentedChanged(bool presented)

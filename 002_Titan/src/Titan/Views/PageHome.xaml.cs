@@ -370,42 +370,42 @@ namespace Titan.Views
 
                             if (Device.RuntimePlatform == Device.Android) { await Task.Delay(100); }
                             if (MainPage.Instance.GetCurrentPage() is PageWorkPerformanceDeliveryPlace iDeliveryPlace) iDeliveryPlace.Barcode_OnChanged(sender, e);
-                            else ((PageWorkPerformance)MainPage.Instance.GetCurrentPage()).Barcode_OnChanged(sender, e);
+                            else if (MainPage.Instance.GetCurrentPage() is PageWorkPerformance iWorkPerformance) iWorkPerformance.Barcode_OnChanged(sender, e);
                         }
                         else if (Storage.Settings.Instance.InputDeviceHomeAction == InputDeviceHomeActionType.Income)
                         {
                             await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.Income);
 
                             if (Device.RuntimePlatform == Device.Android) { await Task.Delay(100); }
-                            ((PageIncome)MainPage.Instance.GetCurrentPage()).Barcode_OnChanged(sender, e);
+                            if (MainPage.Instance.GetCurrentPage() is PageIncome iIncome) iIncome.Barcode_OnChanged(sender, e);
                         }
                         else if (Storage.Settings.Instance.InputDeviceHomeAction == InputDeviceHomeActionType.IncomeNegative)
                         {
                             await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.IncomeNegative);
 
                             if (Device.RuntimePlatform == Device.Android) { await Task.Delay(100); }
-                            ((PageIncome)MainPage.Instance.GetCurrentPage()).Barcode_OnChanged(sender, e);
+                            if (MainPage.Instance.GetCurrentPage() is PageIncome iIncome) iIncome.Barcode_OnChanged(sender, e);
                         }
                         else if (Storage.Settings.Instance.InputDeviceHomeAction == InputDeviceHomeActionType.IncomeDelivery)
                         {
                             await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.IncomeDelivery);
 
                             if (Device.RuntimePlatform == Device.Android) { await Task.Delay(100); }
-                            ((PageIncome)MainPage.Instance.GetCurrentPage()).Barcode_OnChanged(sender, e);
+                            if (MainPage.Instance.GetCurrentPage() is PageIncome iIncome) iIncome.Barcode_OnChanged(sender, e);
                         }
                         else if (Storage.Settings.Instance.InputDeviceHomeAction == InputDeviceHomeActionType.Products)
                         {
                             await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.Products);
 
                             if (Device.RuntimePlatform == Device.Android) { await Task.Delay(100); }
-                            ((PageProduct)MainPage.Instance.GetCurrentPage()).Barcode_OnChanged(sender, e);
+                            if (MainPage.Instance.GetCurrentPage() is PageProduct iProduct) iProduct.Barcode_OnChanged(sender, e);
                         }
                         else if (Storage.Settings.Instance.InputDeviceHomeAction == InputDeviceHomeActionType.Attachments)
                         {
                             await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.Attachments);
 
                             if (Device.RuntimePlatform == Device.Android) { await Task.Delay(100); }
-                            ((PageAttachments)MainPage.Instance.GetCurrentPage()).Barcode_OnChanged(sender, e);
+                            if (MainPage.Instance.GetCurrentPage() is PageAttachments iAttachments) iAttachments.Barcode_OnChanged(sender, e);
                         }
                     });
                 }

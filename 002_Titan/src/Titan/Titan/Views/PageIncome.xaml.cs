@@ -239,7 +239,8 @@ namespace Titan.Views
         {
             try
             {
-                Class.Income iIncomeLocal = Database.Income.Get(this.iIncome.id);
+                Class.Income iIncomeDraft = Database.Income.GetList(this.iIncome.type).Find(i => i.saved == false && i.id > 0);
+                Class.Income iIncomeLocal = Database.Income.Get(iIncomeDraft != null ? iIncomeDraft.id : this.iIncome.id);
 
                 if (iIncomeLocal != null)
                 {

@@ -240,8 +240,6 @@ namespace Titan.Views
                 if (await DisplayAlert("Vymazať", "Naozaj chcete vymazať položku?", "Áno, vymazať", "Nie"))
                 {
                     Database.IncomeItem.Delete(iItem);
-                    ParentPage.iIncome.items.RemoveAll(i => i.id == iItem.id);
-                    if (ParentPage.iIncome.id > 0) new Api.ServiceClient.Income().Create(ParentPage.iIncome.ConvertToApi(false));
 
                     await Navigation.PopModalAsync();
                 }
