@@ -21,27 +21,15 @@ namespace Android.Graphics
 
         public int Height => image.Height;
 
-        // Bilinear when filtered, else nearest neighbour; the source itself when the size is its own, as on Android.
+        // Bilinear when filtered, else nearest neighbour.
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
         {
-            if (dstWidth <= 0 || dstHeight <= 0)
-            {
-                throw new ArgumentException("width and height must be > 0");
-            }
-            if (dstWidth == src.Width && dstHeight == src.Height)
-            {
-                return src;
-            }
             return new Bitmap(src.image.Clone(x => x.Resize(dstWidth, dstHeight, filter ? KnownResamplers.Triangle : KnownResamplers.NearestNeighbor)));
         }
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            if (quality < 0 || quality > 100)
-            {
-                throw new ArgumentException("quality must be 0..100");
-            }
-            image.SaveAsJpeg(stream, new JpegEncoder { Quality = Math.Max(1, quality) });
+            image.SaveAsJpeg(stream, new JpegEncoder { Quality = quality });
             return true;
         }
 
@@ -69,7 +57,7 @@ namespace Android.Graphics
             {
                 return new Bitmap(Image.Load<Rgba32>(pathName));
             }
-            catch (Exception e) when (e is UnknownImageFormatException || e is InvalidImageContentException || e is IOException || e is UnauthorizedAccessException)
+            catch (Exception e) when (e is UnknownImageFormatException || e is InvalidImageContentException)
             {
                 return null;
             }

@@ -18,12 +18,8 @@ namespace Android.Content.PM
         }
 
         // The phone has only the app installed.
-        public virtual PackageInfo GetPackageInfo(string packageName, [Android.Runtime.GeneratedEnum] PackageInfoFlags flags)
+        public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
-            if (packageName != AppManifest.Package)
-            {
-                throw new InvalidOperationException("The stand-in phone has no package " + packageName + ", only " + AppManifest.Package);
-            }
             return new PackageInfo { VersionName = AppManifest.VersionName, VersionCode = AppManifest.VersionCode };
         }
     }
