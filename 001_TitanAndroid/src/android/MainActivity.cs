@@ -141,6 +141,11 @@ namespace Titan.Droid
                 {
                     RequestPermissions(PermissionsList, RequiredId);
                 }
+                else if (fnCallback != null)
+                {
+                    RequestPermissionsCallback = null;
+                    fnCallback();
+                }
             }
             catch { }
         }
@@ -329,6 +334,11 @@ namespace Titan.Droid
                             name = Path.GetFileName(path);
                         }
                         tcs.SetResult(new Tuple<string, string, bool>(path, name, false));
+                    }
+                    catch (Exception e)
+                    {
+                        Utility.WriteError(e.ToString());
+                        tcs.TrySetResult(new Tuple<string, string, bool>(null, null, false));
                     }
                     finally
                     {
