@@ -65,10 +65,7 @@ namespace Titan.Droid
 
                 try
                 {
-                    if (CrossNFC.Current.IsAvailable && CrossNFC.Current.IsEnabled)
-                    {
-                        CrossNFC.Init(this);
-                    }
+                    CrossNFC.Init(this);
                 }
                 catch (Exception e)
                 {

@@ -37,11 +37,12 @@ namespace Plugin.NFC
     {
         static NFCImplementation current;
 
-        public static INFC Current => current ?? (current = new NFCImplementation());
+        // As on Android, the plugin is usable only once an activity has called Init.
+        public static INFC Current => current ?? throw new InvalidOperationException("The current Activity can not be detected. Ensure that you have called Init in your Activity or Application class.");
 
         public static void Init(Activity activity)
         {
-            ((NFCImplementation)Current).Activity = activity;
+            (current ?? (current = new NFCImplementation())).Activity = activity;
         }
 
         public static void OnNewIntent(Intent intent)
