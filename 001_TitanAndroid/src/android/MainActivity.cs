@@ -220,7 +220,7 @@ namespace Titan.Droid
 
         private static int MediaGetUniqueFileNameIndex;
 
-        protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent intent)
+        protected override async void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent intent)
         {
             try
             {
@@ -238,7 +238,7 @@ namespace Titan.Droid
                     {
                         ClipData.Item item = clipData.GetItemAt(i);
                         Android.Net.Uri uri = item.Uri;
-                        Tuple<string, string, bool> rs = GetFileForUriAsync(this, uri, MediaType, false).Result;
+                        Tuple<string, string, bool> rs = await GetFileForUriAsync(this, uri, MediaType, false);
                         if (rs.Item1 != null)
                         {
                             mediaPaths.Add(rs.Item1);
@@ -248,7 +248,7 @@ namespace Titan.Droid
                 else
                 {
                     Android.Net.Uri uri = intent.Data;
-                    Tuple<string, string, bool> rs = GetFileForUriAsync(this, uri, MediaType, false).Result;
+                    Tuple<string, string, bool> rs = await GetFileForUriAsync(this, uri, MediaType, false);
                     if (rs.Item1 != null)
                     {
                         mediaPaths.Add(rs.Item1);
