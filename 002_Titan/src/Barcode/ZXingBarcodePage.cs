@@ -68,11 +68,13 @@ namespace BarcodeZXing
 
                     zxingField.AutoFocus();
                     zxingField.OnScanResult += (result) => {
+						if (!zxingField.IsAnalyzing) return;
+						zxingField.IsAnalyzing = false;
 						Task.Factory.StartNew(() => {
 							System.Threading.Thread.Sleep(500);
 							Device.BeginInvokeOnMainThread(() => { zxingField.IsAnalyzing = false; zxingField.IsScanning = false; callback(result); });
 						});
-                        Navigation.PopModalAsync();
+                        Device.BeginInvokeOnMainThread(() => Navigation.PopModalAsync());
                     };
                 }
                 return zxingField;
