@@ -65,10 +65,7 @@ namespace Titan.Droid
 
                 try
                 {
-                    if (CrossNFC.Current.IsAvailable && CrossNFC.Current.IsEnabled)
-                    {
-                        CrossNFC.Init(this);
-                    }
+                    CrossNFC.Init(this);
                 }
                 catch (Exception e)
                 {
@@ -140,6 +137,11 @@ namespace Titan.Droid
                 if (!bRequestPermissions)
                 {
                     RequestPermissions(PermissionsList, RequiredId);
+                }
+                else if (fnCallback != null)
+                {
+                    RequestPermissionsCallback = null;
+                    fnCallback();
                 }
             }
             catch { }
@@ -218,7 +220,7 @@ namespace Titan.Droid
 
         private static int MediaGetUniqueFileNameIndex;
 
-        protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent intent)
+        protected override async void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent intent)
         {
             try
             {
@@ -236,7 +238,7 @@ namespace Titan.Droid
                     {
                         ClipData.Item item = clipData.GetItemAt(i);
                         Android.Net.Uri uri = item.Uri;
-                        Tuple<string, string, bool> rs = GetFileForUriAsync(this, uri, MediaType, false).Result;
+                        Tuple<string, string, bool> rs = await GetFileForUriAsync(this, uri, MediaType, false);
                         if (rs.Item1 != null)
                         {
                             mediaPaths.Add(rs.Item1);
@@ -246,7 +248,7 @@ namespace Titan.Droid
                 else
                 {
                     Android.Net.Uri uri = intent.Data;
-                    Tuple<string, string, bool> rs = GetFileForUriAsync(this, uri, MediaType, false).Result;
+                    Tuple<string, string, bool> rs = await GetFileForUriAsync(this, uri, MediaType, false);
                     if (rs.Item1 != null)
                     {
                         mediaPaths.Add(rs.Item1);
@@ -329,6 +331,11 @@ namespace Titan.Droid
                             name = Path.GetFileName(path);
                         }
                         tcs.SetResult(new Tuple<string, string, bool>(path, name, false));
+                    }
+                    catch (Exception e)
+                    {
+                        Utility.WriteError(e.ToString());
+                        tcs.TrySetResult(new Tuple<string, string, bool>(null, null, false));
                     }
                     finally
                     {
