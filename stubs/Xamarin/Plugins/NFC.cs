@@ -38,7 +38,7 @@ namespace Plugin.NFC
         static NFCImplementation current;
 
         // As on Android, the plugin is usable only once an activity has called Init.
-        public static INFC Current => current ?? throw new InvalidOperationException("The current Activity can not be detected. Ensure that you have called Init in your Activity or Application class.");
+        public static INFC Current => current ?? throw new InvalidOperationException("CrossNFC.Init was not called");
 
         public static void Init(Activity activity)
         {
