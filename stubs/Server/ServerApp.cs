@@ -75,7 +75,11 @@ namespace Titan.Server
             try
             {
                 string name = path.Length >= 2 ? path[0] + "/" + path[1] : string.Empty;
-                if (store.Fail.TryGetValue(name, out int forced)) throw new Class.ServiceException((HttpStatusCode)forced);
+                if (store.Fail.TryGetValue(name, out int forced))
+                {
+                    if (forced == 0) { context.Abort(); return; }
+                    throw new Class.ServiceException((HttpStatusCode)forced);
+                }
                 if (!Handlers.All.TryGetValue(name, out Func<Call, object> handler)) throw new Class.ServiceException(HttpStatusCode.NotFound);
                 Call call = new Call(store, path.Skip(2).ToArray(), body, context.Connection.RemoteIpAddress?.ToString() ?? string.Empty);
                 lock (store)

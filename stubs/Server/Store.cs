@@ -57,7 +57,7 @@ namespace Titan.Server
         public Dictionary<string, Ban> Bans { get; } = new Dictionary<string, Ban>();
         // The CID each caller's address last tried to log in to (AuthorizeBanTime has no arguments).
         public Dictionary<string, string> LastCid { get; } = new Dictionary<string, string>();
-        // "Class/Method" -> the HTTP status that call answers instead (a test's way to make the server fail).
+        // "Class/Method" -> the HTTP status that call answers instead (a test's way to make the server fail); 0 drops the connection.
         public Dictionary<string, int> Fail { get; } = new Dictionary<string, int>();
 
         public static string DefaultPath { get { return Path.Combine(AppContext.BaseDirectory, "data.json"); } }
