@@ -84,6 +84,24 @@ namespace Titan.Tests
         }
 
         [Fact]
+        public void AFailedProductLookupSavesNoIssueSlip()
+        {
+            using (TitanServer s = TitanServer.Start())
+            {
+                int before = s.Store.Incomes.Count;
+                s.Store.Fail["Product/GetByID"] = 500; // a server error, then a dropped connection on the second try
+                string[] r = PhoneRun.Run(PhoneRun.NewHome(), 17, () => s.Store.Fail["Product/GetByID"] = 0, Open(s, "Expedícia výdaj",
+                    "scan 777_101", "scan 777_102", "tap BtnAddToIncome", "wait 2", "answer Ok", "tap BtnAddToIncome", "wait 2", "answer Ok"));
+                Assert.Contains("!! Neznáma chyba: Pri komunikácii so serverom nastala neznáma chyba", r[16]);
+                Assert.Contains("== Výdaj bal: 1 (PageDespatch) ==", r[17]); // both packages stay marked for another try
+                Assert.DoesNotContain("!! ", r[17]);
+                Assert.Contains("!! Neznáma chyba: Pri komunikácii so serverom nastala neznáma chyba", r[19]);
+                Assert.DoesNotContain("!! ", r[20]);
+                Assert.Equal(before, s.Store.Incomes.Count);
+            }
+        }
+
+        [Fact]
         public void ReceivingPutsPackagesUnderTheScannedJob()
         {
             using (TitanServer s = TitanServer.Start())
@@ -125,6 +143,26 @@ namespace Titan.Tests
                 Assert.Equal(new object[] { 0, 12, 3 }, new object[] { receipt.type, receipt.id_company, receipt.id_job });
                 Assert.Equal(new[] { 104, 105 }, Places(receipt));
                 Assert.Equal(new[] { 5m, 1m }, receipt.items.Select(t => t.quantity));
+            }
+        }
+
+        [Fact]
+        public void AFailedProductLookupSavesNoReceipt()
+        {
+            using (TitanServer s = TitanServer.Start())
+            {
+                int before = s.Store.Incomes.Count;
+                s.Store.Fail["Product/GetByID"] = 500; // a server error, then a dropped connection on the second try (list pulled, package scanned again)
+                string[] r = PhoneRun.Run(PhoneRun.NewHome(), 23, () => s.Store.Fail["Product/GetByID"] = 0, Open(s, "Expedícia príjem",
+                    "scan 444_3", "scan 777_104", "scan 777_105", "tap BtnAddToIncome", "answer Ok", "type TxKeyword dod", "enter TxKeyword", "row LvItems Dodávateľ a.s.",
+                    "answer Áno, pokračovať", "wait 2", "answer Ok",
+                    "pull LvDespatch", "scan 777_104", "tap BtnAddToIncome", "answer Ok", "type TxKeyword dod", "enter TxKeyword", "row LvItems Dodávateľ a.s.",
+                    "answer Áno, pokračovať", "wait 2", "answer Ok"));
+                Assert.Contains("!! Neznáma chyba: Pri komunikácii so serverom nastala neznáma chyba", r[22]);
+                Assert.DoesNotContain("!! ", r[23]);
+                Assert.Contains("!! Neznáma chyba: Nepodarilo sa získať produkt ID: 1. Kontaktujte správcu systému.", r[32]);
+                Assert.DoesNotContain("!! ", r[33]);
+                Assert.Equal(before, s.Store.Incomes.Count);
             }
         }
     }

@@ -309,6 +309,7 @@ namespace Titan.Views
                                     company = detailList[0].company,
                                     job = detailList[0].job
                                 };
+                                bool bProductFailed = false;
                                 foreach (DespatchSource detail in detailList)
                                 {
                                     Api.Class.Product product = new Api.Class.Product();
@@ -319,6 +320,8 @@ namespace Titan.Views
                                     catch (ServiceException e)
                                     {
                                         Utility.ApiExceptionAlert(e);
+                                        bProductFailed = true;
+                                        break;
                                     }
                                     catch (Exception)
                                     {
@@ -327,6 +330,7 @@ namespace Titan.Views
                                             DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
                                         });
                                         ContentPreloader.PreloaderHide(this);
+                                        bProductFailed = true;
                                         break;
                                     }
 
@@ -346,6 +350,10 @@ namespace Titan.Views
                                             vat = product.vat
                                         });
                                     }
+                                }
+                                if (bProductFailed)
+                                {
+                                    continue;
                                 }
 
                                 try

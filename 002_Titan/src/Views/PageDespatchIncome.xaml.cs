@@ -218,6 +218,7 @@ namespace Titan.Views
                                 job        = LvDespatchItemsJob[0].job
                             };
 
+                            var bProductFailed = false;
                             foreach (var iDespatch in LvDespatchItemsJob)
                             {
                                 ContentPreloader.PreloaderShow(this,
@@ -234,6 +235,8 @@ namespace Titan.Views
                                 catch (Api.Class.ServiceException ex)
                                 {
                                     Utility.ApiExceptionAlert(ex);
+                                    bProductFailed = true;
+                                    break;
                                 }
                                 catch (Exception ex)
                                 {
@@ -241,6 +244,7 @@ namespace Titan.Views
                                     {
                                         DisplayAlert("Neznáma chyba", "Nepodarilo sa získať produkt ID: " + iDespatch.id_product + ". Kontaktujte správcu systému.", "Ok");
                                     });
+                                    bProductFailed = true;
                                     break;
                                 }
 
@@ -261,6 +265,11 @@ namespace Titan.Views
                                         vat  = iProduct.vat
                                     });
                                 }
+                            }
+
+                            if (bProductFailed)
+                            {
+                                continue;
                             }
 
                             try
