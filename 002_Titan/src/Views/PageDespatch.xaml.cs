@@ -237,7 +237,7 @@ namespace Titan.Views
                 Utility.WriteError(e.ToString());
             }
         }
-        private void FillItemsClearColor()
+        private async Task FillItemsClearColor()
         {
             try
             {
@@ -254,7 +254,7 @@ namespace Titan.Views
                         LvDespatch.ItemsSource = null;
                         if (Device.RuntimePlatform == Device.Android)
                         {
-                            Task.Delay(100);
+                            await Task.Delay(100);
                         }
                         LvDespatch.ItemsSource = list;
                     }
@@ -529,10 +529,14 @@ namespace Titan.Views
                             return;
                         }
                         Utility.ApiExceptionAlert(se);
+                        ContentPreloader.PreloaderHide(this);
+                        return;
                     }
                     catch (Exception)
                     {
                         await DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
+                        ContentPreloader.PreloaderHide(this);
+                        return;
                     }
 
                     despatch = LvDespatchDataSource.FindLast(item => item.id == iDespatchID);
