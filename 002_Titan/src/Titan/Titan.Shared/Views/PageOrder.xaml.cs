@@ -88,7 +88,7 @@ namespace Titan.Views
             }
         }
 
-        public void FillForm()
+        public async void FillForm()
         {
             try
             {
@@ -108,7 +108,7 @@ namespace Titan.Views
 
                     if (Device.RuntimePlatform == Device.Android)
                     {
-                        Task.Delay(100);
+                        await Task.Delay(100);
                     }
 
                     LvItems.ItemsSource = lItemsSource;
@@ -145,9 +145,9 @@ namespace Titan.Views
         {
             try
             {
-                ThreadHelper.RunOnMainThread(() =>
+                ThreadHelper.RunOnMainThread(async () =>
                 {
-                    Task.Delay(150);
+                    await Task.Delay(150);
 
                     AlState.IsVisible = false;
                 });
@@ -247,7 +247,7 @@ namespace Titan.Views
                                 DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
                             });
                             ContentPreloader.PreloaderHide(this);
-                            break;
+                            return;
                         }
 
                         if (iProduct.id > 0)
