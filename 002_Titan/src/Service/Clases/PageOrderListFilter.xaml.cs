@@ -120,7 +120,14 @@ namespace Titan.Views
                                 }
                             }
                         }
-                        catch { }
+                        catch (Api.Class.ServiceException exc)
+                        {
+                            Utility.ApiExceptionAlert(exc);
+                        }
+                        catch (Exception ex)
+                        {
+                            Utility.WriteError(ex.ToString());
+                        }
                     }
                 )));
             }
