@@ -237,7 +237,7 @@ namespace Titan.Views
                 Utility.WriteError(e.ToString());
             }
         }
-        private void FillItemsClearColor()
+        private async Task FillItemsClearColor()
         {
             try
             {
@@ -254,7 +254,7 @@ namespace Titan.Views
                         LvDespatch.ItemsSource = null;
                         if (Device.RuntimePlatform == Device.Android)
                         {
-                            Task.Delay(100);
+                            await Task.Delay(100);
                         }
                         LvDespatch.ItemsSource = list;
                     }
@@ -309,6 +309,7 @@ namespace Titan.Views
                                     company = detailList[0].company,
                                     job = detailList[0].job
                                 };
+                                bool bProductFailed = false;
                                 foreach (DespatchSource detail in detailList)
                                 {
                                     Api.Class.Product product = new Api.Class.Product();
@@ -319,6 +320,8 @@ namespace Titan.Views
                                     catch (ServiceException e)
                                     {
                                         Utility.ApiExceptionAlert(e);
+                                        bProductFailed = true;
+                                        break;
                                     }
                                     catch (Exception)
                                     {
@@ -327,6 +330,7 @@ namespace Titan.Views
                                             DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
                                         });
                                         ContentPreloader.PreloaderHide(this);
+                                        bProductFailed = true;
                                         break;
                                     }
 
@@ -346,6 +350,10 @@ namespace Titan.Views
                                             vat = product.vat
                                         });
                                     }
+                                }
+                                if (bProductFailed)
+                                {
+                                    continue;
                                 }
 
                                 try
@@ -521,10 +529,14 @@ namespace Titan.Views
                             return;
                         }
                         Utility.ApiExceptionAlert(se);
+                        ContentPreloader.PreloaderHide(this);
+                        return;
                     }
                     catch (Exception)
                     {
                         await DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
+                        ContentPreloader.PreloaderHide(this);
+                        return;
                     }
 
                     despatch = LvDespatchDataSource.FindLast(item => item.id == iDespatchID);
