@@ -372,11 +372,12 @@ namespace Titan.Views
                 {
                     if (this.iIncome.saved == false && this.iIncome.id > 0)
                     {
+                        int iIncomeID = this.iIncome.id;
                         Task.Factory.StartNew(() =>
                         {
                             try
                             {
-                                if (new Api.ServiceClient.Income().Delete(this.iIncome.id).success == false)
+                                if (new Api.ServiceClient.Income().Delete(iIncomeID).success == false)
                                     throw new Exception();
                             }
                             catch (Api.Class.ServiceException http)
@@ -385,6 +386,7 @@ namespace Titan.Views
                             }
                             catch (Exception)
                             {
+                                ThreadHelper.RunOnMainThread(async () => { await MainPage.Instance.DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok"); });
                             }
                         });
                     }
@@ -411,6 +413,7 @@ namespace Titan.Views
                                 }
                                 catch (Exception)
                                 {
+                                    ThreadHelper.RunOnMainThread(async () => { await MainPage.Instance.DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok"); });
                                 }
                             });
                         }
