@@ -345,6 +345,19 @@ namespace Titan.Tests
                 Assert.Contains("(MainPageLogin)", r[17]);
                 Assert.DoesNotContain("Neoprávnená", r[17]); // the list shown before the logout asks the server nothing after it
                 Assert.Equal("VY-" + DateTime.Today.Year + "-002", Last(s).number);
+
+                Func<Call, object> send = Handlers.All["Income/SendViaEmail"];
+                Handlers.All["Income/SendViaEmail"] = c => new ServerClass.State { success = false, result = "smtp" }; // the server could not send it
+                try
+                {
+                    r = Phone(s, PhoneRun.NewHome(), "menu", "row ListViewMenu Výdajky", "hold LvIncome VY-2026-001", "tap Odoslať emailom");
+                    Assert.Contains("!! Neznáma chyba", r[3]);
+                    Assert.DoesNotContain("Odoslané", r[3]);
+                }
+                finally
+                {
+                    Handlers.All["Income/SendViaEmail"] = send;
+                }
             }
         }
 

@@ -326,6 +326,8 @@ namespace Titan.Views
                                 await DisplayAlert("Chyba", "Email sa nepodario odoslať. Odberateľ nemá nastavenú emailovú adresu.", "Ok");
                             else if (!result.success && result.result == "emptyreport")
                                 await DisplayAlert("Chyba", "Email sa nepodario odoslať. Skontrolujte, či existuje užívateľská šablóna pre report.", "Ok");
+                            else if (!result.success)
+                                throw new Exception();
                             else
                                 await DisplayAlert("Odoslané", "Email bol úspešne odoslaný.", "Ok");
                         }
