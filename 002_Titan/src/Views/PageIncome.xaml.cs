@@ -180,6 +180,7 @@ namespace Titan.Views
                         catch (Exception e)
                         {
                             PopupStateHide();
+                            ThreadHelper.RunOnMainThread(() => DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok"));
                         }
                     });
                 }

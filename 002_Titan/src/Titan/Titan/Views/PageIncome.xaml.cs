@@ -509,7 +509,14 @@ namespace Titan.Views
                             }
                         }
                     }
-                    catch { }
+                    catch (Api.Class.ServiceException http)
+                    {
+                        Utility.ApiExceptionAlert(http);
+                    }
+                    catch (Exception)
+                    {
+                        DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
+                    }
                 }))));
             }
             catch (Exception ex)
