@@ -55,16 +55,22 @@ namespace Titan.Tests
         {
             using (TitanServer s = TitanServer.Start())
             {
-                string home = PhoneRun.NewHome(), photo = Path.Combine(home, "foto.jpg"), doc = Path.Combine(home, "protokol.pdf");
+                string home = PhoneRun.NewHome(), photo = Path.Combine(home, "foto.jpg"), doc = Path.Combine(home, "protokol.pdf"), big = Path.Combine(home, "velky.pdf");
                 File.WriteAllText(photo, "jpeg");
                 File.WriteAllText(doc, "pdf");
+                File.WriteAllText(big, new string('x', 100));
+                s.Store.AttachmentMaxBytes = 10; // the server refuses the third file
                 string[] r = PhoneRun.Run(home, Tasks(s, "tap LvTask Výmena filtra", "type TxNote Filter vymenený", "tap BtnFileAddCamera", "photo " + photo,
-                    "type TxName Fotka", "tap BtnSave", "tap BtnFileAdd", "photo " + doc, "tap BtnSave", "tap BtnSave", "wait 1"));
+                    "type TxName Fotka", "tap BtnSave", "tap BtnFileAdd", "photo " + doc, "tap BtnSave", "tap BtnFileAdd", "photo " + big, "tap BtnSave",
+                    "tap BtnSave", "wait 1", "answer Ok", "tap velky.pdf", "tap BtnDelete", "answer Áno, vymazať", "tap BtnSave", "wait 1"));
                 Assert.Contains("== Ukončiť úlohu (PageTaskRealize) ==", r[13]);
                 Assert.Contains("Label \"Fotka\"", r[21]);
                 Assert.Contains("Label \"protokol.pdf\"", r[21]);
-                Assert.Contains("ListView[LvTask] 1 rows\n  #0 Kontrola regálov", r[23]);
-                Assert.DoesNotContain("!!", r[23]);
+                Assert.Contains("!! Chyba: Súbor: velky.pdf nebolo možné odoslať!", r[26]);
+                Assert.DoesNotContain("Label \"Fotka\"", r[27]); // sent: only the refused file is left to send
+                Assert.Contains("Label \"velky.pdf\"", r[27]);
+                Assert.Contains("ListView[LvTask] 1 rows\n  #0 Kontrola regálov", r[32]); // the retry does not realize the task again
+                Assert.DoesNotContain("!!", r[32]);
 
                 TaskRow task = s.Store.Tasks.Find(t => t.Task.id == 1);
                 Assert.True(task.Realized);

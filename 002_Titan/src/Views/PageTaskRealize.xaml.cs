@@ -25,6 +25,8 @@ namespace Titan.Views
 
         private List<Api.Class.Constant> lConstant = new List<Api.Class.Constant>();
 
+        private Api.Class.State? iRealizeState = null;
+
         public PageTaskRealize(Api.Class.Task iTask)
         {
             try
@@ -248,7 +250,7 @@ namespace Titan.Views
         {
             try
             {
-                if ((lConstant?.Find(constant => constant.id == 170)?.text ?? string.Empty).ToBoolean() && lFiles.Count == 0)
+                if ((lConstant?.Find(constant => constant.id == 170)?.text ?? string.Empty).ToBoolean() && lFiles.Count == 0 && iRealizeState == null)
                 {
                     BtnSave_ClickedFinish(() =>
                     {
@@ -259,7 +261,7 @@ namespace Titan.Views
 
                 try
                 {
-                    Api.Class.State realizeState = new Api.ServiceClient.Task().Realize(iTask.id, TxNote.Text, null);
+                    Api.Class.State realizeState = iRealizeState ?? new Api.ServiceClient.Task().Realize(iTask.id, TxNote.Text, null);
 
                     if (realizeState.success && realizeState.result.ToInt() > 0)
                     {
@@ -287,7 +289,7 @@ namespace Titan.Views
 
                                     if (bytesFile != null && bytesFile.Length > 0)
                                     {
-                                        new AttachmentService().Create(new AttachmentDto()
+                                        Api.Class.State attachmentState = new AttachmentService().Create(new AttachmentDto()
                                         {
                                             id = 0,
                                             id_parent = realizeState.result.ToInt(),
@@ -300,6 +302,7 @@ namespace Titan.Views
                                             filename_original = Path.GetFileName(file.filesource),
                                             filebytes = bytesFile
                                         });
+                                        if (!attachmentState.success) throw new Exception(attachmentState.result);
                                     }
                                 }
 
@@ -308,9 +311,12 @@ namespace Titan.Views
                             catch (Exception exx)
                             {
                                 Utility.WriteError(exx.ToString());
+                                lFiles.RemoveRange(0, order);
+                                iRealizeState = realizeState;
 
                                 BtnSave_ClickedFinish(() =>
                                 {
+                                    FillFiles();
                                     _ = DisplayAlert("Chyba", "Súbor: " + Path.GetFileName(file.filesource) + " nebolo možné odoslať!", "Ok");
                                 });
 
