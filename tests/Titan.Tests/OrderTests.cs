@@ -100,12 +100,15 @@ namespace Titan.Tests
         {
             using (TitanServer s = TitanServer.Start())
             {
-                string photo = NewFile("foto.jpg", "jpeg"), doc = NewFile("ponuka.pdf", "pdf");
+                string photo = NewFile("foto.jpg", "jpeg"), doc = NewFile("ponuka.pdf", "pdf"), big = NewFile("velky.pdf", new string('x', 100));
+                s.Store.AttachmentMaxBytes = 10; // the server refuses the third file
                 string[] r = Run(s, "menu", "row ListViewMenu Nastavenia", "toggle SwGenerallyAllMediaWithMultiSelect", "menu", "row ListViewMenu Požiadavky",
                     "tap Pridať", "tap Uložiť", "answer Ok", "tap BtnParentJobFind", "type TxKeyword Servis", "enter TxKeyword", "row LvItems 0", "scan 333_1", "answer Ok", "scan 333_12",
                     "date TxDateProduction 15.01.2027", "type TxName Oprava brány", "type TxDescription Vymeniť motor",
                     "tap BtnFileAddCamera", "photo " + photo, "type TxName Brána", "tap Potvrdiť",
-                    "tap BtnFileAdd", "tap .Pdf (Dokumenty)", "files " + doc, "tap Potvrdiť", "tap Uložiť");
+                    "tap BtnFileAdd", "tap .Pdf (Dokumenty)", "files " + doc, "tap Potvrdiť",
+                    "tap BtnFileAdd", "tap .Pdf (Dokumenty)", "files " + big, "tap Potvrdiť", "tap Uložiť", "answer Ok",
+                    "tap velky.pdf", "tap BtnDelete", "answer Áno, vymazať", "tap Uložiť");
                 Assert.Contains("== Nová zákazka (PageJob) ==", r[5]);
                 Assert.Contains("!! Chyba: Musíte vyplniť názov!", r[6]);
                 Assert.Contains("ListView[LvItems] 1 rows\n  #0 Z-2026-001 - Servis | Odberateľ s.r.o.", r[10]);
@@ -115,8 +118,12 @@ namespace Titan.Tests
                 Assert.Contains("Entry[TxCompanyName] \"Dodávateľ a.s.\"", r[14]);
                 Assert.Contains("Label \"Brána\"", r[21]);
                 Assert.Matches("Label \"Brána\"\nImage \\(titan-[-0-9]+\\.jpg\\)\nLabel \"ponuka.pdf\"\nImage \\(img_download.png\\)", r[25]);
-                Assert.Contains("!! Hotovo: Doklad bol úspešne uložený!", r[26]);
-                Assert.Contains("(PageJobList)", r[26]);
+                Assert.Contains("!! Chyba: Súbor: velky.pdf nebolo možné odoslať!", r[30]);
+                Assert.DoesNotContain("Label \"Brána\"", r[31]); // sent: only the refused file is left to send
+                Assert.Contains("Label \"velky.pdf\"", r[31]);
+                Assert.Contains("!! Hotovo: Doklad bol úspešne uložený!", r[35]);
+                Assert.Contains("(PageJobList)", r[35]);
+                Assert.Equal(4, s.Store.Jobs.Count); // the retry saves the same job
 
                 JobRow job = s.Store.Jobs.Last();
                 Assert.Equal(new object[] { 0, 1, 12, "Dodávateľ a.s.", "Oprava brány", "Vymeniť motor", new DateTime(2027, 1, 15) },

@@ -454,14 +454,18 @@ namespace Titan.Views
                             {
                                 TxParentJobName.Text = (!string.IsNullOrEmpty(iParentJob.number_job) ? iParentJob.number_job : iParentJob.number_demand) + " - " + iParentJob.name;
                                 iJob.id_parent = iParentJob.id;
-                                iJob.partner = new Api.Class.Partner() { id = iParentJob.partner.id, company = iParentJob.partner.company };
+                                iJob.partner = new Api.Class.Partner() { id = iParentJob.partner?.id ?? 0, company = iParentJob.partner?.company };
                                 TxCompanyName.Text = iJob.partner.company;
                             }
                         }                        
                     }
-                    catch
+                    catch (Api.Class.ServiceException wex)
                     {
-                        // ignored
+                        Utility.ApiExceptionAlert(wex);
+                    }
+                    catch (Exception)
+                    {
+                        DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
                     }
                 }))));
             }
@@ -562,7 +566,7 @@ namespace Titan.Views
                     {
                         TxParentJobName.Text = (!string.IsNullOrEmpty(iParentJob.number_job) ? iParentJob.number_job : iParentJob.number_demand) + " - " + iParentJob.name;
                         iJob.id_parent = iParentJob.id;
-                        iJob.partner = new Api.Class.Partner() { id = iParentJob.partner.id, company = iParentJob.partner.company };
+                        iJob.partner = new Api.Class.Partner() { id = iParentJob.partner?.id ?? 0, company = iParentJob.partner?.company };
                         TxCompanyName.Text = iJob.partner.company;
                     }
                 }
@@ -698,7 +702,7 @@ namespace Titan.Views
 
                                     if (bytes != null && bytes.Length != 0)
                                     {
-                                        new Api.ServiceClient.Attachment().Create(new Api.Class.Attachment
+                                        Api.Class.State iStateFile = new Api.ServiceClient.Attachment().Create(new Api.Class.Attachment
                                         {
                                             id = 0,
                                             id_parent = iJob.id,
@@ -711,12 +715,15 @@ namespace Titan.Views
                                             filename_original = (new System.IO.FileInfo(file.filesource)).Name,
                                             filebytes = bytes
                                         });
+                                        if (!iStateFile.success) throw new Exception(iStateFile.result);
                                     }
                                 }                                
                             }
                             catch(Exception err)
                             {
                                 Utility.WriteError(err.ToString());
+                                lFiles.RemoveRange(0, nIterartor);
+                                FillFiles();
                                 DisplayAlert("Chyba", "Súbor: " + (new System.IO.FileInfo(file.filesource)).Name + " nebolo možné odoslať! Pracovný výkon bol spustený.", "Ok");
                                 return;
                             }
