@@ -48,11 +48,13 @@ namespace Titan.Tests
             using (TitanServer s = TitanServer.Start())
             {
                 string big = Picture("big.png", 2600, 1300), small = Picture("foto+1.png", 40, 30);
-                string[] r = PhoneRun.Run(PhoneRun.NewHome(), Login(s, "menu", "row ListViewMenu Prílohy", "tap BtnSave", "answer Ok",
+                // Before the last job is chosen, the server stops answering for the saved attachments.
+                string[] r = PhoneRun.Run(PhoneRun.NewHome(), 35, () => { lock (s.Store) s.Store.Fail["Attachment/GetList"] = 500; },
+                    Login(s, "menu", "row ListViewMenu Prílohy", "tap BtnSave", "answer Ok",
                     "tap BtnJobFind", "type TxKeyword servis", "enter TxKeyword", "row LvItems 0",
                     "tap BtnFileAddCamera", "photo " + big, "type TxName Foto1", "type TxDesc Popis", "tap BtnSave",
                     "tap BtnFileAdd", "photo " + small, "tap BtnSave", "tap BtnSave", "wait 4", "answer Ok",
-                    "menu", "row ListViewMenu Prílohy", "scan 444_1", "tap Foto1", "tap ImgPreview"));
+                    "menu", "row ListViewMenu Prílohy", "scan 444_1", "tap Foto1", "tap ImgPreview", "tap BtnCancel", "scan 444_3", "answer Ok"));
                 Assert.Contains("!! Chyba: Najskôr musíte vybrať nadradený záznam (zákazka, zariadenie, ...)!", r[13]);
                 Assert.Contains("Entry[TxJobName] \"Z-2026-001 - Servis\"", r[18]);
                 Assert.Contains("Image[ImgPreview] (titan-", r[20]);
@@ -73,6 +75,9 @@ namespace Titan.Tests
                 Assert.Contains("Button[BtnCancel] \"Späť\"", r[33]);
                 Assert.DoesNotContain("BtnDelete", r[33]);
                 Assert.StartsWith(s.BaseUrl + "/download/1/", Regex.Match(r[34], ">> open (\\S+)").Groups[1].Value);
+                Assert.Contains("!! Neznáma chyba:", r[36]);
+                Assert.Contains("Entry[TxJobName] \"Z-2026-003 - Montáž regálov\"", r[37]);
+                Assert.DoesNotContain("Foto1", r[37]); // job 1's attachments are not shown as job 3's
             }
         }
 

@@ -235,6 +235,7 @@ namespace Titan.Views
                 }
 
                 
+                lFilesSaved = new List<Api.Class.Attachment>();
                 try
                 {
                     if (iParentID > 0)
@@ -602,7 +603,14 @@ namespace Titan.Views
                             }
                         }
                     }
-                    catch { }
+                    catch (Api.Class.ServiceException serviceEx)
+                    {
+                        Utility.ApiExceptionAlert(serviceEx);
+                    }
+                    catch (Exception)
+                    {
+                        DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
+                    }
                 })));
             }
             catch (Exception ex)
