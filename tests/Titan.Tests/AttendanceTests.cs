@@ -139,5 +139,23 @@ namespace Titan.Tests
                 Assert.Equal(50, Running(s, 2).Single().id);
             }
         }
+
+        [Fact]
+        public void StopRefusedByTheServerIsNotShownAsDone()
+        {
+            using (TitanServer s = TitanServer.Start())
+            {
+                string home = Kiosk(s);
+                lock (s.Store) s.Store.WorkPerformances.Add(new WorkPerformance { id = 50, id_user = 1, id_kind = 2, start = DateTime.Today });
+                // While the phone asks about the running job, the attendance is stopped at another terminal.
+                string[] r = PhoneRun.Run(home, 1, () =>
+                {
+                    lock (s.Store) s.Store.WorkPerformances.Find(w => w.id == 50).stop = DateTime.Now;
+                }, "nfc A1B2C3D4", "answer Áno, ukončiť");
+                Assert.Contains("!! Spustené výkony: 1:", r[1]);
+                Assert.Contains("!! Neznáma chyba:", r[2]);
+                Assert.DoesNotContain("Label[LblStateDesc] \"STOP\"", r[2]);
+            }
+        }
     }
 }

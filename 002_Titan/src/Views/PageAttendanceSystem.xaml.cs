@@ -125,7 +125,7 @@ namespace Titan.Views
             }
         }
 
-        private void FillItems()
+        private async void FillItems()
         {
             try
             {
@@ -160,7 +160,7 @@ namespace Titan.Views
 
                                 if (Device.RuntimePlatform == Device.Android)
                                 {
-                                    Task.Delay(100);
+                                    await Task.Delay(100);
                                 }
                             }
 
@@ -227,12 +227,12 @@ namespace Titan.Views
                     List<WorkPerformanceActivity> iActivityList = new Api.ServiceClient.WorkPerformance().GetActivityList(0, true);
                     if (iActivityList != null)
                     {
-                        ThreadHelper.RunOnMainThread(() =>
+                        ThreadHelper.RunOnMainThread(async () =>
                         {
                             this.SlActivity.Children.Clear();
                             if (Device.RuntimePlatform == Device.Android)
                             {
-                                Task.Delay(100);
+                                await Task.Delay(100);
                             }
 
                             List<string> lUserNameList = iActivityList.Select(item => item.user).Distinct().ToList();
@@ -323,7 +323,7 @@ namespace Titan.Views
             }
         }
 
-        private void TapItemsGrid_Tapped(object sender, EventArgs e)
+        private async void TapItemsGrid_Tapped(object sender, EventArgs e)
         {
             try
             {
@@ -351,7 +351,7 @@ namespace Titan.Views
 
                         if (Device.RuntimePlatform == Device.Android)
                         {
-                            Task.Delay(100);
+                            await Task.Delay(100);
                         }
 
                         this.BindingContext = bindingContext;
@@ -522,6 +522,7 @@ namespace Titan.Views
                     if (svex.Status != HttpStatusCode.NotFound)
                     {
                         Utility.ApiExceptionAlert(svex);
+                        return;
                     }
                 }
                 catch (Exception ex)
@@ -533,6 +534,7 @@ namespace Titan.Views
                     #if DEBUG
                         Utility.WriteError(ex.ToString());
                     #endif
+                    return;
                 }
 
                 ThreadHelper.RunOnMainThread(() =>
@@ -587,6 +589,10 @@ namespace Titan.Views
                             {
                                 this.ShopPopupState(this.cRed, iPartner.firstname + " " + iPartner.lastname, "STOP");
                             }
+                            else
+                            {
+                                throw new Exception();
+                            }
 
                             if (bClose)
                             {
@@ -619,6 +625,10 @@ namespace Titan.Views
                             if (new Api.ServiceClient.WorkPerformance().Create(oWP).success)
                             {
                                 this.ShopPopupState(this.cGreen, iPartner.firstname + " " + iPartner.lastname, this.sSelectedKindName + " - ŠTART");
+                            }
+                            else
+                            {
+                                throw new Exception();
                             }
                         }
                         LocalData.Changes.WorkPerformance = true;
