@@ -85,6 +85,7 @@ namespace Titan.Views
                 {
                     Uri uFileDownload = new Uri(TitanFiles.GetFileURL(attachment.filename));
 
+                    SlPreview.GestureRecognizers.Clear();
                     SlPreview.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => {
                         Device.OpenUri(uFileDownload);
                     }) });
