@@ -79,6 +79,9 @@ namespace Titan.Views
             catch (Exception er)
             {
                 Utility.WriteError(er.ToString());
+                BtnAccept_ClickedFinish(() => {
+                    DisplayAlert("Chyba", "Podpis nebolo možné odoslať!", "Ok");
+                });
             }
         }
         void BtnAccept_ClickedFinish(Action callback=null)
@@ -133,6 +136,10 @@ namespace Titan.Views
                         }
                         await Navigation.PopModalAsync();
                         return;
+                    }
+                    catch (Api.Class.ServiceException)
+                    {
+                        throw;
                     }
                     catch (Exception er)
                     {
