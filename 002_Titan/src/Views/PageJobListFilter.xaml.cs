@@ -8,6 +8,8 @@ namespace Titan.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageJobListFilter : ContentPage
     {
+        private int iCompanyId = PageJobList.ActiveFilter.CompanyId;
+
         public PageJobListFilter()
         {
             try
@@ -99,6 +101,8 @@ namespace Titan.Views
                 PageJobList.ActiveFilter.DateFrom = DpFilterFrom.Date;
                 PageJobList.ActiveFilter.DateTo = DpFilterTo.Date;
                 PageJobList.ActiveFilter.Number = TxNumber.Text;
+                PageJobList.ActiveFilter.CompanyId = iCompanyId;
+                PageJobList.ActiveFilter.CompanyName = TxCompanyName.Text;
                 if (PckState.SelectedItem != null && PckState.SelectedItem is Models.PickerItem)
                     PageJobList.ActiveFilter.State = (PckState.SelectedItem as Models.PickerItem).Value.ToInt();
                 Navigation.PopModalAsync();
@@ -114,9 +118,8 @@ namespace Titan.Views
             {
                 Navigation.PushModalAsync(new NavigationPage(new PageFinder(PageFinder.SourceType.Company, result =>
                 {
-                    PageJobList.ActiveFilter.CompanyId = result.id;
-                    PageJobList.ActiveFilter.CompanyName = result.name;
-                    TxCompanyName.Text = PageJobList.ActiveFilter.CompanyName;
+                    iCompanyId = result.id;
+                    TxCompanyName.Text = result.name;
                 })));
             }
             catch (Exception ex)
