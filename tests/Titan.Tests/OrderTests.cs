@@ -46,8 +46,7 @@ namespace Titan.Tests
                 Assert.Contains("Entry[TxJobName] \"Z-2026-003 - Montáž regálov\"", r[20]);
                 Assert.Contains("Entry[TxCompanyName] \"Dodávateľ a.s.\"", r[20]); // the job brings its customer
                 Assert.Contains("ListView[LvOrder] 0 rows", r[21]); // Montáž regálov has no customer order
-                Assert.Contains("| OO-2026-001 |", r[27]); // the company is taken even on Späť
-                Assert.DoesNotContain("OO-2026-003", r[27]);
+                Assert.Contains("ListView[LvOrder] 0 rows", r[27]); // Späť takes nothing of what was picked
                 Assert.Contains("DatePicker[TxFilterFrom] 01.01." + DateTime.Today.Year, r[29]);
                 Assert.Contains("| OO-DNES | " + DateTime.Today.ToString("dd.MM.yyyy"), r[29]);
             }

@@ -25,7 +25,7 @@ namespace Titan.Views
 
         private List<Api.Class.Constant> lConstant = new List<Api.Class.Constant>();
 
-        private Api.Class.State? iRealizeState = null;
+        private Api.Class.State iRealizeState = null;
 
         public PageTaskRealize(Api.Class.Task iTask)
         {

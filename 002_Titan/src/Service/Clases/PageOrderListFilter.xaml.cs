@@ -7,6 +7,8 @@ namespace Titan.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageOrderListFilter : ContentPage
     {
+        private int iJobId = PageOrderList.ActiveFilter.JobId, iCompanyId = PageOrderList.ActiveFilter.CompanyId;
+
         public PageOrderListFilter()
         {
             try
@@ -62,6 +64,10 @@ namespace Titan.Views
                 PageOrderList.ActiveFilter.DateTo = DpFilterTo.Date;
                 PageOrderList.ActiveFilter.Type = PckType.SelectedIndex;
                 PageOrderList.ActiveFilter.Number = TxNumber.Text;
+                PageOrderList.ActiveFilter.JobId = iJobId;
+                PageOrderList.ActiveFilter.JobName = TxJobName.Text;
+                PageOrderList.ActiveFilter.CompanyId = iCompanyId;
+                PageOrderList.ActiveFilter.CompanyName = TxCompanyName.Text;
 
                 Navigation.PopModalAsync();
             }
@@ -79,13 +85,11 @@ namespace Titan.Views
                     PageFinder.SourceType.Company,
                     (PageFinder.Result result) =>
                     {
-                        PageOrderList.ActiveFilter.JobId = 0;
-                        PageOrderList.ActiveFilter.JobName = string.Empty;
-                        TxJobName.Text = PageOrderList.ActiveFilter.JobName;
+                        iJobId = 0;
+                        TxJobName.Text = string.Empty;
 
-                        PageOrderList.ActiveFilter.CompanyId = result.id;
-                        PageOrderList.ActiveFilter.CompanyName = result.name;
-                        TxCompanyName.Text = PageOrderList.ActiveFilter.CompanyName;
+                        iCompanyId = result.id;
+                        TxCompanyName.Text = result.name;
                     }
                 )));
             }
@@ -110,13 +114,11 @@ namespace Titan.Views
                                 Api.Class.Job data_job = new Api.ServiceClient.Job().GetByID(result.id);
                                 if (data_job.id > 0)
                                 {
-                                    PageOrderList.ActiveFilter.JobId = data_job.id;
-                                    PageOrderList.ActiveFilter.JobName = (!string.IsNullOrEmpty(data_job.number_job) ? data_job.number_job : data_job.number_demand) + " - " + data_job.name;
-                                    TxJobName.Text = PageOrderList.ActiveFilter.JobName;
+                                    iJobId = data_job.id;
+                                    TxJobName.Text = (!string.IsNullOrEmpty(data_job.number_job) ? data_job.number_job : data_job.number_demand) + " - " + data_job.name;
 
-                                    PageOrderList.ActiveFilter.CompanyId = data_job.partner.id;
-                                    PageOrderList.ActiveFilter.CompanyName = data_job.partner.company;
-                                    TxCompanyName.Text = PageOrderList.ActiveFilter.CompanyName;
+                                    iCompanyId = data_job.partner.id;
+                                    TxCompanyName.Text = data_job.partner.company;
                                 }
                             }
                         }
