@@ -103,6 +103,24 @@ namespace Titan.Tests
             Assert.Contains("Bar: #2196F3", r[7]);
         }
 
+        class PlaceRow
+        {
+            public int? quantity { get; set; }
+            public string name { get; set; }
+        }
+
+        [Fact]
+        public void RowLoadFillsNullableProperties()
+        {
+            System.Data.DataTable t = new System.Data.DataTable();
+            t.Columns.Add("quantity", typeof(int));
+            t.Columns.Add("name", typeof(string));
+            t.Rows.Add(7, "A-01");
+            PlaceRow row = (PlaceRow)new PlaceRow().Load(t.Rows[0]);
+            Assert.Equal(7, row.quantity);
+            Assert.Equal("A-01", row.name);
+        }
+
         [Fact]
         public void HomeScanDoesTheChosenAction()
         {

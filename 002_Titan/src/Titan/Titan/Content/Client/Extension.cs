@@ -138,7 +138,7 @@ public static class Extension
                 {
                     var typeColumn = p.PropertyType;
                     if (typeColumn.IsValueType || typeColumn.IsPrimitive || new[] { typeof(string) }.Contains(typeColumn) || Convert.GetTypeCode(typeColumn) != TypeCode.Object)
-                        if (row.Table.Columns[p.Name] != null && row[p.Name] != null && row[p.Name] != DBNull.Value && row[p.Name].GetType() == typeColumn)
+                        if (row.Table.Columns[p.Name] != null && row[p.Name] != null && row[p.Name] != DBNull.Value && row[p.Name].GetType() == (Nullable.GetUnderlyingType(typeColumn) ?? typeColumn))
                             p.SetValue(some, row[p.Name], null);
                 }
                 catch { /*ignore exception*/ }
