@@ -66,7 +66,7 @@ public static class Extension
 
     public static bool ToBoolean(this string some)
     {
-        some = some.ToLower().Replace(" ", "");
+        some = (some ?? string.Empty).ToLower().Replace(" ", "");
 
         return !string.IsNullOrEmpty(some) && (some == "1" || some == "yes" || some == "áno" || some == "ano" || some == "true");
     }
