@@ -90,7 +90,7 @@ namespace Titan.Views
                         LvStockDivisionState.ItemsSource = null;
                         LvStockDivisionState.HeightRequest = 0;
 
-                        List<Division> lStockDivisionList = new Stock().GetPlaceDivisionList(this.PlaceId);
+                        List<Division> lStockDivisionList = await Task.Run(() => new Stock().GetPlaceDivisionList(this.PlaceId));
                         if (lStockDivisionList != null && lStockDivisionList.Count > 0)
                         {
                             if (Device.RuntimePlatform == "Android") 
