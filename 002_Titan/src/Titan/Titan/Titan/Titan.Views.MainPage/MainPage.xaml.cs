@@ -395,7 +395,9 @@ namespace Titan.Views
         {
             try
             {
-                base.OnBackButtonPressed();
+                bool bSubPage = (Detail as NavigationPage)?.Navigation.NavigationStack.Count > 1;
+                if (base.OnBackButtonPressed() && bSubPage)
+                    return true;
                 if (MenuPagesActiveId != HomePage)
                 {
                     MainPageMenuItem.ItemType iBackToPage = HomePage;
