@@ -79,9 +79,9 @@ namespace Titan
             try
             {
                 ThreadHelper.RunOnMainThread(async () => {
+                    Boolean Res = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(title, message, accept, cancel);
                     if (callback != null)
                     {
-                        Boolean Res = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(title, message, accept, cancel);
                         callback(Res);
                     }
                 });
