@@ -177,7 +177,7 @@ namespace Titan
 
         public static object Deserialize(string json, Type type)
         {
-            object obj = new object();
+            object obj = null;
             try
             {
                 using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(json)))
@@ -185,7 +185,7 @@ namespace Titan
                     System.Runtime.Serialization.Json.DataContractJsonSerializer serializer = new System.Runtime.Serialization.Json.DataContractJsonSerializer(type);
                     obj = serializer.ReadObject(memoryStream);
                 }
-            } catch (Exception) { }
+            } catch (Exception exp) { WriteError(exp.ToString()); }
             return obj;
         }
 
