@@ -58,7 +58,6 @@ namespace Titan
 
                 if (!IsOnline) Offline.SendFinish = false;
                 Xamarin.Essentials.Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
-                if (!IsOnline) Connectivity_ConnectivityChanged(null, null);
 
                 if (CrossNFC.Current.IsAvailable && CrossNFC.Current.IsEnabled)
                 {
@@ -138,6 +137,7 @@ namespace Titan
 
                 Logged.auth_token = string.Empty;
                 this.InitializeComponentAsyncComplete();
+                if (!IsOnline) Connectivity_ConnectivityChanged(null, null);
             }
             catch (Exception ex) { Utility.WriteError(ex.ToString()); }
         }
