@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -345,8 +346,11 @@ namespace Titan
                 {
                     if (IsOnline)
                     {
-                        MainPage.DisplayAlert("Online", "Internetové pripojenie je znovu funkčné.", "Ok");
-                        MainPage.Navigation.PopModalAsync();
+                        if (MainPage.Navigation.ModalStack.LastOrDefault() is NavigationPage pModal && pModal.CurrentPage is Titan.Views.PageOffline)
+                        {
+                            MainPage.DisplayAlert("Online", "Internetové pripojenie je znovu funkčné.", "Ok");
+                            MainPage.Navigation.PopModalAsync();
+                        }
                     }
                     else
                     {
