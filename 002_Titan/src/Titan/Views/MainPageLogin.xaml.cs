@@ -310,7 +310,7 @@ namespace Titan.Views
 							Logged();
 						}
 					}
-					catch (Api.Class.ServiceException)
+					catch (Api.Class.ServiceException http) when (http.Status == HttpStatusCode.Unauthorized || http.Status == HttpStatusCode.Forbidden)
 					{
 						//Logout force, because this device was removed by admin
 						Logout();
