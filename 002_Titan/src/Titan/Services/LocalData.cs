@@ -58,9 +58,9 @@ namespace Titan.Services
                     {
                         StockList = new Api.ServiceClient.Stock().GetList();
                     }
-                    catch(Exception)
+                    catch(Exception objException)
                     {
-
+                        Utility.WriteError(objException.ToString());
                     }
                 }
 
@@ -72,9 +72,9 @@ namespace Titan.Services
                     {
                         RFIDEmployeeList = new Api.ServiceClient.Partner().GetRFIDList(Api.Class.Partner.FilterRFIDType.Employee);
                     }
-                    catch (Exception)
+                    catch (Exception objException)
                     {
-
+                        Utility.WriteError(objException.ToString());
                     }
                 }
 
@@ -86,9 +86,9 @@ namespace Titan.Services
                     {
                         RFIDCustomerList = new Api.ServiceClient.Partner().GetRFIDList(Api.Class.Partner.FilterRFIDType.Customer);
                     }
-                    catch (Exception)
+                    catch (Exception objException)
                     {
-
+                        Utility.WriteError(objException.ToString());
                     }
                 }
             }
