@@ -136,7 +136,7 @@ namespace Titan.Views
                 if (iPartner.type == Api.Class.Partner.PartnerType.Person && string.IsNullOrEmpty(iPartner.firstname) && string.IsNullOrEmpty(iPartner.lastname))
                 {
                     DisplayAlert("Chyba", "Musíte vyplniť meno alebo priezvisko!", "Ok");
-                    TxName.Focus();
+                    TxFirstName.Focus();
                     return;
                 }
 
