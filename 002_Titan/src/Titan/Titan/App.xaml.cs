@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -58,7 +59,6 @@ namespace Titan
 
                 if (!IsOnline) Offline.SendFinish = false;
                 Xamarin.Essentials.Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
-                if (!IsOnline) Connectivity_ConnectivityChanged(null, null);
 
                 if (CrossNFC.Current.IsAvailable && CrossNFC.Current.IsEnabled)
                 {
@@ -138,6 +138,7 @@ namespace Titan
 
                 Logged.auth_token = string.Empty;
                 this.InitializeComponentAsyncComplete();
+                if (!IsOnline) Connectivity_ConnectivityChanged(null, null);
             }
             catch (Exception ex) { Utility.WriteError(ex.ToString()); }
         }
@@ -345,8 +346,11 @@ namespace Titan
                 {
                     if (IsOnline)
                     {
-                        MainPage.DisplayAlert("Online", "Internetové pripojenie je znovu funkčné.", "Ok");
-                        MainPage.Navigation.PopModalAsync();
+                        if (MainPage.Navigation.ModalStack.LastOrDefault() is NavigationPage pModal && pModal.CurrentPage is Titan.Views.PageOffline)
+                        {
+                            MainPage.DisplayAlert("Online", "Internetové pripojenie je znovu funkčné.", "Ok");
+                            MainPage.Navigation.PopModalAsync();
+                        }
                     }
                     else
                     {
