@@ -172,7 +172,41 @@ namespace Titan.Tests
                 Assert.NotEqual(DateTime.MinValue, wp.stop);
                 server::Api.Class.Attachment a = Assert.Single(s.Store.Attachments);
                 Assert.Equal(new object[] { wp.id, 7, "Stroj" }, new object[] { a.id_parent, a.type_parent, a.name });
+
+                // The running one edited and ended offline, while the server fails its update: kept and sent the next time.
+                s.Store.WorkPerformances.Add(new Wp { id = 5, id_user = 1, id_kind = 1, id_job = 1, job = "Z-2026-001 - Servis", start = DateTime.Today.AddHours(7) });
+                s.Store.Fail["WorkPerformance/Create"] = 500;
+                r = PhoneRun.Run(PhoneRun.NewHome(), 25, () => s.Store.Fail.Remove("WorkPerformance/Create"), Login(s, "menu", "row ListViewMenu Nastavenia", "toggle SwGenerallyEnableOffline",
+                    "tap Resetovať offline databázu", "wait 1", "answer Ok", "back", "network off", "tap Pracovný výkon", "type TxNote Upravené", "tap BtnSaveAndStop", "wait 1", "answer Ok",
+                    "network on", "wait 1", "answer Ok", "network off", "network on", "wait 1"));
+                Assert.Contains("!! Hotovo: Pracovný výkon bol uložený a ukončený.", r[22]);
+                Assert.Contains("!! Neznáma chyba", r[25]);
+                Wp edited = s.Store.WorkPerformances.Single(w => w.id == 5);
+                Assert.Equal("Upravené", edited.note);
+                Assert.NotEqual(DateTime.MinValue, edited.stop);
+
+                // A new one whose attachment the server refuses (too large): created once, the attachment sent the next time.
+                s.Store.AttachmentMaxBytes = 1;
+                r = PhoneRun.Run(PhoneRun.NewHome(), 28, () => s.Store.AttachmentMaxBytes = 20 * 1024 * 1024, Login(s, "menu", "row ListViewMenu Nastavenia", "toggle SwGenerallyEnableOffline",
+                    "tap Resetovať offline databázu", "wait 1", "answer Ok", "back", "network off", "tap Pracovný výkon", "scan 444_1", "photo " + Picture(), "tap BtnFileAddCamera",
+                    "type TxName Doklad", "tap BtnSave", "tap BtnSave", "answer Ok", "network on", "wait 1", "network off", "network on", "wait 1"));
+                Assert.Contains("!! Hotovo: Pracovný výkon bol uložený.", r[25]);
+                Wp added = Assert.Single(s.Store.WorkPerformances, w => w.id != wp.id && w.id != 5);
+                a = Assert.Single(s.Store.Attachments, x => x.name == "Doklad");
+                Assert.Equal(new object[] { added.id, 7 }, new object[] { a.id_parent, a.type_parent });
             }
+        }
+
+        [Fact]
+        public void DeletingTheAttachmentsOfAParentKeepsThoseOfAnotherKindWithTheSameId()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", PhoneRun.NewHome());
+            App.Instance ??= (App)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(App)); // the app's data, without its pages
+            Database.Attachment.Save(new Database.Class.Attachment { id_parent = 9001, type_parent = 7, filename = "vykon.jpg" });
+            Database.Attachment.Save(new Database.Class.Attachment { id_parent = 9001, type_parent = 2, filename = "zakazka.jpg" });
+            Database.Attachment.DeleteAllByParent(9001, 7);
+            Assert.Empty(Database.Attachment.GetList(9001, 7));
+            Assert.Equal("zakazka.jpg", Assert.Single(Database.Attachment.GetList(9001, 2)).filename);
         }
 
         [Fact]

@@ -142,11 +142,11 @@ namespace Titan
                     Utility.WriteError(e.ToString());
                 }
             }
-            public static void DeleteAllByParent(int id_parent)
+            public static void DeleteAllByParent(int id_parent, int type_parent)
             {
                 try
                 {
-                    Database.Connection.ExecuteAsync(string.Format("DELETE FROM [{0}] WHERE id_parent={1}", "Attachment", id_parent), new object[0]).Wait();
+                    Database.Connection.ExecuteAsync(string.Format("DELETE FROM [{0}] WHERE id_parent={1} AND type_parent={2}", "Attachment", id_parent, type_parent), new object[0]).Wait();
                 }
                 catch (Exception e)
                 {
@@ -1183,9 +1183,11 @@ namespace Titan
                         catch (Api.Class.ServiceException iApiException)
                         {
                             Utility.ApiExceptionAlert(iApiException);
+                            return result;
                         }
                         catch (Exception)
                         {
+                            return result;
                         }
                         if (iWorkPerformanceAPIList != null && iWorkPerformanceAPIList.Count > 0)
                         {

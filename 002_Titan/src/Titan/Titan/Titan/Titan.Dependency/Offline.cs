@@ -41,10 +41,10 @@ namespace Titan
                     return;
                 }
                 #region Performance
-                WorkPerformance();
+                bool bSent = WorkPerformance();
                 #endregion
                 #region Finish
-                SendFinish = true;
+                SendFinish = bSent;
                 System.Threading.Tasks.Task.Factory.StartNew(() =>
                 {
                     return Database.Synchronize.UpdateAll();
@@ -66,11 +66,16 @@ namespace Titan
         /// <returns></returns>
         static bool WorkPerformance()
         {
-            bool result = false;
-            void fnSaveAttachment(Database.Class.Attachment iAttachment, int iWorkPerformanceId)
+            bool result = true;
+            bool fnSaveAttachment(Database.Class.Attachment iAttachment, int iWorkPerformanceId)
             {
                 try
                 {
+                    if (iAttachment.id_parent != iWorkPerformanceId)
+                    {
+                        iAttachment.id_parent = iWorkPerformanceId;
+                        Database.Attachment.Save(iAttachment);
+                    }
                     if (File.Exists(iAttachment.filename))
                     {
                         byte[] filebytes = null;
@@ -86,7 +91,7 @@ namespace Titan
                         if ((filebytes != null) && (filebytes.Length > 0))
                         {
                             Api.ServiceClient.Attachment service = new Api.ServiceClient.Attachment();
-                            service.Create(new Api.Class.Attachment()
+                            Api.Class.State iState = service.Create(new Api.Class.Attachment()
                             {
                                 id = 0,
                                 id_parent = iWorkPerformanceId,
@@ -99,14 +104,20 @@ namespace Titan
                                 filename_original = Path.GetFileName(iAttachment.filename),
                                 filebytes = filebytes
                             });
+                            if (!iState.success)
+                            {
+                                return false;
+                            }
                         }
                         Database.Attachment.Delete(iAttachment);
                     }
+                    return true;
                 }
                 catch (Exception error)
                 {
                     WriteError(error.ToString());
                 }
+                return false;
             }
             try
             {
@@ -114,6 +125,7 @@ namespace Titan
                 if ((iWorkPerformance != null) && (iWorkPerformance.Count > 0))
                 {
                     List<Api.Class.WorkPerformance> iWorkPerformanceActiveList = new List<Api.Class.WorkPerformance>();
+                    bool bActiveList = true;
                     try
                     {
                         Api.ServiceClient.WorkPerformance service = new Api.ServiceClient.WorkPerformance();
@@ -122,9 +134,11 @@ namespace Titan
                     catch (Api.Class.ServiceException error)
                     {
                         Utility.ApiExceptionAlert(error);
+                        bActiveList = false;
                     }
                     catch (Exception)
                     {
+                        bActiveList = false;
                     }
                     #region Edit other
                     //Úprava predtým nahratého záznamu aktuálny ukončený
@@ -135,12 +149,13 @@ namespace Titan
                         {
                             try
                             {
+                                bool bSent = bActiveList;
                                 List<Database.Class.Attachment> attachments = Database.Attachment.GetList(iWorkPerformanceLocalEdited.id, (int)Api.Class.Attachment.TypeParent.WorkPerformance);
                                 if ((iWorkPerformanceLocalEdited != null) && (attachments.Count > 0))
                                 {
                                     foreach (Database.Class.Attachment attachment in attachments)
                                     {
-                                        fnSaveAttachment(attachment, iWorkPerformanceLocalEdited.id);
+                                        bSent &= fnSaveAttachment(attachment, iWorkPerformanceLocalEdited.id);
                                     }
                                 }
                                 Api.Class.WorkPerformance iWorkPerformanceServer = iWorkPerformanceActiveList.Find(item => item.id == iWorkPerformanceLocalEdited.id);
@@ -194,6 +209,7 @@ namespace Titan
                                             if (iChanged)
                                             {
                                                 Api.Class.State iStateEdit = service.Create(iWorkPerformanceServer);
+                                                bSent &= iStateEdit.success;
                                                 if (iStateEdit.success && (Extension.ToInt(iStateEdit.result) > 0) && (!string.IsNullOrEmpty(iWorkPerformanceLocalEdited.gps)))
                                                 {
                                                     try
@@ -215,17 +231,24 @@ namespace Titan
                                     catch (Api.Class.ServiceException error)
                                     {
                                         Utility.ApiExceptionAlert(error);
+                                        bSent = false;
                                     }
                                     catch (Exception error)
                                     {
                                         WriteError(error.ToString());
+                                        bSent = false;
                                     }
                                 }
-                                Database.WorkPerformance.Delete(iWorkPerformanceLocalEdited);
+                                if (bSent)
+                                {
+                                    Database.WorkPerformance.Delete(iWorkPerformanceLocalEdited);
+                                }
+                                result &= bSent;
                             }
                             catch (Exception error)
                             {
                                 WriteError(error.ToString());
+                                result = false;
                             }
                         }
                     }
@@ -257,15 +280,23 @@ namespace Titan
                                             WriteError(error.ToString());
                                         }
                                     }
+                                    bool bSent = true;
                                     List<Database.Class.Attachment> attachments = Database.Attachment.GetList(iWorkPerformanceLocal.id, (int)Api.Class.Attachment.TypeParent.WorkPerformance);
                                     if ((iWorkPerformanceLocal != null) && (attachments.Count > 0))
                                     {
                                         foreach (Database.Class.Attachment attachment in attachments)
                                         {
-                                            fnSaveAttachment(attachment, Extension.ToInt(iState.result));
+                                            bSent &= fnSaveAttachment(attachment, Extension.ToInt(iState.result));
                                         }
                                     }
                                     Database.WorkPerformance.Delete(iWorkPerformanceLocal);
+                                    if (!bSent)
+                                    {
+                                        //záznam je už na serveri, neodoslané prílohy sa odošlú s ním nabudúce
+                                        iWorkPerformanceLocal.id = Extension.ToInt(iState.result);
+                                        Database.WorkPerformance.Save(iWorkPerformanceLocal);
+                                        result = false;
+                                    }
                                 }
                             }
                         }
