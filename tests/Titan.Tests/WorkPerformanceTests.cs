@@ -229,6 +229,16 @@ namespace Titan.Tests
                 Assert.Contains("!! ", r[24]);
                 Assert.DoesNotContain("úspešne ukončený", r[24]);
                 Assert.Equal(DateTime.MinValue, s.Store.WorkPerformances.Single(w => w.id_user == 2).stop);
+
+                // An operation's end scanned while the server fails the stop: the operation stays open, so the scan can be repeated.
+                s.Store.WorkPerformances.Clear();
+                s.Store.Fail["WorkPerformance/Stop"] = 500;
+                r = PhoneRun.Run(PhoneRun.NewHome(), 17, () => s.Store.Fail.Remove("WorkPerformance/Stop"), Login(s, "tap Pracovný výkon", "scan 111_12", "wait 1", "answer Ok",
+                    "tap Pracovný výkon", "scan 666_12", "answer Ok", "scan 666_12", "wait 1"));
+                Assert.Contains("!! Neznáma chyba", r[16]);
+                Assert.Contains("!! Pracovný výkon: Pracovný výkon bol ukončený!", r[18]);
+                Assert.NotEqual(DateTime.MinValue, s.Store.WorkPerformances.Single(w => w.id_operation == 12).stop);
+                Assert.True(s.Store.Tlgps[0].Tlgp.operations.Find(o => o.id == 12).realized);
             }
         }
     }

@@ -54,6 +54,10 @@ namespace Titan.Views
 					FillJob(task.id_job, task.name_job);
 				}
 			}
+			catch (Api.Class.ServiceException ex)
+			{
+				Utility.ApiExceptionAlert(ex);
+			}
 			catch (Exception ex)
 			{
 				Utility.WriteError(ex.ToString());
@@ -243,6 +247,11 @@ namespace Titan.Views
 		{
 			try
 			{
+				if (InProgress)
+				{
+					return;
+				}
+
 				if (e.result.code.StartsWith("111_000"))
 				{
 					BtnSave_Clicked(null, null);
@@ -334,8 +343,6 @@ namespace Titan.Views
 							DisplayAlert("Chyba", "Vybraná operácia už bola vykonaná!", "Ok");
 							return;
 						}
-
-						new Api.ServiceClient.Tlgp().OperationRealize(id_operation);
 					}
 
 					try
@@ -343,6 +350,11 @@ namespace Titan.Views
 						var response = new Api.ServiceClient.WorkPerformance().Stop(App.Instance.Logged.user.id, iWorkPerformance.id);
 						if (response.success)
 						{
+							if (id_operation > 0 && e.result.code.StartsWith("666_"))
+							{
+								new Api.ServiceClient.Tlgp().OperationRealize(id_operation);
+							}
+
 							DisplayAlert("Pracovný výkon", "Pracovný výkon bol ukončený!", "Ok");
 							BtnCancel_Clicked(null, null);
 
@@ -362,9 +374,14 @@ namespace Titan.Views
 					}
 				}
 			}
+			catch (Api.Class.ServiceException ex)
+			{
+				Utility.ApiExceptionAlert(ex);
+			}
 			catch (Exception ex)
 			{
 				Utility.WriteError(ex.ToString());
+				DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
 			}
 		}
 
