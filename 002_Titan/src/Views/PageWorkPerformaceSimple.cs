@@ -375,7 +375,7 @@ namespace Titan.Views
                     LvWorkPerformanceList.ItemsSource = null;
                     LvWorkPerformanceList.HeightRequest = 0;
 
-                    if (iWorkPerformance.id_job > 0)
+                    if (iWorkPerformance.id_job > 0 && App.Instance.IsOnline)
                     {
                         if(Device.RuntimePlatform == Device.Android)
                         {
@@ -564,6 +564,7 @@ namespace Titan.Views
                         {
                             ProcessGpsLocation(rWorkperformance.result.ToInt());
                         }
+                        iWorkPerformance.id = rWorkperformance.result.ToInt();
 
                         /// Save attachements.
                         int i = 0;
@@ -1058,6 +1059,11 @@ namespace Titan.Views
         {
             try
             {
+                if (InProgress)
+                {
+                    return;
+                }
+
                 /// Start pracovneho vykonu pre Generic operaciu, aktualny pracovny vykon sa ulozi len ak je spusteny.
                 if (e.result.code.StartsWith("111_000"))
                 {

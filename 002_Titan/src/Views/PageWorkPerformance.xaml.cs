@@ -284,7 +284,7 @@ namespace Titan.Views
                     LvWorkPerformanceList.ItemsSource = null;
                     LvWorkPerformanceList.HeightRequest = 0;
 
-                    if (iWorkPerformance.id_job > 0)
+                    if (iWorkPerformance.id_job > 0 && App.Instance.IsOnline)
                     {
                         if (Device.RuntimePlatform == Device.Android)
                         {

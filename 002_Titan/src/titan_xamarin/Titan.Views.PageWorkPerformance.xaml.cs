@@ -161,7 +161,7 @@ namespace Titan.Views
 			{
 				PckTlgp.IsEnabled = false;
 
-				if (iWorkPerformance.id_job > 0)
+				if (iWorkPerformance.id_job > 0 && App.Instance.IsOnline)
 				{
 					lTlgpList = new Api.ServiceClient.Tlgp().GetList(iWorkPerformance.id_job);
 				}
