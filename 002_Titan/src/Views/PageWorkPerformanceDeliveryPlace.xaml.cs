@@ -167,7 +167,10 @@ namespace Titan.Views
                     {
                         Utility.DisplayAlert("Chyba", "Partner s kódom: " + e.result.code + " nebol nájdený.", "Ok");
                     }
-                    Utility.ApiExceptionAlert(ex);
+                    else
+                    {
+                        Utility.ApiExceptionAlert(ex);
+                    }
                 }
                 catch (Exception)
                 {
@@ -316,7 +319,7 @@ namespace Titan.Views
                 }
                 catch (Exception)
                 {
-                    DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
+                    Utility.DisplayAlert("Neznáma chyba", "Pri komunikácii so serverom nastala neznáma chyba, skúste pokus zopakovať neskôr prosím.", "Ok");
                 }
             }
             catch (Exception ex)
@@ -403,7 +406,7 @@ namespace Titan.Views
                             {
                                 if (new Api.ServiceClient.Tlgp().OperationRealized(iOperationID))
                                 {
-                                    DisplayAlert("Chyba", "Vybraná operácia už bola vykonaná!", "Ok");
+                                    Utility.DisplayAlert("Chyba", "Vybraná operácia už bola vykonaná!", "Ok");
                                     return;
                                 }
 

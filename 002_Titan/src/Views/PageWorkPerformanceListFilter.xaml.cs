@@ -7,6 +7,8 @@ namespace Titan.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageWorkPerformanceListFilter : ContentPage
     {
+        private int iJobId = PageWorkPerformanceList.ActiveFilter.JobId;
+        private string sJobName = PageWorkPerformanceList.ActiveFilter.JobName;
         public PageWorkPerformanceListFilter()
         {
             try
@@ -50,6 +52,8 @@ namespace Titan.Views
             {
                 PageWorkPerformanceList.ActiveFilter.DateFrom = this.DpFilterFrom.Date;
                 PageWorkPerformanceList.ActiveFilter.DateTo = this.DpFilterTo.Date;
+                PageWorkPerformanceList.ActiveFilter.JobId = iJobId;
+                PageWorkPerformanceList.ActiveFilter.JobName = sJobName;
                 Navigation.PopModalAsync();
             }
             catch (Exception ex)
@@ -63,9 +67,9 @@ namespace Titan.Views
             {
                 Navigation.PushModalAsync(new NavigationPage(new PageFinder(PageFinder.SourceType.Job, (PageFinder.Result result) =>
                 {
-                    PageWorkPerformanceList.ActiveFilter.JobId = result.id;
-                    PageWorkPerformanceList.ActiveFilter.JobName = result.name;
-                    this.TxJobName.Text = PageWorkPerformanceList.ActiveFilter.JobName;
+                    iJobId = result.id;
+                    sJobName = result.name;
+                    this.TxJobName.Text = sJobName;
                 })));
             }
             catch (Exception ex)
