@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace Titan.Views
-{
-    public partial class PageSettings : ContentPage
-    {
-    }
-}
