@@ -124,17 +124,17 @@ namespace Titan.Droid
             {
                 RequestPermissionsCallback = fnCallback;
 
-                bool bRequestPermissions = true;
+                bool bPermissionsGranted = true;
                 foreach (string sPermission in PermissionsList)
                 {
                     if (ContextCompat.CheckSelfPermission(Instance, sPermission) != Android.Content.PM.Permission.Granted)
                     {
-                        bRequestPermissions = false;
+                        bPermissionsGranted = false;
                         break;
                     }
                 }
 
-                if (!bRequestPermissions)
+                if (!bPermissionsGranted)
                 {
                     RequestPermissions(PermissionsList, RequiredId);
                 }
@@ -197,7 +197,7 @@ namespace Titan.Droid
                 intent.PutExtra(Intent.ExtraAllowMultiple, true);
                 intent.AddCategory(Intent.CategoryOpenable);
 
-                if ((int)Build.VERSION.SdkInt >= 19)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 {
                     intent.SetType(mimeTypes.Length == 1 ? mimeTypes[0] : "*/*");
 
@@ -284,7 +284,7 @@ namespace Titan.Droid
                     try
                     {
                         string[] projection = null;
-                        if ((int)Build.VERSION.SdkInt >= 22)
+                        if (Build.VERSION.SdkInt >= BuildVersionCodes.LollipopMr1)
                         {
                             projection = new string[] { "_data" };
                         }
@@ -387,8 +387,8 @@ namespace Titan.Droid
                 name = MediaGetUniqueFileName(type);
             }
 
-            Android.Net.Uri _MEDIA_FILE_URI;
-            if ((int)Build.VERSION.SdkInt < 29)
+            Android.Net.Uri mediaFileUri;
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
             {
                 string directoryDownloads = Android.OS.Environment.DirectoryDownloads;
                 Java.IO.File mediaStorageDir = saveToAlbum
@@ -412,7 +412,7 @@ namespace Titan.Droid
                             }
                         }
                     }
-                    _MEDIA_FILE_URI = Android.Net.Uri.FromFile(new Java.IO.File(GetUniquePath(mediaStorageAndSubDir.Path, name, type)));
+                    mediaFileUri = Android.Net.Uri.FromFile(new Java.IO.File(GetUniquePath(mediaStorageAndSubDir.Path, name, type)));
                 }
             }
             else
@@ -430,17 +430,17 @@ namespace Titan.Droid
                             nomedia.CreateNewFile();
                         }
                     }
-                    _MEDIA_FILE_URI = Android.Net.Uri.FromFile(new Java.IO.File(GetUniquePath(storageDir.Path, name, type)));
+                    mediaFileUri = Android.Net.Uri.FromFile(new Java.IO.File(GetUniquePath(storageDir.Path, name, type)));
                 }
 
                 if (saveToAlbum)
                 {
-                    _MEDIA_FILE_URI = MediaStore.Images.Media.ExternalContentUri;
-                    _MEDIA_FILE_URI = Android.Net.Uri.WithAppendedPath(_MEDIA_FILE_URI, name);
+                    mediaFileUri = MediaStore.Images.Media.ExternalContentUri;
+                    mediaFileUri = Android.Net.Uri.WithAppendedPath(mediaFileUri, name);
                 }
             }
 
-            return _MEDIA_FILE_URI;
+            return mediaFileUri;
         }
         private static string GetUniquePath(string folder, string name, MediaPickFilesType type)
         {

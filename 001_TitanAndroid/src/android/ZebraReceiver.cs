@@ -10,7 +10,7 @@ using Xamarin.Forms.Platform.Android;
 
 namespace Zebra
 {
-    [BroadcastReceiverAttribute(Enabled = true)]
+    [BroadcastReceiver(Enabled = true)]
     public class ZebraReceiver : BroadcastReceiver
     {
         public static bool IsZebraDevice
