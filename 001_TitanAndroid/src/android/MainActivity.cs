@@ -188,9 +188,9 @@ namespace Titan.Droid
                     case MediaPickFilesType.Video: mimeTypes = new string[] { "video/*" }; break;
                     case MediaPickFilesType.PDF: mimeTypes = new string[] { "application/pdf" }; break;
                     case MediaPickFilesType.Word: mimeTypes = new string[] { "application/msword", "application/vnd.openxmlformats-officedocument.wordprocessingml.document" }; break;
-                    case MediaPickFilesType.Point: mimeTypes = new string[] { "application/vnd.ms-powerpoint", "application/vnd.openxmlformats-officedocument.presentationml.presentation" }; break;
+                    case MediaPickFilesType.PowerPoint: mimeTypes = new string[] { "application/vnd.ms-powerpoint", "application/vnd.openxmlformats-officedocument.presentationml.presentation" }; break;
                     case MediaPickFilesType.Excel: mimeTypes = new string[] { "application/vnd.ms-excel", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet" }; break;
-                    case MediaPickFilesType.Module: mimeTypes = new string[] { "application/zip" }; break;
+                    case MediaPickFilesType.Zip: mimeTypes = new string[] { "application/zip" }; break;
                 }
 
                 Intent intent = new Intent(Intent.ActionGetContent);
@@ -365,9 +365,9 @@ namespace Titan.Droid
                 case MediaPickFilesType.Video: return ".mp4";
                 case MediaPickFilesType.PDF: return ".pdf";
                 case MediaPickFilesType.Word: return ".docx";
-                case MediaPickFilesType.Point: return ".ppt";
+                case MediaPickFilesType.PowerPoint: return ".ppt";
                 case MediaPickFilesType.Excel: return ".xlsx";
-                case MediaPickFilesType.Module: return ".zip";
+                case MediaPickFilesType.Zip: return ".zip";
                 default: return ".jpg";
             }
         }

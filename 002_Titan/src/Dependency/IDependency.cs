@@ -18,5 +18,5 @@ namespace Titan.Dependency
         void RequestPermissionsCustom(string[] PermissionsList, Action fnCallback = null);
     }
 
-    public enum MediaPickFilesType { Image, Audio, Video, PDF, Word, Point, Excel, Module }
+    public enum MediaPickFilesType { Image, Audio, Video, PDF, Word, PowerPoint, Excel, Zip }
 }

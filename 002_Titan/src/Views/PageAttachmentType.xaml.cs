@@ -57,7 +57,7 @@ namespace Titan.Views
                 }
                 if (sender == BtpTypePpt)
                 {
-                    fileTypeIncomed = MediaPickFilesType.Point;
+                    fileTypeIncomed = MediaPickFilesType.PowerPoint;
                 }
                 if (sender == BtpTypeXls)
                 {
@@ -65,7 +65,7 @@ namespace Titan.Views
                 }
                 if (sender == BtpTypeZip)
                 {
-                    fileTypeIncomed = MediaPickFilesType.Module;
+                    fileTypeIncomed = MediaPickFilesType.Zip;
                 }
 
                 callback(fileTypeIncomed);
