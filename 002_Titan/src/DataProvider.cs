@@ -324,7 +324,7 @@ namespace Titan
                         this.name = iIncomeItemAPI.name;
                         this.code = iIncomeItemAPI.code;
                         this.quantity = iIncomeItemAPI.quantity;
-                        this.price = ((type == 0) ? iIncomeItemAPI.price : iIncomeItemAPI.price_sale);
+                        this.price = ((type == (int)Database.Class.Income.IncomeType.Income) ? iIncomeItemAPI.price : iIncomeItemAPI.price_sale);
                         this.price_unit = iIncomeItemAPI.price;
                         this.unit = iIncomeItemAPI.unit;
                         this.vat = iIncomeItemAPI.vat;
@@ -349,8 +349,8 @@ namespace Titan
                             name = this.name,
                             code = this.code,
                             quantity = this.quantity,
-                            price = ((type == 0) ? this.price : this.price_unit),
-                            price_sale = ((type == 0) ? 0.0m : this.price),
+                            price = ((type == (int)Database.Class.Income.IncomeType.Income) ? this.price : this.price_unit),
+                            price_sale = ((type == (int)Database.Class.Income.IncomeType.Income) ? 0.0m : this.price),
                             unit = this.unit,
                             vat = this.vat
                         };

@@ -19,12 +19,12 @@ namespace Titan.Services
                 decimal decVat = (decimal)iProduct.vat;
                 decimal decPriceSaleDiscount = iProduct.price_discount;
 
-                if (iType == 0) // ak sa jedná príjemku typu príjem
+                if (iType == (int)Database.Class.Income.IncomeType.Income) // ak sa jedná príjemku typu príjem
                 {
                     decPrice = decPriceAverage;
                 }
 
-                if (iType == 1 || iType == 2) // ak sa jedná výdajku alebo dodací list, určí sa cena položky podľa nastavenia aplikácie
+                if (iType == (int)Database.Class.Income.IncomeType.IncomeNegative || iType == (int)Database.Class.Income.IncomeType.IncomeDelivery) // ak sa jedná výdajku alebo dodací list, určí sa cena položky podľa nastavenia aplikácie
                 {
                     if (Storage.Settings.Instance.IncomeNegativeItemSaleIsWithVAT == true && decVat > 0)
                     {
@@ -43,7 +43,7 @@ namespace Titan.Services
                      * V prípade normálnej predajnej ceny položky kontrolujeme, či je definovaná zľava pri položke
                      *  Ak nie je používa sa cena z produktu, ak je zľava použije sa zľava
                      */
-                    if (Storage.Settings.Instance.IncomeNegativeItemSalePrice == 0)
+                    if (Storage.Settings.Instance.IncomeNegativeItemSalePrice == Storage.Settings.IncomeNegativeItemSalePriceType.EndUserPrice)
                     { 
                         decPrice = decPriceSale;
 

@@ -66,7 +66,7 @@ namespace Titan.Storage
 			ApiEndPoint = Preferences.Get(nameof(ApiEndPoint), string.Empty);
 			ApiCID = Preferences.Get(nameof(ApiCID), string.Empty);
 
-			GenerallyHomePageField = (MainPageMenuItem.ItemType)Preferences.Get(nameof(GenerallyHomePage), 16);
+			GenerallyHomePageField = (MainPageMenuItem.ItemType)Preferences.Get(nameof(GenerallyHomePage), (int)MainPageMenuItem.ItemType.Home);
 			GenerallySaveTakenPhotoToDeviceField = Preferences.Get(nameof(GenerallySaveTakenPhotoToDevice), true);
 			GenerallyAllMediaWithMultiSelectField = Preferences.Get(nameof(GenerallyAllMediaWithMultiSelect), false);
 			GenerallyResizePhotoBeforeSendToSizeField = Preferences.Get(nameof(GenerallyResizePhotoBeforeSendToSize), 2560);

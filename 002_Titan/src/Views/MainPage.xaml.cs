@@ -316,23 +316,23 @@ namespace Titan.Views
                             break;
 
                         case MainPageMenuItem.ItemType.IncomeList:
-                            MenuPages.Add(Id, new NavigationPage(new PageIncomeList(0)));
+                            MenuPages.Add(Id, new NavigationPage(new PageIncomeList((int)Database.Class.Income.IncomeType.Income)));
                             break;
                         case MainPageMenuItem.ItemType.IncomeListNegative:
-                            MenuPages.Add(Id, new NavigationPage(new PageIncomeList(1)));
+                            MenuPages.Add(Id, new NavigationPage(new PageIncomeList((int)Database.Class.Income.IncomeType.IncomeNegative)));
                             break;
                         case MainPageMenuItem.ItemType.IncomeListDelivery:
-                            MenuPages.Add(Id, new NavigationPage(new PageIncomeList(2)));
+                            MenuPages.Add(Id, new NavigationPage(new PageIncomeList((int)Database.Class.Income.IncomeType.IncomeDelivery)));
                             break;
 
                         case MainPageMenuItem.ItemType.Income:
-                            MenuPages.Add(Id, new NavigationPage(new PageIncome(0)));
+                            MenuPages.Add(Id, new NavigationPage(new PageIncome((int)Database.Class.Income.IncomeType.Income)));
                             break;
                         case MainPageMenuItem.ItemType.IncomeNegative:
-                            MenuPages.Add(Id, new NavigationPage(new PageIncome(1)));
+                            MenuPages.Add(Id, new NavigationPage(new PageIncome((int)Database.Class.Income.IncomeType.IncomeNegative)));
                             break;
                         case MainPageMenuItem.ItemType.IncomeDelivery:
-                            MenuPages.Add(Id, new NavigationPage(new PageIncome(2)));
+                            MenuPages.Add(Id, new NavigationPage(new PageIncome((int)Database.Class.Income.IncomeType.IncomeDelivery)));
                             break;
 
                         case MainPageMenuItem.ItemType.TaskList:

@@ -173,7 +173,7 @@ namespace Titan.Views
 				//Change screen
 				App.Instance.MainPage = MainPage.Instance;
 
-				if (Device.RuntimePlatform == "Android")
+				if (Device.RuntimePlatform == Device.Android)
 				{
 					System.Threading.Tasks.Task.Delay(100);
 				}
@@ -181,7 +181,7 @@ namespace Titan.Views
 				//Check current version
 				try
 				{
-					if (Device.RuntimePlatform == "Android")
+					if (Device.RuntimePlatform == Device.Android)
 					{
 						//Get Version Name from API
 						sAppVersionLast = new Api.ServiceClient.Public().AppVersionAndroid();

@@ -379,7 +379,7 @@ namespace Titan.Views
                                     id = 0,
                                     id_parent = iParentID,
                                     type_parent = iParentType,
-                                    type_attachment = 0,
+                                    type_attachment = (int)Api.Class.Attachment.TypeAttachment.None,
                                     name = file.name,
                                     desc = file.desc,
                                     order = iFileFileOrder,

@@ -211,7 +211,7 @@ namespace Titan.Views
                         {
                             var iDespatchIncome = new Income {
                                 id         = 0,
-                                type       = 0,
+                                type       = (int)Income.IncomeType.Income,
                                 id_company = iCompanyID,
                                 id_job     = LvDespatchItemsJob[0].id_job,
                                 company    = sCompanyName,

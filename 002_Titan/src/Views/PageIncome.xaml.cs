@@ -242,7 +242,7 @@ namespace Titan.Views
         private void ChangeFormByType()
         {
             try {
-				if (iIncome.type == 0)
+				if (iIncome.type == (int)Database.Class.Income.IncomeType.Income)
 				{
 					Title = "Príjemka";
 					LblCustomer.Text = "Dodávateľ";
@@ -250,12 +250,12 @@ namespace Titan.Views
 					LblJob.IsVisible = false;
 					SlJob.IsVisible = false;
 				}
-				if (iIncome.type == 1)
+				if (iIncome.type == (int)Database.Class.Income.IncomeType.IncomeNegative)
 				{
 					Title = "Výdajka";
 					LblCustomer.Text = "Odberateľ";
 				}
-				if (iIncome.type == 2)
+				if (iIncome.type == (int)Database.Class.Income.IncomeType.IncomeDelivery)
 				{
 					Title = "Dodací list";
 					LblCustomer.Text = "Odberateľ";
@@ -461,8 +461,8 @@ namespace Titan.Views
 
                 }
 
-                GrSummary.RowDefinitions[4].Height = iIncome.type == 0 ? new GridLength(0) : new GridLength(1, GridUnitType.Auto);
-                GrSummary.RowDefinitions[5].Height = iIncome.type == 0 ? new GridLength(0) : new GridLength(1, GridUnitType.Auto);
+                GrSummary.RowDefinitions[4].Height = iIncome.type == (int)Database.Class.Income.IncomeType.Income ? new GridLength(0) : new GridLength(1, GridUnitType.Auto);
+                GrSummary.RowDefinitions[5].Height = iIncome.type == (int)Database.Class.Income.IncomeType.Income ? new GridLength(0) : new GridLength(1, GridUnitType.Auto);
             }
             catch (Exception e)
             {

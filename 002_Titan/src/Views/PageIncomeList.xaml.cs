@@ -34,31 +34,31 @@ namespace Titan.Views
                 Income item = (Income)LvIncome.SelectedItem;
                 LvIncome.SelectedItem = null;
 
-                if (iIncomeType == 0)
+                if (iIncomeType == (int)Database.Class.Income.IncomeType.Income)
                     EditItem(MainPageMenuItem.ItemType.Income, item.id);
 
-                if (iIncomeType == 1)
+                if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeNegative)
                     EditItem(MainPageMenuItem.ItemType.IncomeNegative, item.id);
 
-                if (iIncomeType == 2)
+                if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeDelivery)
                     EditItem(MainPageMenuItem.ItemType.IncomeDelivery, item.id);
             };
 
             if (Settings.Instance.GenerallySaveFilterValues)
             {
-                if (iIncomeType == 0)
+                if (iIncomeType == (int)Database.Class.Income.IncomeType.Income)
                 {
                     TxFilterFrom.Date = Settings.Instance.PageFilterIncomeListDateFrom;
                     TxFilterTo.Date = Settings.Instance.PageFilterIncomeListDateTo;
                 }
 
-                if (iIncomeType == 1)
+                if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeNegative)
                 {
                     TxFilterFrom.Date = Settings.Instance.PageFilterIncomeNegativeListDateFrom;
                     TxFilterTo.Date = Settings.Instance.PageFilterIncomeNegativeListDateTo;
                 }
 
-                if (iIncomeType == 2)
+                if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeDelivery)
                 {
                     TxFilterFrom.Date = Settings.Instance.PageFilterIncomeDeliveryListDateFrom;
                     TxFilterTo.Date = Settings.Instance.PageFilterIncomeDeliveryListDateTo;
@@ -89,9 +89,9 @@ namespace Titan.Views
                     await FillItems(false);
                 });
 
-                Title = iIncomeType == 0 ? "Príjemky" :
-                   (iIncomeType == 1 ? "Výdajky" :
-                   (iIncomeType == 2 ? "Dodacie listy" : string.Empty));
+                Title = iIncomeType == (int)Database.Class.Income.IncomeType.Income ? "Príjemky" :
+                   (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeNegative ? "Výdajky" :
+                   (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeDelivery ? "Dodacie listy" : string.Empty));
 
             }
             catch (Exception e)
@@ -104,19 +104,19 @@ namespace Titan.Views
         {
             try
             {
-                if (iIncomeType == 0 && LocalData.Changes.Income)
+                if (iIncomeType == (int)Database.Class.Income.IncomeType.Income && LocalData.Changes.Income)
                 {
                     LocalData.Changes.Income = false;
                     reload = true;
                 }
 
-                if (iIncomeType == 1 && LocalData.Changes.IncomeNegative)
+                if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeNegative && LocalData.Changes.IncomeNegative)
                 {
                     LocalData.Changes.IncomeNegative = false;
                     reload = true;
                 }
 
-                if (iIncomeType == 2 && LocalData.Changes.IncomeDelivery)
+                if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeDelivery && LocalData.Changes.IncomeDelivery)
                 {
                     LocalData.Changes.IncomeDelivery = false;
                     reload = true;
@@ -186,7 +186,7 @@ namespace Titan.Views
             {
                 if (sender != null && Settings.Instance.GenerallySaveFilterValues)
                 {
-                    if (iIncomeType == 0)
+                    if (iIncomeType == (int)Database.Class.Income.IncomeType.Income)
                     {
                         if (sender is DatePicker && (DatePicker)sender == TxFilterFrom)
                             Settings.Instance.PageFilterIncomeListDateFrom = TxFilterFrom.Date;
@@ -195,7 +195,7 @@ namespace Titan.Views
                             Settings.Instance.PageFilterIncomeListDateTo = TxFilterTo.Date;
                     }
 
-                    if (iIncomeType == 1)
+                    if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeNegative)
                     {
                         if (sender is DatePicker && (DatePicker)sender == TxFilterFrom)
                             Settings.Instance.PageFilterIncomeNegativeListDateFrom = TxFilterFrom.Date;
@@ -204,7 +204,7 @@ namespace Titan.Views
                             Settings.Instance.PageFilterIncomeNegativeListDateTo = TxFilterTo.Date;
                     }
 
-                    if (iIncomeType == 2)
+                    if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeDelivery)
                     {
                         if (sender is DatePicker && (DatePicker)sender == TxFilterFrom)
                             Settings.Instance.PageFilterIncomeDeliveryListDateFrom = TxFilterFrom.Date;
@@ -263,13 +263,13 @@ namespace Titan.Views
                 {
                     ThreadHelper.RunOnMainThread(async () =>
                     {
-                        if (iIncomeType == 0)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.Income)
                             EditItem(MainPageMenuItem.ItemType.Income, item.id);
 
-                        if (iIncomeType == 1)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeNegative)
                             EditItem(MainPageMenuItem.ItemType.IncomeNegative, item.id);
 
-                        if (iIncomeType == 2)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeDelivery)
                             EditItem(MainPageMenuItem.ItemType.IncomeDelivery, item.id);
                     });
                 }
@@ -288,13 +288,13 @@ namespace Titan.Views
                 {
                     ThreadHelper.RunOnMainThread(async () =>
                     {
-                        if (iIncomeType == 0)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.Income)
                             await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.Income);
 
-                        if (iIncomeType == 1)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeNegative)
                             await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.IncomeNegative);
 
-                        if (iIncomeType == 2)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeDelivery)
                             await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.IncomeDelivery);
 
                         Page page = ((NavigationPage)MainPage.Instance.Detail).CurrentPage;
@@ -358,13 +358,13 @@ namespace Titan.Views
                     {
                         NavigationPage navigationPage = null;
 
-                        if (iIncomeType == 0)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.Income)
                             navigationPage = MainPage.Instance.GetNavigationPage(MainPageMenuItem.ItemType.Income);
 
-                        if (iIncomeType == 1)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeNegative)
                             navigationPage = MainPage.Instance.GetNavigationPage(MainPageMenuItem.ItemType.IncomeNegative);
 
-                        if (iIncomeType == 2)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeDelivery)
                             navigationPage = MainPage.Instance.GetNavigationPage(MainPageMenuItem.ItemType.IncomeDelivery);
 
                         if (navigationPage != null)
@@ -380,13 +380,13 @@ namespace Titan.Views
                         Utility.WriteError(ex.ToString());
                     }
 
-                    if (iIncomeType == 0)
+                    if (iIncomeType == (int)Database.Class.Income.IncomeType.Income)
                         await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.Income);
 
-                    if (iIncomeType == 1)
+                    if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeNegative)
                         await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.IncomeNegative);
 
-                    if (iIncomeType == 2)
+                    if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeDelivery)
                         await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.IncomeDelivery);
                 });
             }
@@ -416,13 +416,13 @@ namespace Titan.Views
                 {
                     ThreadHelper.RunOnMainThread(async () =>
                     {
-                        if (iIncomeType == 0)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.Income)
                             await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.Income);
 
-                        if (iIncomeType == 1)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeNegative)
                             await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.IncomeNegative);
 
-                        if (iIncomeType == 2)
+                        if (iIncomeType == (int)Database.Class.Income.IncomeType.IncomeDelivery)
                             await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.IncomeDelivery);
 
                         Page page = ((NavigationPage)MainPage.Instance.Detail).CurrentPage;

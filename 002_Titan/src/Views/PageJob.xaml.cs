@@ -58,7 +58,7 @@ namespace Titan.Views
                         if (job != null && job.id > 0)
                         {
                             iJob = job;
-                            lFilesSaved = new Api.ServiceClient.Attachment().GetList(id, 2);
+                            lFilesSaved = new Api.ServiceClient.Attachment().GetList(id, (int)Api.Class.Attachment.TypeParent.Job);
 
                             FillForm();
                             FillFiles();
@@ -706,8 +706,8 @@ namespace Titan.Views
                                         {
                                             id = 0,
                                             id_parent = iJob.id,
-                                            type_parent = 2,
-                                            type_attachment = 0,
+                                            type_parent = (int)Api.Class.Attachment.TypeParent.Job,
+                                            type_attachment = (int)Api.Class.Attachment.TypeAttachment.None,
                                             name = file.name,
                                             desc = file.desc,
                                             order = nIterartor,

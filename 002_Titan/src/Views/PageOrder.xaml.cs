@@ -221,7 +221,7 @@ namespace Titan.Views
                     Database.Class.Income iIncome = new Database.Class.Income()
                     {
                         id = -1,
-                        type = (this.iOrder.type == 0) ? 1 : 0,
+                        type = (this.iOrder.type == 0) ? (int)Database.Class.Income.IncomeType.IncomeNegative : (int)Database.Class.Income.IncomeType.Income,
                         id_company = this.iOrder.id_company,
                         id_job = this.iOrder.id_job,
                         company = this.iOrder.company,
@@ -276,7 +276,7 @@ namespace Titan.Views
                     {
                         try
                         {
-                            var iPage = MainPage.Instance.GetNavigationPage((iIncome.type == 1) ? MainPageMenuItem.ItemType.IncomeNegative : MainPageMenuItem.ItemType.Income);
+                            var iPage = MainPage.Instance.GetNavigationPage((iIncome.type == (int)Database.Class.Income.IncomeType.IncomeNegative) ? MainPageMenuItem.ItemType.IncomeNegative : MainPageMenuItem.ItemType.Income);
 
                             if (iPage != null)
                             {
@@ -289,7 +289,7 @@ namespace Titan.Views
                             Utility.WriteError(ex.ToString());
                         }
 
-                        await MainPage.Instance.NavigateFromMenu((iIncome.type == 1) ? MainPageMenuItem.ItemType.IncomeNegative : MainPageMenuItem.ItemType.Income);
+                        await MainPage.Instance.NavigateFromMenu((iIncome.type == (int)Database.Class.Income.IncomeType.IncomeNegative) ? MainPageMenuItem.ItemType.IncomeNegative : MainPageMenuItem.ItemType.Income);
                     });
                 }
             }

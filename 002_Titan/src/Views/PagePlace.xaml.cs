@@ -93,7 +93,7 @@ namespace Titan.Views
                         List<Division> lStockDivisionList = await Task.Run(() => new Stock().GetPlaceDivisionList(this.PlaceId));
                         if (lStockDivisionList != null && lStockDivisionList.Count > 0)
                         {
-                            if (Device.RuntimePlatform == "Android") 
+                            if (Device.RuntimePlatform == Device.Android) 
                             {
                                 await Task.Delay(100);    
                             }
@@ -186,7 +186,7 @@ namespace Titan.Views
                 ResetForm();
 
                 ThreadHelper.RunOnMainThread(async () => { await MainPage.Instance.NavigateFromMenu(MainPageMenuItem.ItemType.Home);
-                if (Device.RuntimePlatform == "Android") 
+                if (Device.RuntimePlatform == Device.Android) 
                 { 
                 await Task.Delay(100); 
                 } 

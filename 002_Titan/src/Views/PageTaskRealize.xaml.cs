@@ -293,8 +293,8 @@ namespace Titan.Views
                                         {
                                             id = 0,
                                             id_parent = realizeState.result.ToInt(),
-                                            type_parent = 7,
-                                            type_attachment = 0,
+                                            type_parent = (int)AttachmentDto.TypeParent.WorkPerformance,
+                                            type_attachment = (int)AttachmentDto.TypeAttachment.None,
                                             name = file.name,
                                             desc = file.desc,
                                             order = order,

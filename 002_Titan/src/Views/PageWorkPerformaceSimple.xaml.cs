@@ -173,11 +173,11 @@ namespace Titan.Views
                                 {
                                     if (App.Instance.IsOnline)
                                     {
-                                        lFilesSaved = new Api.ServiceClient.Attachment().GetList(iWorkPerformance.id, 7);
+                                        lFilesSaved = new Api.ServiceClient.Attachment().GetList(iWorkPerformance.id, (int)Api.Class.Attachment.TypeParent.WorkPerformance);
                                     }
                                     else if (Settings.Instance.GenerallyEnableOffline)
                                     {
-                                        List<Database.Class.Attachment> lAttachments = Database.Attachment.GetList(iWorkPerformanceID, 7);
+                                        List<Database.Class.Attachment> lAttachments = Database.Attachment.GetList(iWorkPerformanceID, (int)Api.Class.Attachment.TypeParent.WorkPerformance);
 
                                         if (lAttachments != null && lAttachments.Count > 0)
                                         {
@@ -483,7 +483,7 @@ namespace Titan.Views
                         }
 
                         /// Get saved attachments list.
-                        List<Database.Class.Attachment> lAttachments = Database.Attachment.GetList(iWorkPerformance.id, 7);
+                        List<Database.Class.Attachment> lAttachments = Database.Attachment.GetList(iWorkPerformance.id, (int)Api.Class.Attachment.TypeParent.WorkPerformance);
 
                         //--- Add attachments.
                         foreach (string sFullFileName in lFiles)
@@ -497,7 +497,7 @@ namespace Titan.Views
                                     Database.Attachment.Save(new Database.Class.Attachment
                                     {
                                         id_parent = iWorkPerformance.id,
-                                        type_parent = 7,
+                                        type_parent = (int)Api.Class.Attachment.TypeParent.WorkPerformance,
                                         filename = sFullFileName
                                     });
                                 }
@@ -593,8 +593,8 @@ namespace Titan.Views
                                         {
                                             id = 0,
                                             id_parent = rWorkperformance.result.ToInt(),
-                                            type_parent = 7,
-                                            type_attachment = 0,
+                                            type_parent = (int)Api.Class.Attachment.TypeParent.WorkPerformance,
+                                            type_attachment = (int)Api.Class.Attachment.TypeAttachment.None,
                                             name = "Príloha k pracovnému výkonu",
                                             desc = "",
                                             order = i,

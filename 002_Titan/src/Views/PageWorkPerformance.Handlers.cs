@@ -448,7 +448,7 @@ namespace Titan.Views
 						}
 
 						// - Offline
-						List<Database.Class.Attachment> lFilesSaved = Database.Attachment.GetList(iWorkPerformance.id, 7);
+						List<Database.Class.Attachment> lFilesSaved = Database.Attachment.GetList(iWorkPerformance.id, (int)Api.Class.Attachment.TypeParent.WorkPerformance);
 
 						foreach (Database.Class.Attachment file in lFiles)
 						{
@@ -459,7 +459,7 @@ namespace Titan.Views
 									Database.Attachment.Save(new Database.Class.Attachment()
 									{
 										id_parent = iWorkPerformance.id,
-										type_parent = 7,
+										type_parent = (int)Api.Class.Attachment.TypeParent.WorkPerformance,
 										name = file.name,
 										desc = file.desc,
 										filename = file.filesource
@@ -548,8 +548,8 @@ namespace Titan.Views
 											{
 												id = 0,
 												id_parent = serviceResult.result.ToInt(),
-												type_parent = 7,
-												type_attachment = 0,
+												type_parent = (int)Api.Class.Attachment.TypeParent.WorkPerformance,
+												type_attachment = (int)Api.Class.Attachment.TypeAttachment.None,
 												name = file.name,
 												desc = file.desc,
 												order = iOrder,

@@ -119,11 +119,11 @@ namespace Titan.Views
                                 {
                                     if (App.Instance.IsOnline)
                                     {
-                                        lFilesSaved = new Api.ServiceClient.Attachment().GetList(iWorkPerformance.id, 7);
+                                        lFilesSaved = new Api.ServiceClient.Attachment().GetList(iWorkPerformance.id, (int)Api.Class.Attachment.TypeParent.WorkPerformance);
                                     }
                                     else if (Titan.Storage.Settings.Instance.GenerallyEnableOffline)
                                     {
-                                        var dbFileList = Database.Attachment.GetList(nIdWorkPerformance, 7);
+                                        var dbFileList = Database.Attachment.GetList(nIdWorkPerformance, (int)Api.Class.Attachment.TypeParent.WorkPerformance);
                                         if (dbFileList != null && dbFileList.Count > 0)
                                         {
                                             dbFileList.ForEach(item => { lFiles.Add(item); });
