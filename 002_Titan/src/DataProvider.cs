@@ -910,11 +910,10 @@ namespace Titan
             public static bool UpdateAll()
             {
                 bool result = false;
-                Database.SynchronizeType[] array = (Database.SynchronizeType[])Enum.GetValues(typeof(Database.SynchronizeType));
-                for (int i = 0; i < array.Length; i++)
+                Database.SynchronizeType[] lTypes = (Database.SynchronizeType[])Enum.GetValues(typeof(Database.SynchronizeType));
+                for (int i = 0; i < lTypes.Length; i++)
                 {
-                    Database.SynchronizeType iType = array[i];
-                    if (Database.Synchronize.Update(iType))
+                    if (Database.Synchronize.Update(lTypes[i]))
                     {
                         result = true;
                     }
@@ -924,11 +923,10 @@ namespace Titan
             public static bool ResetAll()
             {
                 bool result = false;
-                Database.SynchronizeType[] array = (Database.SynchronizeType[])Enum.GetValues(typeof(Database.SynchronizeType));
-                for (int i = 0; i < array.Length; i++)
+                Database.SynchronizeType[] lTypes = (Database.SynchronizeType[])Enum.GetValues(typeof(Database.SynchronizeType));
+                for (int i = 0; i < lTypes.Length; i++)
                 {
-                    Database.SynchronizeType iType = array[i];
-                    if (Database.Synchronize.Reset(iType))
+                    if (Database.Synchronize.Reset(lTypes[i]))
                     {
                         result = true;
                     }

@@ -91,8 +91,7 @@ namespace Titan.Storage
 			IncomeNegativeItemsDisplayPriceWithVATField = Preferences.Get(nameof(IncomeNegativeItemsDisplayPriceWithVAT), true);
 			IncomeNegativeDefaultCompanyNameField = Preferences.Get(nameof(IncomeNegativeDefaultCompanyName), string.Empty);
 
-			string S = await SecureStorage.GetAsync(nameof(SafeLogged));
-			SafeLoggedField = S ?? string.Empty;
+			SafeLoggedField = await SecureStorage.GetAsync(nameof(SafeLogged)) ?? string.Empty;
 
 			PageFilterIncomeListDateFromField = Preferences.Get(nameof(PageFilterIncomeListDateFrom), new DateTime(DateTime.Now.Year, 1, 1));
 			PageFilterIncomeListDateToField = Preferences.Get(nameof(PageFilterIncomeListDateTo), new DateTime(DateTime.Now.Year, 12, 31));

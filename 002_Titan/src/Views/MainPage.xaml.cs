@@ -480,7 +480,7 @@ namespace Titan.Views
         {
             try
             {
-                return (Instance.Detail != null) && (Instance.Detail is NavigationPage) ? ((NavigationPage)Instance.Detail).CurrentPage : (Page)this;
+                return (Instance.Detail != null) && (Instance.Detail is NavigationPage) ? ((NavigationPage)Instance.Detail).CurrentPage : this;
             }
             catch (Exception error)
             {

@@ -405,8 +405,7 @@ namespace Titan.Views
             {
                 if (LvDespatch.ItemsSource != null && LvDespatch.ItemsSource is List<DespatchSource>)
                 {
-                    List<DespatchSource> list = this.LvDespatchDataSource;
-                    List<DespatchSource> iSelectedList = list.FindAll(item => item.background == cListSelectedColor);
+                    List<DespatchSource> iSelectedList = this.LvDespatchDataSource.FindAll(item => item.background == cListSelectedColor);
                     if (iSelectedList.Count == 0)
                     {
                         DisplayAlert("Chyba", "Najskôr musíte označiť miesto dodania nasnímaním čiarového kódu. ", "Ok");

@@ -141,7 +141,7 @@ namespace Titan.Views
                                             try {
                                                 iItem.id_income = iIncome.id;
 
-                                                var iIncomeBackup = (Api.Class.Income)iIncome.ConvertToApi(false);
+                                                var iIncomeBackup = iIncome.ConvertToApi(false);
                                                 iIncomeBackup.items = new List<Api.Class.Income.IncomeItem>();
                                                 iIncomeBackup.items.Add(iItem.ConvertToApi(iIncome.type));
 

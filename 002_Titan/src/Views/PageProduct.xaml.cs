@@ -365,8 +365,7 @@ namespace Titan.Views
 
                 try
                 {
-                    Api.ServiceClient.Product oProduct = new Api.ServiceClient.Product();
-                    Api.Class.State oState = oProduct.Create(iProduct);
+                    Api.Class.State oState = new Api.ServiceClient.Product().Create(iProduct);
                     if (oState.success == false)
                     {
                         throw new Exception();
