@@ -5,17 +5,17 @@ using Titan;
 public static class ContentPageExtensions
 {
     public static Color? NavBarBackgroundColorByConnectionDefault;
-    public static void ChangeStyleByConnection(this ContentPage some)
+    public static void ChangeStyleByConnection(this ContentPage iPage)
     {
         try
         {
-            if (some.Parent is NavigationPage)
+            if (iPage.Parent is NavigationPage)
             {
                 if (!NavBarBackgroundColorByConnectionDefault.HasValue)
-                    NavBarBackgroundColorByConnectionDefault = ((NavigationPage)some.Parent).BarBackgroundColor;
+                    NavBarBackgroundColorByConnectionDefault = ((NavigationPage)iPage.Parent).BarBackgroundColor;
                 if (Titan.App.Instance.IsOnline)
-                    ((NavigationPage)some.Parent).BarBackgroundColor = NavBarBackgroundColorByConnectionDefault ?? Color.Black;
-                else ((NavigationPage)some.Parent).BarBackgroundColor = Color.DarkRed;
+                    ((NavigationPage)iPage.Parent).BarBackgroundColor = NavBarBackgroundColorByConnectionDefault ?? Color.Black;
+                else ((NavigationPage)iPage.Parent).BarBackgroundColor = Color.DarkRed;
             }
         }
         catch (Exception ex) { Utility.WriteError(ex.ToString()); }

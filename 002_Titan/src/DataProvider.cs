@@ -53,9 +53,9 @@ namespace Titan
             }
             public int TypeID { get; private set; }
         }
-        private static int GetTypeID(this Database.SynchronizeType some)
+        private static int GetTypeID(this Database.SynchronizeType eType)
         {
-            return some.GetAttribute<Database.SynchronizeTypeInfo>().TypeID;
+            return eType.GetAttribute<Database.SynchronizeTypeInfo>().TypeID;
         }
         private static TAttribute GetAttribute<TAttribute>(this Enum value) where TAttribute : Attribute
         {

@@ -8,17 +8,17 @@ using System.Threading;
 
 public static class Extension
 {
-    public static string ToStringShort(this object some, int length)
+    public static string ToStringShort(this object iObject, int length)
     {
-        return ToStringShort(some, length, string.Empty);
+        return ToStringShort(iObject, length, string.Empty);
     }
 
-    public static string ToStringShort(this object some, int length, string surfix)
+    public static string ToStringShort(this object iObject, int length, string surfix)
     {
         string result = string.Empty;
         try
         {
-            result = some.ToString();
+            result = iObject.ToString();
             result = result.Length > length ? result.Substring(0, length) + surfix : result;
         }
         catch { };
@@ -26,35 +26,35 @@ public static class Extension
     }
 
 
-    public static decimal ToDecimal(this string some)
+    public static decimal ToDecimal(this string sValue)
     {
         decimal result = 0;
         try
         {
-            if (!string.IsNullOrEmpty(some))
+            if (!string.IsNullOrEmpty(sValue))
             {
                 string decSep = System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-                bool minus = some.StartsWith("-");
+                bool minus = sValue.StartsWith("-");
 
-                some = some.Replace(".", decSep).Replace(",", decSep);
+                sValue = sValue.Replace(".", decSep).Replace(",", decSep);
 
-                if (some.Contains(decSep))
+                if (sValue.Contains(decSep))
                 {
-                    string[] toClear = some.TrimStart(decSep[0]).TrimStart(decSep[0]).Split(decSep[0]);
+                    string[] toClear = sValue.TrimStart(decSep[0]).TrimStart(decSep[0]).Split(decSep[0]);
                     if (toClear.Length > 2)
                     {
-                        some = string.Empty;
+                        sValue = string.Empty;
                         for (int i = 0; i < toClear.Length; i++)
                         {
                             if (i == toClear.Length - 1)
-                                some = some + decSep + toClear[i];
-                            else some += toClear[i];
+                                sValue = sValue + decSep + toClear[i];
+                            else sValue += toClear[i];
                         }
                     }
                 }
 
-                some = Regex.Replace(some, @"([^\d\" + decSep + @"]){1}", "");
-                decimal.TryParse(some, out result);
+                sValue = Regex.Replace(sValue, @"([^\d\" + decSep + @"]){1}", "");
+                decimal.TryParse(sValue, out result);
 
                 if (minus)
                     result *= -1;
@@ -64,58 +64,58 @@ public static class Extension
         return result;
     }
 
-    public static bool ToBoolean(this string some)
+    public static bool ToBoolean(this string sValue)
     {
-        some = (some ?? string.Empty).ToLower().Replace(" ", "");
+        sValue = (sValue ?? string.Empty).ToLower().Replace(" ", "");
 
-        return !string.IsNullOrEmpty(some) && (some == "1" || some == "yes" || some == "áno" || some == "ano" || some == "true");
+        return !string.IsNullOrEmpty(sValue) && (sValue == "1" || sValue == "yes" || sValue == "áno" || sValue == "ano" || sValue == "true");
     }
 
-    public static int ToInt(this string some)
+    public static int ToInt(this string sValue)
     {
         int result = 0;
         try
         {
-            if (!string.IsNullOrEmpty(some))
-                result = Convert.ToInt32(Math.Round(some.ToDecimal(), 0));
+            if (!string.IsNullOrEmpty(sValue))
+                result = Convert.ToInt32(Math.Round(sValue.ToDecimal(), 0));
         }
         catch { }
         return result;
     }
 
-    public static DateTime ToDateTime(this string some)
+    public static DateTime ToDateTime(this string sValue)
     {
         DateTime result = DateTime.MinValue;
         try
         {
-            if (!string.IsNullOrEmpty(some))
+            if (!string.IsNullOrEmpty(sValue))
             {
-                if (!DateTime.TryParse(some, out result))
+                if (!DateTime.TryParse(sValue, out result))
                 {
                     Regex reDate1 = new Regex(@"(\d{2,2}).(\d{2,2}).(\d{4,4}) (\d{2,2}):(\d{2,2}):(\d{2,2}).(\d{3,3})", RegexOptions.IgnoreCase);
                     Regex reDate2 = new Regex(@"(\d{2,2}).(\d{2,2}).(\d{4,4}) (\d{2,2}):(\d{2,2}):(\d{2,2})", RegexOptions.IgnoreCase);
                     Regex reDate3 = new Regex(@"(\d{2,2}).(\d{2,2}).(\d{4,4}) (\d{2,2}):(\d{2,2})", RegexOptions.IgnoreCase);
                     Regex reDate4 = new Regex(@"(\d{2,2}).(\d{2,2}).(\d{4,4})", RegexOptions.IgnoreCase);
 
-                    var m = reDate1.Match(some);
+                    var m = reDate1.Match(sValue);
                     if (m.Success)
                     {
                         result = new DateTime(Convert.ToInt32(m.Groups[3].Value), Convert.ToInt32(m.Groups[2].Value), Convert.ToInt32(m.Groups[1].Value), Convert.ToInt32(m.Groups[4].Value), Convert.ToInt32(m.Groups[5].Value), Convert.ToInt32(m.Groups[6].Value), Convert.ToInt32(m.Groups[7].Value));
                         return result;
                     }
-                    m = reDate2.Match(some);
+                    m = reDate2.Match(sValue);
                     if (m.Success)
                     {
                         result = new DateTime(Convert.ToInt32(m.Groups[3].Value), Convert.ToInt32(m.Groups[2].Value), Convert.ToInt32(m.Groups[1].Value), Convert.ToInt32(m.Groups[4].Value), Convert.ToInt32(m.Groups[5].Value), Convert.ToInt32(m.Groups[6].Value));
                         return result;
                     }
-                    m = reDate3.Match(some);
+                    m = reDate3.Match(sValue);
                     if (m.Success)
                     {
                         result = new DateTime(Convert.ToInt32(m.Groups[3].Value), Convert.ToInt32(m.Groups[2].Value), Convert.ToInt32(m.Groups[1].Value), Convert.ToInt32(m.Groups[4].Value), Convert.ToInt32(m.Groups[5].Value), 0);
                         return result;
                     }
-                    m = reDate4.Match(some);
+                    m = reDate4.Match(sValue);
                     if (m.Success)
                     {
                         result = new DateTime(Convert.ToInt32(m.Groups[3].Value), Convert.ToInt32(m.Groups[2].Value), Convert.ToInt32(m.Groups[1].Value), 0, 0, 0);
@@ -128,50 +128,50 @@ public static class Extension
         return result;
     }
 
-    public static object Load(this object some, DataRow row)
+    public static object Load(this object iObject, DataRow row)
     {
         if (row != null && row.Table.Columns.Count > 0)
         {
-            foreach (var p in some.GetType().GetProperties())
+            foreach (var p in iObject.GetType().GetProperties())
             {
                 try
                 {
                     var typeColumn = p.PropertyType;
                     if (typeColumn.IsValueType || typeColumn.IsPrimitive || new[] { typeof(string) }.Contains(typeColumn) || Convert.GetTypeCode(typeColumn) != TypeCode.Object)
                         if (row.Table.Columns[p.Name] != null && row[p.Name] != null && row[p.Name] != DBNull.Value && row[p.Name].GetType() == (Nullable.GetUnderlyingType(typeColumn) ?? typeColumn))
-                            p.SetValue(some, row[p.Name], null);
+                            p.SetValue(iObject, row[p.Name], null);
                 }
                 catch { /*ignore exception*/ }
             }
 
         }
-        return some;
+        return iObject;
     }
 
-    public static object Load(this object some, object source)
+    public static object Load(this object iObject, object source)
     {
-        if (source != null && some != null)
+        if (source != null && iObject != null)
         {
-            List<PropertyInfo> propsSome = new List<PropertyInfo>(some.GetType().GetProperties());
+            List<PropertyInfo> propsObject = new List<PropertyInfo>(iObject.GetType().GetProperties());
             List<PropertyInfo> propsSource = new List<PropertyInfo>(source.GetType().GetProperties());
 
-            foreach (var someProperty in propsSome)
+            foreach (var objectProperty in propsObject)
             {
                 try
                 {
-                    var source1 = propsSource.Find(p => p.Name == someProperty.Name && p.PropertyType == someProperty.PropertyType);
-                    if (source1 != null)
+                    var sourceProperty = propsSource.Find(p => p.Name == objectProperty.Name && p.PropertyType == objectProperty.PropertyType);
+                    if (sourceProperty != null)
                     {
-                        var typeColumn = someProperty.PropertyType;
+                        var typeColumn = objectProperty.PropertyType;
                         if (typeColumn.IsValueType || typeColumn.IsPrimitive || new[] { typeof(string) }.Contains(typeColumn) || Convert.GetTypeCode(typeColumn) != TypeCode.Object)
-                            someProperty.SetValue(some, source1.GetValue(source), null);
+                            objectProperty.SetValue(iObject, sourceProperty.GetValue(source), null);
                     }
                 }
                 catch { /*ignore exception*/ }
             }
 
         }
-        return some;
+        return iObject;
     }
 
     public static string FormatTimeSpan(this DateTime dFrom, DateTime dTo, int iFormat)
@@ -179,11 +179,11 @@ public static class Extension
         string result = string.Empty;
         try
         {
-            bool isMinus = dFrom <= dTo;
+            bool isPositive = dFrom <= dTo;
 
             double s = 0, m = 0, h = 0, ts = 0;
 
-            if (isMinus)
+            if (isPositive)
                 ts = (dTo - dFrom).TotalSeconds;
             else ts = (dFrom - dTo).TotalSeconds;
 
@@ -206,7 +206,7 @@ public static class Extension
                     break;
             }
 
-            if (!isMinus)
+            if (!isPositive)
                 result = "-" + result;
         }
         catch (Exception) { }

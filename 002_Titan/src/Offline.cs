@@ -167,46 +167,46 @@ namespace Titan
                                         iWorkPerformanceServer = service.Get(iWorkPerformanceServer.id);
                                         if (iWorkPerformanceServer != null && iWorkPerformanceServer.id > 0)
                                         {
-                                            bool iChanged = false;
+                                            bool bChanged = false;
 
                                             if (iWorkPerformanceLocalEdited.stop > DateTime.MinValue)
                                             {
                                                 iWorkPerformanceServer.stop = iWorkPerformanceLocalEdited.stop;
-                                                iChanged = true;
+                                                bChanged = true;
                                             }
                                             if (iWorkPerformanceLocalEdited.note != iWorkPerformanceServer.note)
                                             {
                                                 iWorkPerformanceServer.note = iWorkPerformanceLocalEdited.note;
-                                                iChanged = true;
+                                                bChanged = true;
                                             }
 
                                             if (iWorkPerformanceLocalEdited.id_job != iWorkPerformanceServer.id_job && iWorkPerformanceLocalEdited.id_job > 0)
                                             {
                                                 iWorkPerformanceServer.id_job = iWorkPerformanceLocalEdited.id_job;
-                                                iChanged = true;
+                                                bChanged = true;
                                             }
                                             if (iWorkPerformanceLocalEdited.id_device != iWorkPerformanceServer.id_device && iWorkPerformanceLocalEdited.id_device > 0)
                                             {
                                                 iWorkPerformanceServer.id_device = iWorkPerformanceLocalEdited.id_device;
-                                                iChanged = true;
+                                                bChanged = true;
                                             }
                                             if (iWorkPerformanceLocalEdited.id_place_of_delivery != iWorkPerformanceServer.id_place_of_delivery && iWorkPerformanceLocalEdited.id_place_of_delivery > 0)
                                             {
                                                 iWorkPerformanceServer.id_place_of_delivery = iWorkPerformanceLocalEdited.id_place_of_delivery;
-                                                iChanged = true;
+                                                bChanged = true;
                                             }
                                             if (iWorkPerformanceLocalEdited.id_operation != iWorkPerformanceServer.id_operation && iWorkPerformanceLocalEdited.id_operation > 0)
                                             {
                                                 iWorkPerformanceServer.id_operation = iWorkPerformanceLocalEdited.id_operation;
-                                                iChanged = true;
+                                                bChanged = true;
                                             }
                                             if (iWorkPerformanceLocalEdited.id_task != iWorkPerformanceServer.id_task && iWorkPerformanceLocalEdited.id_task > 0)
                                             {
                                                 iWorkPerformanceServer.id_task = iWorkPerformanceLocalEdited.id_task;
-                                                iChanged = true;
+                                                bChanged = true;
                                             }
 
-                                            if (iChanged)
+                                            if (bChanged)
                                             {
                                                 Api.Class.State iStateEdit = service.Create(iWorkPerformanceServer);
                                                 bSent &= iStateEdit.success;

@@ -6,35 +6,35 @@ public static class ContentPreloader
 {
     private static Dictionary<Guid, PreloaderControl> PreloaderControlsList = new Dictionary<Guid, PreloaderControl>();
 
-    public static void PreloaderInit(this ContentPage some)
+    public static void PreloaderInit(this ContentPage iPage)
     {
-        if (some != null && some.Content != null)
+        if (iPage != null && iPage.Content != null)
         {
-            if (!PreloaderControlsList.ContainsKey(some.Id))
-                PreloaderControlsList.Add(some.Id, new PreloaderControl(some));
+            if (!PreloaderControlsList.ContainsKey(iPage.Id))
+                PreloaderControlsList.Add(iPage.Id, new PreloaderControl(iPage));
         }
     }
 
-    public static void PreloaderShow(this ContentPage some, string sTitle)
+    public static void PreloaderShow(this ContentPage iPage, string sTitle)
     {
-        PreloaderShow(some, sTitle, string.Empty, true, 0);
+        PreloaderShow(iPage, sTitle, string.Empty, true, 0);
     }
 
-    public static void PreloaderShow(this ContentPage some, string sTitle, string sDescription)
+    public static void PreloaderShow(this ContentPage iPage, string sTitle, string sDescription)
     {
-        PreloaderShow(some, sTitle, sDescription, true, 0);
+        PreloaderShow(iPage, sTitle, sDescription, true, 0);
     }
 
-    public static void PreloaderShow(this ContentPage some, string sTitle, string sDescription, bool bShowIndicator, int iAutoHideTime)
+    public static void PreloaderShow(this ContentPage iPage, string sTitle, string sDescription, bool bShowIndicator, int iAutoHideTime)
     {
-        if (PreloaderControlsList.ContainsKey(some.Id))
-            PreloaderControlsList[some.Id].Show(sTitle, sDescription, bShowIndicator, iAutoHideTime);
+        if (PreloaderControlsList.ContainsKey(iPage.Id))
+            PreloaderControlsList[iPage.Id].Show(sTitle, sDescription, bShowIndicator, iAutoHideTime);
     }
 
-    public static void PreloaderHide(this ContentPage some)
+    public static void PreloaderHide(this ContentPage iPage)
     {
-        if (PreloaderControlsList.ContainsKey(some.Id))
-            PreloaderControlsList[some.Id].Hide();
+        if (PreloaderControlsList.ContainsKey(iPage.Id))
+            PreloaderControlsList[iPage.Id].Hide();
     }
 
     private class PreloaderControl
@@ -47,7 +47,7 @@ public static class ContentPreloader
         int AutoHideTime = 0;
         DateTime AutoHideTimeSession = DateTime.Now;
 
-        public PreloaderControl(ContentPage some)
+        public PreloaderControl(ContentPage iPage)
         {
             PreloaderWrapper = new AbsoluteLayout
             {
@@ -110,8 +110,8 @@ public static class ContentPreloader
             PreloaderWrapper.Children.Add(ToBorder);
 
 
-            AbsoluteLayout.SetLayoutFlags(some.Content, AbsoluteLayoutFlags.All);
-            AbsoluteLayout.SetLayoutBounds(some.Content, new Rectangle(0f, 0f, 1f, 1f));
+            AbsoluteLayout.SetLayoutFlags(iPage.Content, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutBounds(iPage.Content, new Rectangle(0f, 0f, 1f, 1f));
 
             var MainWrapper = new AbsoluteLayout
             {
@@ -119,10 +119,10 @@ public static class ContentPreloader
                 VerticalOptions = LayoutOptions.Fill
             };
 
-            MainWrapper.Children.Add(some.Content);
+            MainWrapper.Children.Add(iPage.Content);
             MainWrapper.Children.Add(PreloaderWrapper);
 
-            some.Content = MainWrapper;
+            iPage.Content = MainWrapper;
         }
 
         public void Hide()

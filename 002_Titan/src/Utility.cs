@@ -105,9 +105,9 @@ namespace Titan
 
         public static string GetMD5(string s)
         {
-            System.Security.Cryptography.MD5CryptoServiceProvider x = new System.Security.Cryptography.MD5CryptoServiceProvider();
+            System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(s);
-            bytes = x.ComputeHash(bytes);
+            bytes = md5.ComputeHash(bytes);
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             foreach (byte b in bytes)
             {

@@ -41,8 +41,8 @@ namespace Api
                 serializer.WriteObject(ms, data);
                 ms.Position = 0;
 
-                var data1 = ms.ToArray();
-                outputJson = Encoding.UTF8.GetString(data1, 0, data1.Length);
+                var bytes = ms.ToArray();
+                outputJson = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
 
                 ms.Close();
             }

@@ -1049,8 +1049,8 @@ namespace Api
             //client side
             public interface IProductClient
             {
-                Product GetByCode(String s);
-                Product GetByEan(String s);
+                Product GetByCode(String sCode);
+                Product GetByEan(String sEan);
                 Product GetByID(int id);
                 Product GetByTlgpOperation(int id);
                 Decimal GetStockBalance(int id);

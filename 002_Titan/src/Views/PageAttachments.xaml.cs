@@ -354,7 +354,7 @@ namespace Titan.Views
         {
             try
             {
-                int iFileFileOrder = 0;
+                int iFileOrder = 0;
                 foreach (Database.Class.Attachment file in lFiles)
                 {
                     try
@@ -382,7 +382,7 @@ namespace Titan.Views
                                     type_attachment = (int)Api.Class.Attachment.TypeAttachment.None,
                                     name = file.name,
                                     desc = file.desc,
-                                    order = iFileFileOrder,
+                                    order = iFileOrder,
                                     filename = string.Empty,
                                     filename_original = Path.GetFileName(file.filesource),
                                     filebytes = bytes,
@@ -391,12 +391,12 @@ namespace Titan.Views
                             }
                         }
 
-                        iFileFileOrder++;
+                        iFileOrder++;
                     }
                     catch (Exception ex)
                     {
                         Utility.WriteError(ex.ToString());
-                        lFiles.RemoveRange(0, iFileFileOrder);
+                        lFiles.RemoveRange(0, iFileOrder);
 
                         ThreadHelper.RunOnMainThread(() => 
                         {
@@ -490,7 +490,7 @@ namespace Titan.Views
                 
                 if (file != null)
                 {
-                    Database.Class.Attachment fileFind = lFiles.Find(Database => Database.filesource == file.Path);
+                    Database.Class.Attachment fileFind = lFiles.Find(attachment => attachment.filesource == file.Path);
                     if (fileFind == null)
                     {
                         Database.Class.Attachment newFile = new Database.Class.Attachment()
@@ -536,7 +536,7 @@ namespace Titan.Views
 
                             foreach (string selectedFile in selectedFiles)
                             {
-                                Database.Class.Attachment fileFind = lFiles.Find(Database => Database.filesource == selectedFile);
+                                Database.Class.Attachment fileFind = lFiles.Find(attachment => attachment.filesource == selectedFile);
                                 if (fileFind == null)
                                 {
                                     Database.Class.Attachment newFile = new Database.Class.Attachment()
@@ -564,7 +564,7 @@ namespace Titan.Views
 
                     if (file != null)
                     {
-                        Database.Class.Attachment fileFind = lFiles.Find(Database => Database.filesource == file.Path);
+                        Database.Class.Attachment fileFind = lFiles.Find(attachment => attachment.filesource == file.Path);
                         if (fileFind == null)
                         {
                             Database.Class.Attachment newFile = new Database.Class.Attachment()

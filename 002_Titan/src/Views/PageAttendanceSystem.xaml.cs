@@ -401,7 +401,7 @@ namespace Titan.Views
             {
                 ThreadHelper.RunOnMainThread(() =>
                 {
-                    this.ShopPopupState(this.cYellow, "ČAKAJTE", "Overovanie PIN kódu");
+                    this.ShowPopupState(this.cYellow, "ČAKAJTE", "Overovanie PIN kódu");
                 });
 
                 try
@@ -418,7 +418,7 @@ namespace Titan.Views
                     {
                         ThreadHelper.RunOnMainThread(() =>
                         {
-                            this.ShopPopupState(this.cRed, "STOP", "Chybný PIN!");
+                            this.ShowPopupState(this.cRed, "STOP", "Chybný PIN!");
                         });
                     }
                     else
@@ -505,7 +505,7 @@ namespace Titan.Views
 
                 ThreadHelper.RunOnMainThread(() =>
                 {
-                    this.ShopPopupState(this.cYellow, "ČAKAJTE", "Overovanie karty");
+                    this.ShowPopupState(this.cYellow, "ČAKAJTE", "Overovanie karty");
                 });
 
                 try
@@ -539,7 +539,7 @@ namespace Titan.Views
 
                 ThreadHelper.RunOnMainThread(() =>
                 {
-                    this.ShopPopupState(this.cRed, "STOP", "Neznáme ID!");
+                    this.ShowPopupState(this.cRed, "STOP", "Neznáme ID!");
                 });
             }
             catch (Exception ex)
@@ -587,7 +587,7 @@ namespace Titan.Views
 
                             if (new Api.ServiceClient.WorkPerformance().Stop(iPartner.id, iWorkPerformanceID).success)
                             {
-                                this.ShopPopupState(this.cRed, iPartner.firstname + " " + iPartner.lastname, "STOP");
+                                this.ShowPopupState(this.cRed, iPartner.firstname + " " + iPartner.lastname, "STOP");
                             }
                             else
                             {
@@ -613,7 +613,7 @@ namespace Titan.Views
                         {
                             if (this.iSelectedKindID == 0)
                             {
-                                this.ShopPopupState(this.cRed, "CHYBA", "Najskôr vyberte druh výkonu!");
+                                this.ShowPopupState(this.cRed, "CHYBA", "Najskôr vyberte druh výkonu!");
                                 return;
                             }
 
@@ -624,7 +624,7 @@ namespace Titan.Views
                             };
                             if (new Api.ServiceClient.WorkPerformance().Create(oWP).success)
                             {
-                                this.ShopPopupState(this.cGreen, iPartner.firstname + " " + iPartner.lastname, this.sSelectedKindName + " - ŠTART");
+                                this.ShowPopupState(this.cGreen, iPartner.firstname + " " + iPartner.lastname, this.sSelectedKindName + " - ŠTART");
                             }
                             else
                             {
@@ -927,12 +927,12 @@ namespace Titan.Views
 
         #endregion
 
-        #region Shop state popup
+        #region Show state popup
 
         private int iPopupCloseTime = 0;
         private DateTime dPopupCloseTimeSession = DateTime.Now;
 
-        private void ShopPopupState(Color cStateColor, string sTitle, string sDesc)
+        private void ShowPopupState(Color cStateColor, string sTitle, string sDesc)
         {
             try
             {

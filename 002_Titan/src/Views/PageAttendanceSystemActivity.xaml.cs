@@ -186,7 +186,7 @@ namespace Titan.Views
             try
             {
                 ThreadHelper.RunOnMainThread(() => {
-                    ShopPopupState(cYellow, "ČAKAJTE", "Overovanie PIN kódu");
+                    ShowPopupState(cYellow, "ČAKAJTE", "Overovanie PIN kódu");
                 });
 
                 try
@@ -218,7 +218,7 @@ namespace Titan.Views
                 }
 
                 ThreadHelper.RunOnMainThread(() => {
-                    ShopPopupState(cRed, "STOP", "Chybný PIN!");
+                    ShowPopupState(cRed, "STOP", "Chybný PIN!");
                 });
             }
             catch (Exception ex)
@@ -300,7 +300,7 @@ namespace Titan.Views
                 e.result.processed = true;
 
                 ThreadHelper.RunOnMainThread(() => {
-                    ShopPopupState(cYellow, "ČAKAJTE", "Overovanie karty");
+                    ShowPopupState(cYellow, "ČAKAJTE", "Overovanie karty");
                 });
 
                 if (Device.RuntimePlatform == Device.Android)
@@ -338,7 +338,7 @@ namespace Titan.Views
                 }
                 
                 ThreadHelper.RunOnMainThread(() => {
-                    ShopPopupState(cRed, "STOP", "Neznáme ID!");
+                    ShowPopupState(cRed, "STOP", "Neznáme ID!");
                 });
             }
             catch (Exception ex)
@@ -347,7 +347,7 @@ namespace Titan.Views
             }
         }
 
-        private void ShopPopupState(Color cStateColor, string sTitle, string sDesc)
+        private void ShowPopupState(Color cStateColor, string sTitle, string sDesc)
         {
             try
             {

@@ -246,10 +246,10 @@ namespace Titan.Views
                     if (LvDespatch.ItemsSource is List<DespatchSource>)
                     {
                         List<DespatchSource> list = (List<DespatchSource>)LvDespatch.ItemsSource;
-                        Color bLightColor = new DespatchSource().background;
+                        Color cLightColor = new DespatchSource().background;
                         foreach (DespatchSource item in list)
                         {
-                            item.background = bLightColor;
+                            item.background = cLightColor;
                         }
                         LvDespatch.ItemsSource = null;
                         if (Device.RuntimePlatform == Device.Android)

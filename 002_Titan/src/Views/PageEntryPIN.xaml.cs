@@ -71,9 +71,9 @@ namespace Titan.Views {
 
                     /* color */
                     Color cColorUp = FrmBtn.BackgroundColor;
-                    Color bRed = Color.Silver;
-                    if(FrmBtn.BackgroundColor != bRed) {
-                        FrmBtn.BackgroundColor = bRed;
+                    Color cColorDown = Color.Silver;
+                    if(FrmBtn.BackgroundColor != cColorDown) {
+                        FrmBtn.BackgroundColor = cColorDown;
                         await Task.Delay(20);
                         FrmBtn.BackgroundColor = cColorUp;
                     }

@@ -187,7 +187,7 @@ namespace Titan.Views
                 {
                     foreach (Api.Class.Attachment file in lFilesSaved)
                     {
-                        Uri u = new Uri(TitanFiles.GetFileURL(file.filename));
+                        Uri uriFile = new Uri(TitanFiles.GetFileURL(file.filename));
                         Uri uResize = new Uri(TitanFiles.GetFileURL(file.filename) + "?resize=" + Config.ImagePreviewSize);
 
                         StackLayout sl = new StackLayout
@@ -682,7 +682,7 @@ namespace Titan.Views
 
                     if (iJob.id > 0)
                     {
-                        int nIterartor = 0;
+                        int iFileOrder = 0;
                         foreach (Database.Class.Attachment file in lFiles)
                         {
                             try
@@ -710,7 +710,7 @@ namespace Titan.Views
                                             type_attachment = (int)Api.Class.Attachment.TypeAttachment.None,
                                             name = file.name,
                                             desc = file.desc,
-                                            order = nIterartor,
+                                            order = iFileOrder,
                                             filename = string.Empty,
                                             filename_original = (new System.IO.FileInfo(file.filesource)).Name,
                                             filebytes = bytes
@@ -722,13 +722,13 @@ namespace Titan.Views
                             catch(Exception err)
                             {
                                 Utility.WriteError(err.ToString());
-                                lFiles.RemoveRange(0, nIterartor);
+                                lFiles.RemoveRange(0, iFileOrder);
                                 FillFiles();
                                 DisplayAlert("Chyba", "Súbor: " + (new System.IO.FileInfo(file.filesource)).Name + " nebolo možné odoslať! Pracovný výkon bol spustený.", "Ok");
                                 return;
                             }
 
-                            nIterartor++;
+                            iFileOrder++;
                         }
                     }
 

@@ -7,12 +7,12 @@ using ServiceException = Api.Class.ServiceException;
 using Titan.Views;
 using Titan.Services;
 
-using Xsr = Xamarin.Forms.Xaml;
+using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 
 namespace Titan.Views
 {
-    [Xsr.XamlCompilation(Xsr.XamlCompilationOptions.Compile)]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageJobList : ContentPage
     {
 
@@ -155,10 +155,10 @@ namespace Titan.Views
                         if (Device.RuntimePlatform == Device.Android)
                             await Task.Delay(100);
 
-                        List<Api.Class.Job> dtJobs = new Api.ServiceClient.Job().GetList(ActiveFilter.DateFrom, ActiveFilter.DateTo, ActiveFilter.State, ActiveFilter.CompanyId, ActiveFilter.Number);
-                        this.LvJob.ItemsSource = dtJobs;
-                        this.LvJob.HeightRequest = Convert.ToDouble(dtJobs.Count * 80) + 5;
-                        LblListMaxCount.IsVisible = (dtJobs.Count >= iMaxListItemsCount);
+                        List<Api.Class.Job> lJobs = new Api.ServiceClient.Job().GetList(ActiveFilter.DateFrom, ActiveFilter.DateTo, ActiveFilter.State, ActiveFilter.CompanyId, ActiveFilter.Number);
+                        this.LvJob.ItemsSource = lJobs;
+                        this.LvJob.HeightRequest = Convert.ToDouble(lJobs.Count * 80) + 5;
+                        LblListMaxCount.IsVisible = (lJobs.Count >= iMaxListItemsCount);
 
                         if (AiInitialize.IsVisible)
                         {

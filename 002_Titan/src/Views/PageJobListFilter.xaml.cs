@@ -15,7 +15,7 @@ namespace Titan.Views
             try
             {
                 InitializeComponent();
-                FilliStateList();
+                FillStateList();
                 DpFilterFrom.Date = PageJobList.ActiveFilter.DateFrom;
                 DpFilterTo.Date = PageJobList.ActiveFilter.DateTo;
                 TxNumber.Text = PageJobList.ActiveFilter.Number;
@@ -37,13 +37,13 @@ namespace Titan.Views
 
         #region List methode
 
-        public void FilliStateList()
+        public void FillStateList()
         {
             try
             {
                 PckState.Items.Clear();
-                var ListParts = new System.Collections.Generic.List<Models.PickerItem>();
-                ListParts.AddRange(new[]
+                var lStates = new System.Collections.Generic.List<Models.PickerItem>();
+                lStates.AddRange(new[]
                 {
                     new Models.PickerItem("-1", "Všetko", ""),
                     new Models.PickerItem("0", "Dopyt", ""),
@@ -54,7 +54,7 @@ namespace Titan.Views
                     new Models.PickerItem("5", "Hotová", ""),
                     new Models.PickerItem("4", "Rezignovaná", "")
                 });
-                PckState.ItemsSource = ListParts;
+                PckState.ItemsSource = lStates;
                 PckState.SelectedIndex = 0;
             }
             catch (Exception ex)

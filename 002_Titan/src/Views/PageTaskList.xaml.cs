@@ -77,12 +77,12 @@ namespace Titan.Views
                         if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
                             await Task.Delay(100);
 
-                        var l = new Api.ServiceClient.Task().GetList(App.Instance.Logged.user.id, false);
+                        var lTasks = new Api.ServiceClient.Task().GetList(App.Instance.Logged.user.id, false);
 
-                        LvTask.ItemsSource = l;
-                        LvTask.HeightRequest = Convert.ToDouble(l.Count * 80) + 5;
+                        LvTask.ItemsSource = lTasks;
+                        LvTask.HeightRequest = Convert.ToDouble(lTasks.Count * 80) + 5;
 
-                        LblListMaxCount.IsVisible = (l.Count >= iMaxListItemsCount);
+                        LblListMaxCount.IsVisible = (lTasks.Count >= iMaxListItemsCount);
 
                         if (AiInitialize.IsVisible)
                         {

@@ -1210,9 +1210,9 @@ namespace Titan.Views
             {
                 if (e.result.code.StartsWith("777_"))
                 {
-                    int iProdduct = e.result.code.Replace("777_", "").ToInt();
+                    int iPlaceOfDelivery = e.result.code.Replace("777_", "").ToInt();
 
-                    if(iProdduct > 0)
+                    if(iPlaceOfDelivery > 0)
                     {
                         if (!bPlaceOfDeliveryEditable)
                         {
@@ -1220,7 +1220,7 @@ namespace Titan.Views
                             return;
                         }
 
-                        iWorkPerformance.id_place_of_delivery = iProdduct;
+                        iWorkPerformance.id_place_of_delivery = iPlaceOfDelivery;
 
                         LblPlaceOfDelivery.IsVisible = true;
                         SlPlaceOfDelivery.IsVisible = true;
