@@ -53,8 +53,8 @@ namespace Titan.Views
         #region LAYOUT
 
         /// <summary>
-        /// /// Page layout
-        /// /// </summary>
+        /// Page layout
+        /// </summary>
         private void InitializeLayout()
         {
             this.Title = "Nová príjemka";
@@ -411,8 +411,8 @@ namespace Titan.Views
         #region HARDWARE EVENTS
 
         /// <summary>
-        /// /// Hardware device events
-        /// /// </summary>
+        /// Hardware device events
+        /// </summary>
         protected override bool OnBackButtonPressed()
         {
             this.BtnCancel_Clicked(null,null);
